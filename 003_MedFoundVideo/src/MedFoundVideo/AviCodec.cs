@@ -60,7 +60,7 @@ namespace MedFoundVideo
 		{
 			float pixelRate = width * height * fps;
 			int quality = this._quality;
-			return (int)((double)(float)((float)(quality * quality) * 0.0010000000474974513 * 1000000.0) * (double)pixelRate * 2.0093878561056044E-08 + (float)(pixelRate * 2.0093878561056044E-08 * 500000.0));
+			return (int)Math.Round((double)(float)((float)(quality * quality) * 0.0010000000474974513 * 1000000.0) * (double)pixelRate * 2.0093878561056044E-08 + (float)(pixelRate * 2.0093878561056044E-08 * 500000.0));
 		}
 
 		public bool HardwareEncoding()

@@ -2,7 +2,7 @@ using System;
 
 namespace BRARERIX.Image
 {
-    public static class Algorithm
+    public static partial class Algorithm
     {
         /// <summary>
         /// Set once at type load from the detected CPU level.
@@ -46,6 +46,11 @@ namespace BRARERIX.Image
             SSE4_1 = 4,
             AVX1 = 5,
             AVX2 = 6,
+            NoOptimization = CSharp,
+            reserved = C,
+            Optimized = C,
+            avx = SSE2,
+            Accelerated = SSE2,
         }
 
         private static CPUFeatureFlags GetCPUFeatures()

@@ -137,6 +137,7 @@ namespace BRARERIX.Image
                 case ImageType.Y16: return MakeFCC('Y', '1', '6', ' ');
                 case ImageType.Y32: return MakeFCC('Y', '3', '2', ' ');
                 case ImageType.Y16F: return MakeFCC('Y', '1', '6', 'F');
+                case ImageType.Y32F: return MakeFCC('Y', '3', '2', 'F');
                 case ImageType.Y800: return MakeFCC('Y', '8', '0', '0');
                 case ImageType.YUV8planar: return MakeFCC('Y', 'U', '8', 'p');
                 case ImageType.YUV16planar: return MakeFCC('Y', 'U', 'G', 'p');
