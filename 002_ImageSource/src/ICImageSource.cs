@@ -690,19 +690,22 @@ namespace ImageSource
             if (disposing && _ic != null)
             {
                 // Live video stops and the sink is detached before the sink is disposed, so the
-                // control never holds a disposed sink.
+                // control never holds a disposed sink. A device that never got a sink (not valid
+                // when opened) has none to dispose.
                 if (_ic.LiveVideoRunning)
                     _ic.LiveStop();
 
                 var sink = _ic.Sink;
                 _ic.Sink = null;
-                sink.Dispose();
+                sink?.Dispose();
 
                 _ic.Dispose();
                 _ic = null;
 
                 GC.Collect();
-                GC.WaitForFullGCComplete();
+                // GC.WaitForFullGCComplete() was called here: without RegisterForFullGCNotification
+                // it waits for nothing on .NET, and Mono does not implement it (it throws), so it is
+                // left out.
                 GC.WaitForPendingFinalizers();
             }
 

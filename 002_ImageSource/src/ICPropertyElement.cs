@@ -46,6 +46,21 @@ namespace ImageSource
             Interfaces = interfaces;
         }
 
+        /// <summary>
+        /// Wraps a device element: its ID comes from ICPropertyFactory.ElementIDs and each device
+        /// interface with a known kind becomes its wrapper from IDMap. Throws KeyNotFoundException
+        /// for an element Guid that has no entry.
+        /// </summary>
+        public ICPropertyElement(Property property, VCDPropertyElement element)
+            : base(property, ICPropertyFactory.ElementIDs[element.ElementGUID], element.ElementGUID)
+        {
+            Name = GetElementName(element.Name) ?? element.Name;
+            Interfaces = (from itf in element.Interfaces
+                          where ICPropertyFactory.InterfaceIDs.ContainsKey(itf.InterfaceGUID)
+                          let id = ICPropertyFactory.InterfaceIDs[itf.InterfaceGUID]
+                          select CreateItf(this, IDMap[id], id, itf)).ToList();
+        }
+
         public ICPropertyElement(Property property, PropertyElementID id)
             : base(property, id, ICPropertyFactory.ElementGuid(id))
         {

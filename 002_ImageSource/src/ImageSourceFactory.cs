@@ -313,8 +313,11 @@ namespace ImageSource
             var gammaDefaultValue = 0.6f;
             var gammaRange = 1.4f - gammaDefaultValue;
             // Gammas are spread evenly from 0.6 for the first frame to 1.4 for the last. For
-            // example, three frames get 0.6, 1.0 and 1.4.
-            var gammaStep = gammaRange / (srcDescriptions.Length -1);
+            // example, three frames get 0.6, 1.0 and 1.4. A single frame has no spread: it gets
+            // the middle gamma 1.0 (the step would divide by zero and make the image black).
+            var gammaStep = srcDescriptions.Length > 1 ? gammaRange / (srcDescriptions.Length -1) : 0;
+            if (srcDescriptions.Length == 1)
+                gammaDefaultValue = 1.0f;
             var gammaLut = new float[srcDescriptions.Length][];
 
             for (int i = 0; i < srcDescriptions.Length; i++)
@@ -446,7 +449,8 @@ namespace ImageSource
                     // frame. The ratio of the means is the exposure step; for example, 64 becoming
                     // 128 doubles the exposure.
                     var points = GetPoints(imgData, 32, 128, ref brightness);
-                    // With two or fewer usable points the step falls back to a ratio of 1.
+                    // With two or fewer usable points the step falls back to a ratio of 1 (also
+                    // when the previous frame has no mid-tones at all, which would divide 0 by 0).
                     if (points.Length > 2)
                     {
                         using (var imgCur = descs[iImg].GetImageData(ImageLockMode.ReadOnly))
@@ -468,7 +472,7 @@ namespace ImageSource
                     {
                         avg = brightness;
                     }
-                    exposures[iImg] = exposures[iImg - 1]*((float)avg / (float)brightness);
+                    exposures[iImg] = brightness > 0 ? exposures[iImg - 1]*((float)avg / (float)brightness) : exposures[iImg - 1];
                 }
             }
             return exposures;

@@ -198,11 +198,33 @@ namespace ImageSource
 		/// be cast into each other.
 		/// </summary>
 		HDMI_FORMAT = 102,
+		R = 103,
+		G = 104,
+		B = 105,
+		V = 106,
+		Gray16Enable = 107,
+		Enable = 108,
+		Left = 109,
+		Top = 110,
+		Right = 111,
+		Bottom = 112,
+		On = 113,
+		WhiteBalance = 114,
+		WidthMinimum = 115,
+		WidthMaximum = 116,
+		Once = 117,
+		MomentaryAction = 118,
+		StackImage = 119,
+		CRACalibration = 120,
+		FilterNumberOfExpPar1 = 121,
+		FilterNumberOfExpPar2 = 122,
+		FilterNumberOfExpPar3 = 123,
+		FilterNumberOfExpPar4 = 124,
 		/// <summary>
 		/// Unknown is the highest value, so a new member added after it would break any check that
 		/// treats Unknown as the upper bound.
 		/// </summary>
-		Unknown = 103
+		Unknown = 125
 	}
 
 	/// <summary>
@@ -269,7 +291,26 @@ namespace ImageSource
 		ImageAverage = 55,
 		FilterPipelineProperty = 56,
 		ColorMatrix = 57,
-		HDMI_FORMAT = 58
+		HDMI_FORMAT = 58,
+		TonemappingContrast = 59,
+		AutoWDR = 60,
+		OverlayState = 61,
+		ExternalInputHDMICompression = 62,
+		ExternalInputHDMIColorFormat = 63,
+		AutoFocus = 64,
+		CRACorrection = 65,
+		Virtual_Index = 66,
+		Virtual_System = 67,
+		Device = 68,
+		Filter = 69,
+		/// <summary>
+		/// Other spellings used across the program; each means the member it is set to.
+		/// </summary>
+		Videoformat = VideoFormat,
+		Videonorm = VideoNorm,
+		FrameRate = Framerate,
+		Vingetting = Vignetting,
+		Perspective = PerspectiveCorrection
 	}
 
 	/// <summary>
@@ -308,7 +349,14 @@ namespace ImageSource
 		Range = 1,
 		MapStrings = 2,
 		Button = 3,
-		Switch = 4
+		Switch = 4,
+		/// <summary>
+		/// Other spellings used across the program; each means the member it is set to.
+		/// </summary>
+		ListValue = MapStrings,
+		List = MapStrings,
+		AbsoluetValue = AbsoluteValue,
+		Absolute = AbsoluteValue
 	}
 
 	/// <summary>

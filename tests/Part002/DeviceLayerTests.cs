@@ -1,0 +1,280 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BRARERIX.Image;
+using ImageSource;
+using Xunit;
+
+namespace Tests.Part002
+{
+    /// <summary>
+    /// The device layer through VideoCaptureDevice: image files, the simulated cameras of the SDK
+    /// stand-in, properties and the device list.
+    /// </summary>
+    [Collection("Part002 devices")]
+    public class DeviceLayerTests
+    {
+        const string ColorCamera = "SimCam Color 1 (30914077)";
+        const string MonoCamera = "SimCam Mono 2 (30914078)";
+
+        // Starts live and collects frames until count arrived (or 10 s passed).
+        static List<ImageDescriptor> Frames(VideoCaptureDevice dev, int count)
+        {
+            var frames = new List<ImageDescriptor>();
+            var done = new ManualResetEventSlim();
+            EventHandler<ImageReadyEventArgs> h = (s, e) =>
+            {
+                lock (frames)
+                {
+                    frames.Add(e.Image);
+                    if (frames.Count == count) done.Set();
+                }
+            };
+            dev.ImageReady += h;
+            // An image file counts as live from the start, but delivers only after Start.
+            if (!(dev.Source is ICImageSource && dev.LiveVideoRunning))
+            {
+                dev.Start();
+            }
+            Assert.True(done.Wait(10000), "frames did not arrive");
+            dev.ImageReady -= h;
+            lock (frames) return frames.Take(count).ToList();
+        }
+
+        static unsafe Color Pixel(ImageDescriptor img, int x, int y)
+        {
+            using (var d = img.GetImageData(ImageLockMode.ReadOnly))
+            {
+                byte* p = d.BytePtr + y * d.Stride + x * 4;
+                return Color.FromArgb(p[2], p[1], p[0]);
+            }
+        }
+
+        [Fact]
+        public void ImageFile_DeliversItsPixelsAtItsSize_AgainAndAgainWhileLive()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "part002_" + Guid.NewGuid() + ".png");
+            using (var bmp = new Bitmap(37, 21, PixelFormat.Format32bppArgb))
+            {
+                using (var g = Graphics.FromImage(bmp)) g.Clear(Color.FromArgb(200, 100, 50));
+                bmp.SetPixel(5, 7, Color.FromArgb(10, 20, 30));
+                bmp.Save(file, ImageFormat.Png);
+            }
+            try
+            {
+                using (var dev = new VideoCaptureDevice(file))
+                {
+                    var frames = Frames(dev, 3);
+                    foreach (var f in frames)
+                    {
+                        Assert.Equal(new Size(37, 21), f.Size);
+                        Assert.Equal(Color.FromArgb(10, 20, 30).ToArgb(), Pixel(f, 5, 7).ToArgb());
+                        Assert.Equal(Color.FromArgb(200, 100, 50).ToArgb(), Pixel(f, 0, 0).ToArgb());
+                    }
+                    Assert.Equal("RGB32 (37x21)", dev.VideoFormat);
+                    Assert.Equal(37, dev.VideoFormatCurrrent.Width);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void SixteenBitTiff_KeepsItsDepth()
+        {
+            // A 3x2 uncompressed 16-bit gray TIFF, little endian, samples 1000 * (index + 1).
+            var file = Path.Combine(Path.GetTempPath(), "part002_" + Guid.NewGuid() + ".tif");
+            var w = new BinaryWriter(File.Create(file));
+            w.Write((byte)'I'); w.Write((byte)'I'); w.Write((ushort)42); w.Write(8u);
+            ushort[][] tags = { new ushort[] { 256, 3, 3 }, new ushort[] { 257, 3, 2 }, new ushort[] { 258, 3, 16 }, new ushort[] { 259, 3, 1 },
+                                new ushort[] { 262, 3, 1 }, new ushort[] { 273, 4, 0 }, new ushort[] { 277, 3, 1 }, new ushort[] { 278, 3, 2 } };
+            w.Write((ushort)tags.Length);
+            uint dataAt = (uint)(8 + 2 + tags.Length * 12 + 4);
+            foreach (var t in tags)
+            {
+                w.Write(t[0]); w.Write(t[1]); w.Write(1u);
+                w.Write(t[0] == 273 ? dataAt : t[2]);
+            }
+            w.Write(0u);
+            for (int i = 0; i < 6; i++) w.Write((ushort)(1000 * (i + 1)));
+            w.Close();
+            try
+            {
+                using (var dev = new VideoCaptureDevice(file))
+                {
+                    var f = Frames(dev, 1)[0];
+                    Assert.Equal(ImageType.Y16, f.Type);
+                    using (var d = f.GetImageData(ImageLockMode.ReadOnly))
+                    unsafe
+                    {
+                        Assert.Equal(5000, ((ushort*)(d.BytePtr + d.Stride))[1]);
+                    }
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void SimulatedCamera_FramesArriveInTheChosenFormat()
+        {
+            using (var dev = new VideoCaptureDevice(MonoCamera))
+            {
+                dev.VideoFormat = "Y16 (640x480)";
+                var f = Frames(dev, 2)[1];
+                Assert.Equal(ImageType.Y16, f.Type);
+                Assert.Equal(new Size(640, 480), f.Size);
+            }
+            using (var dev = new VideoCaptureDevice(ColorCamera))
+            {
+                var f = Frames(dev, 1)[0];
+                Assert.Equal(ImageType.RGB32, f.Type);
+                Assert.Equal("RGB32 (640x480)", dev.VideoFormat);
+            }
+        }
+
+        [Fact]
+        public void VideoFormatChange_FrameSizeFollows()
+        {
+            using (var dev = new VideoCaptureDevice(ColorCamera))
+            {
+                Assert.Equal(new Size(640, 480), Frames(dev, 1)[0].Size);
+                dev.VideoFormat = "RGB32 (1280x960)";
+                Assert.True(dev.LiveVideoRunning);
+                Assert.Equal(new Size(1280, 960), Frames(dev, 2)[1].Size);
+                Assert.Equal(1280, dev.VideoFormatCurrrent.Width);
+                Assert.Throws<Exception>(() => dev.VideoFormat = "RGB32 (999x999)");
+                Assert.Equal("RGB32 (1280x960)", dev.VideoFormat);
+            }
+        }
+
+        [Fact]
+        public void Binning_KeepsTheFieldOfView()
+        {
+            using (var dev = new VideoCaptureDevice(ColorCamera))
+            {
+                dev.VideoFormat = "RGB32 (1280x960)";
+                dev.Binning = "Binning 2x";
+                Assert.Equal("RGB32 (640x480)", dev.VideoFormat);
+                Assert.Equal(new[] { "RGB32 (320x240)", "RGB32 (640x480)" }, dev.VideoFormats);
+            }
+        }
+
+        [Fact]
+        public void VideoNorm_SetsTheFrameSize()
+        {
+            using (var dev = new VideoCaptureDevice(MonoCamera))
+            {
+                dev.VideoNorm = "PAL_B";
+                Assert.Equal(new Size(768, 576), Frames(dev, 2)[1].Size);
+            }
+        }
+
+        [Fact]
+        public void Gain_ReadsBackWhatWasSet_ClampedAtItsRange()
+        {
+            using (var dev = new VideoCaptureDevice(ColorCamera))
+            {
+                var gain = dev.FindInterface<RangeInterface>(PropertyID.Gain, PropertyElementID.Value);
+                var gainDb = dev.FindInterface<AbsoluetValueInterface>(PropertyID.Gain, PropertyElementID.Value);
+                gain.Value = 123;
+                gainDb.Update();
+                Assert.Equal(12.3, gainDb.Value, 6);
+
+                gain.Value = gain.Maximum + 100;
+                gain.Update();
+                Assert.Equal(gain.Maximum, gain.Value);
+                gain.Value = gain.Minimum - 100;
+                gain.Update();
+                Assert.Equal(gain.Minimum, gain.Value);
+            }
+        }
+
+        [Fact]
+        public void PropertyChange_RaisesPropertyChanged_AndAVetoKeepsTheValue()
+        {
+            using (var dev = new VideoCaptureDevice(ColorCamera))
+            {
+                var changed = new List<PropertyUpdateEventArgs>();
+                dev.PropertyChanged += (s, e) => changed.Add(e);
+                var auto = dev.FindInterface<SwitchInterface>(PropertyID.Exposure, PropertyElementID.Auto);
+                auto.Switch = !auto.Switch;
+                Assert.Contains(changed, e => e.PropertyID == PropertyID.Exposure && e.ElementID == PropertyElementID.Auto);
+
+                changed.Clear();
+                var gain = dev.FindInterface<RangeInterface>(PropertyID.Gain, PropertyElementID.Value);
+                int before = gain.Value;
+                gain.PropertyBeforeChange += (s, e) => e.Cancel = true;
+                gain.Value = before + 10;
+                gain.Update();
+                Assert.Equal(before, gain.Value);
+                Assert.Empty(changed);
+            }
+        }
+
+        [Fact]
+        public void DeviceList_HoldsTheCamerasAndTheFileEntries_NoneMatchingAnUnsetLicenceSerial()
+        {
+            var list = VideoCaptureDevice.UniqueDeviceList;
+            Assert.Equal(new[] { ColorCamera, MonoCamera, "Import Image", "Import Sequence..." }, list);
+            Assert.Equal("30914078", VideoCaptureDevice.GetDeviceSerialNumber(MonoCamera));
+            Assert.All(list.Concat(new[] { "no such device" }), d => Assert.NotNull(VideoCaptureDevice.GetDeviceSerialNumber(d)));
+        }
+
+        [Fact]
+        public void UnpluggedCamera_RaisesDeviceLost_AndTheDeviceTurnsInvalid()
+        {
+            using (var dev = new VideoCaptureDevice(MonoCamera))
+            {
+                Frames(dev, 1);
+                DeviceLostEventArgs lost = null;
+                dev.DeviceLost += (s, e) => lost = e;
+                BRARERIX.Imaging.SimulatedCameras.SetConnected("SimCam Mono 2", false);
+                try
+                {
+                    Assert.Equal("SimCam Mono 2", lost.DeviceName);
+                    Assert.False(dev.DeviceValid);
+                    Assert.DoesNotContain(MonoCamera, VideoCaptureDevice.UniqueDeviceList);
+                }
+                finally
+                {
+                    BRARERIX.Imaging.SimulatedCameras.SetConnected("SimCam Mono 2", true);
+                }
+                Assert.Contains(MonoCamera, VideoCaptureDevice.UniqueDeviceList);
+            }
+        }
+
+        [Fact]
+        public void Snapshots_HoldTheLastFrame()
+        {
+            using (var dev = new VideoCaptureDevice(ColorCamera))
+            {
+                Assert.Equal(Color.Empty, dev.PickColor(0, 0));
+                Frames(dev, 1);
+                using (var bmp = dev.SnapImage(true, true))
+                using (var raw = dev.ImageActiveBuffer)
+                {
+                    Assert.Equal(new Size(640, 480), bmp.Size);
+                    Assert.Equal(ImageType.RGB32, raw.Type);
+                }
+                Assert.NotEqual(Color.Empty, dev.PickColor(10, 10));
+                Assert.Equal(Color.Empty, dev.PickColor(640, 0));
+
+                dev.Stop();
+                var snap = System.Threading.Tasks.Task.Run(() => dev.SnapImage(true, true));
+                Thread.Sleep(300);
+                dev.CancelAsyncImageSnap();
+                var ex = Assert.Throws<AggregateException>(() => snap.Wait(3000));
+                Assert.IsType<OperationCanceledException>(ex.InnerException);
+            }
+        }
+    }
+}
