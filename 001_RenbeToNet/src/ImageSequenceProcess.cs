@@ -2,6 +2,7 @@ using ImageSource;
 using System;
 using System.IO;
 using System.Threading;
+using Util;
 
 namespace RenbeTo.Net
 {

@@ -567,7 +567,7 @@ namespace RenbeTo.Net
         {
             if (this.View.ShowErrorMessage(Localization.String_PropertyNotSupported, Localization.String_Error, MessageBoxButtons.YesNo) == DialogResult.Yes)
             {
-                this.Model.Device.VideoFormat = this.Model.Device.VideoFormats.ToArray()[4];
+                this.Model.Device.VideoFormat = this.Model.Device.VideoFormats.First();
                 UpdateVideoformatMenu();
             }
         }
@@ -821,7 +821,7 @@ namespace RenbeTo.Net
             string fmt = string.Empty, input = string.Empty, norm = string.Empty, fps = string.Empty;
             // Only ICImageSource devices get the settings dialog. For any other source, or on
             // cancel, the device is closed and the error is shown in the live view.
-            if (Model.Device != null && Model.Device.Source is ICImageSource && this.View.ShowDeviceDialog(Model.Device, ref fmt, ref input, ref norm, ref fps) == DialogResult.OK)
+            if (Model.Device != null && Model.Device.Source is ICImageSource && this.View.ShowDeviceDialog(Model.Device, ref fmt, ref fps, ref norm, ref input) == DialogResult.OK)
             {
                 try
                 {
@@ -876,6 +876,12 @@ namespace RenbeTo.Net
             this.View.DeviceSettingsButtonEnabled = propertiesAvailable;
             this.View.SetMenuEnabled(MenuIDs.Tab_Capture, isValid);
             this.View.SetMenuEnabled(MenuIDs.Tab_Filter, isValid);
+            if (isValid)
+            {
+                // The Filter tab lists the filters that fit the open device's source.
+                FilterList.SetNewImageSource(this.Model.Device.Source);
+                this.View.SetInstalledFilters(FilterList.SupportedFilters);
+            }
             this.UpdateDeviceList();
             this.UpdateInputChannelMenu();
             this.UpdateVideonormMenu();

@@ -181,9 +181,10 @@ namespace RenbeTo.Net
                     this.trackBar1.Value = Math.Min((int)(Maximum * factor), Math.Max((int)(Minimum * factor), (int)(dval * factor)));
                     // The flag is set again because the slider's handler has already cleared it.
                     // If the slider value did not change, no handler ran and the flag is still set
-                    // from before.
+                    // from before. The field gets the value clamped to its range, like the slider,
+                    // since a value outside it throws.
                     this.skip = true;
-                    this.numericUpDown1.Value = Convert.ToDecimal(dval);
+                    this.numericUpDown1.Value = Math.Min(numericUpDown1.Maximum, Math.Max(numericUpDown1.Minimum, Convert.ToDecimal(dval)));
                 }
             }
 

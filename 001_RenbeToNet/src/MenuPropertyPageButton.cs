@@ -72,6 +72,12 @@ namespace RenbeTo.Net
         public void Update(IMainView view,List<ImageSource.Property> properties,List<ImageSource.PropertyElementID> ignore = null)
         {
              Util.LocalizationManager.Resource = Localization.ResourceManager;
+            // The pop-up gets a row per element of the given properties, each writing the device.
+            var menuView = new PropertyDialogDesign.GenericPropertyMenuView(this, properties, ignore);
+            var controller = new PropertyDialogDesign.PropertyDialogController(menuView, MainViewModel.Instance.Device);
+            menuView.Controller = controller;
+            controller.DescriptionEnabled = false;
+            menuView.Reset();
         }
 
         public void AddTest(object source)

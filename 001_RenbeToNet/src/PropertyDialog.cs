@@ -75,7 +75,9 @@ namespace RenbeTo.Net
 					continue;
 				}
 
-				var page = GetPage(category.ToString());
+				// A property without a category goes on an "Unknown" page, as in the accordion
+				// editor (PropertyDialogController.GetCategoryName).
+				var page = GetPage((category ?? "Unknown").ToString());
 
 				var name = property.ID.ToFriendlyString();
 				var group = GetGroup(page, name);

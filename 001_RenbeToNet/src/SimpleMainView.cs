@@ -363,6 +363,39 @@ namespace RenbeTo.Net
             }
         }
 
+        /// <summary>
+        /// Draws the frame of the device's ImageReady event. frameTimeMicroseconds, the expected
+        /// time between frames, is not needed for drawing.
+        /// </summary>
+        public void UpdateImage(ImageReadyEventArgs e, int frameTimeMicroseconds)
+        {
+            UpdateImage(e.Image);
+        }
+
+        /// <summary>
+        /// Shows the text (the device pipeline's profile) in the debug overlay.
+        /// </summary>
+        public void UpdateOverlayParams(string text)
+        {
+            var param = new ImageTransformParameters(_controller.Model.Device?.Source);
+            param.AddOverlayLine(text);
+            UpdateOverlayParams(param);
+        }
+
+        /// <summary>
+        /// Drops the frame shown; the live view waits for the next frame.
+        /// </summary>
+        public void ResetLiveView()
+        {
+            scrollZoomWindow1.State = ViewState.Live;
+        }
+
+        /// <summary>
+        /// The device's SmoothMotion switch; the live view draws every frame as it comes either
+        /// way, so it is only kept.
+        /// </summary>
+        public bool SmoothMotionEnabled { private get; set; }
+
         public PointF WindowPointFromDataPoint(PointF p)
         {
             return scrollZoomWindow1.WindowPointFromDataPoint(p);
@@ -731,7 +764,7 @@ namespace RenbeTo.Net
             }
 
             // The created control is returned but never added to the tab.
-            var button = (MenuTextBox)Activator.CreateInstance(typeof(MenuTextBox), controlName);
+            var button = (Test.MenuTextBox)Activator.CreateInstance(typeof(Test.MenuTextBox), controlName);
             if (button != null)
             {
                 button.Enabled = true;
@@ -752,7 +785,7 @@ namespace RenbeTo.Net
             }
 
             // The created label is returned but never added to the tab.
-            var button = (MenuLabel)Activator.CreateInstance(typeof(MenuLabel), controlName);
+            var button = (Test.MenuLabel)Activator.CreateInstance(typeof(Test.MenuLabel), controlName);
             if (button != null)
             {
                 button.Enabled = true;
@@ -772,7 +805,7 @@ namespace RenbeTo.Net
                 tab.DropDownItems.Remove(foundControl);
             }
 
-            var button = (MenuListButton)Activator.CreateInstance(typeof(MenuListButton), controlName);
+            var button = (Test.MenuListButton)Activator.CreateInstance(typeof(Test.MenuListButton), controlName);
             if (button != null)
             {
                 button.Enabled = true;
@@ -803,7 +836,7 @@ namespace RenbeTo.Net
                 tab.DropDownItems.Remove(foundControl);
             }
 
-            var button = (MenuButton)Activator.CreateInstance(typeof(MenuButton), controlName);
+            var button = (Test.MenuButton)Activator.CreateInstance(typeof(Test.MenuButton), controlName);
             if (button != null)
             {
                 button.Enabled = true;
@@ -824,7 +857,7 @@ namespace RenbeTo.Net
                 tab.DropDownItems.Remove(foundControl);
             }
 
-            var button = (MenuComboBox)Activator.CreateInstance(typeof(MenuComboBox), controlName);
+            var button = (Test.MenuComboBox)Activator.CreateInstance(typeof(Test.MenuComboBox), controlName);
             if (button != null)
             {
                 button.Enabled = true;
@@ -845,7 +878,7 @@ namespace RenbeTo.Net
                 tab.DropDownItems.Remove(foundControl);
             }
 
-            var button = (MenuContainer)Activator.CreateInstance(typeof(MenuContainer), controlName);
+            var button = (Test.MenuContainer)Activator.CreateInstance(typeof(Test.MenuContainer), controlName);
             if (button != null)
             {
                 button.Enabled = true;
@@ -866,7 +899,7 @@ namespace RenbeTo.Net
                 tab.DropDownItems.Remove(foundControl);
             }
 
-            var button = (MenuCheckBox)Activator.CreateInstance(typeof(MenuCheckBox), controlName);
+            var button = (Test.MenuCheckBox)Activator.CreateInstance(typeof(Test.MenuCheckBox), controlName);
             if (button != null)
             {
                 button.Enabled = true;

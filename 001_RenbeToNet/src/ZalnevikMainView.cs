@@ -59,7 +59,7 @@ namespace RenbeTo.Net
             }
             return Sn;
         }
-        public void UpdatePropertyDialog(ImageSource.PropertyInterface itf)
+        public void UpdatePropertyDialog(global::ImageSource.PropertyInterface itf)
         {
             _util.UpdatePropertyDialog(itf);
         }
@@ -459,6 +459,39 @@ namespace RenbeTo.Net
                 }
             InStackProfiler.EndSection();
         }
+
+        /// <summary>
+        /// Draws the frame of the device's ImageReady event. frameTimeMicroseconds, the expected
+        /// time between frames, is not needed for drawing.
+        /// </summary>
+        public void UpdateImage(ImageReadyEventArgs e, int frameTimeMicroseconds)
+        {
+            UpdateImage(e.Image);
+        }
+
+        /// <summary>
+        /// Shows the text (the device pipeline's profile) in the debug overlay.
+        /// </summary>
+        public void UpdateOverlayParams(string text)
+        {
+            var param = new ImageTransformParameters(model.Device?.Source);
+            param.AddOverlayLine(text);
+            UpdateOverlayParams(param);
+        }
+
+        /// <summary>
+        /// Drops the frame shown; the live view waits for the next frame.
+        /// </summary>
+        public void ResetLiveView()
+        {
+            scrollZoomWindow1.State = ScrollZoomWindow.ViewState.Live;
+        }
+
+        /// <summary>
+        /// The device's SmoothMotion switch; the live view draws every frame as it comes either
+        /// way, so it is only kept.
+        /// </summary>
+        public bool SmoothMotionEnabled { private get; set; }
 
         public PointF WindowPointFromDataPoint(PointF p)
         {
@@ -900,7 +933,7 @@ namespace RenbeTo.Net
                 int i = checkedListBox1.Items.OfType<IImageTransform>().ToList().FindIndex(item => item.Name == currentFilter.Name);
                 if (i >= 0)
                 {
-                    checkedListBox1.SetItemChecked(i, !currentFilter.Enabled);
+                    checkedListBox1.SetItemChecked(i, currentFilter.Enabled);
                 }
                 _skipFilterCheckedEvent = false;
             });
@@ -980,7 +1013,7 @@ namespace RenbeTo.Net
             _util.UpdatePropertyDialog();
         }
 
-        public void UpdatePropertyDialog(ImageSource.PropertyID id)
+        public void UpdatePropertyDialog(global::ImageSource.PropertyID id)
         {
             _util.UpdatePropertyDialog(id);
         }

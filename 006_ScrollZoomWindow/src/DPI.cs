@@ -5,8 +5,8 @@ using System.Drawing;
 namespace ScrollZoomWindow
 {
     /// <summary>
-    /// Reads the screen DPI once, at type initialisation, through the desktop device context. DPI
-    /// changes after that are not seen.
+    /// Reads the screen DPI once, at type initialisation, through the desktop device context
+    /// (through System.Drawing under Mono). DPI changes after that are not seen.
     /// </summary>
     public class DPI
     {
@@ -18,9 +18,14 @@ namespace ScrollZoomWindow
         {
             using (var screen = Graphics.FromHwnd(IntPtr.Zero))
             {
-                IntPtr desktop = screen.GetHdc();
-                var dpiX = NativeMethods.GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSX);
-                var dpiY = NativeMethods.GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSY);
+                // Mono has no gdi32: there the figures come from System.Drawing. The device
+                // context is released again, or the Graphics finalizer fails on it.
+                bool mono = Type.GetType("Mono.Runtime") != null;
+                IntPtr desktop = mono ? IntPtr.Zero : screen.GetHdc();
+                var dpiX = mono ? (int)screen.DpiX : NativeMethods.GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSX);
+                var dpiY = mono ? (int)screen.DpiY : NativeMethods.GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSY);
+                if (!mono)
+                    screen.ReleaseHdc(desktop);
                 DpiX = dpiX;
                 DpiY = dpiY;
                 // 96 DPI counts as a factor of 1, so 144 DPI gives 1.5. Only the horizontal DPI is

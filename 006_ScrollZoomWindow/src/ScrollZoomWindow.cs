@@ -151,6 +151,9 @@ namespace ScrollZoomWindow
             MouseDoubleClick += new MouseEventHandler(control_MouseDoubleClick);
 
             ParentChanged += new EventHandler(control_ParentChanged);
+            // Disposing the control (its form closing) stops the render thread, which would
+            // otherwise keep the process alive.
+            Disposed += new EventHandler(ScrollZoomWindow_Disposed);
 
             Paint += new PaintEventHandler(control_Paint);
             Resize += new EventHandler(control_Resize);
@@ -217,8 +220,7 @@ namespace ScrollZoomWindow
             set
             {
                 // Both handles are reset before taking _lock, so the render thread stops at the
-                // top of OnRender and this call can only return after a render pass that ran once
-                // the new plugin was queued.
+                // top of OnRender until the new plugin is queued.
                 _renderPluginWaitHandle.Reset();
 
                 _waitHandle.Reset();
@@ -258,10 +260,9 @@ namespace ScrollZoomWindow
                 }
 
                 _waitHandle.Set();
-                // Blocks the caller until OnRender sets this handle at the end of a pass, so this
-                // setter must not be called from the render thread. The constructor therefore also
-                // waits for one pass.
-                _renderPluginWaitHandle.Wait();
+                // The caller does not wait for the render pass that swaps the plugin in, so the
+                // UI thread never blocks on the render thread; UpdateImage drops frames until the
+                // swap is done.
             }
         }
 

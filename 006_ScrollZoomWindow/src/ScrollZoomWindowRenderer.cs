@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using BRARERIX.Graphics;
 using System.Threading.Tasks;
 using BRARERIX.Image;
@@ -19,6 +20,18 @@ namespace ScrollZoomWindow
         void UpdateImageInternal(IRenderer renderer, ScrollZoomWindow ctx, ImageDescriptor bmp);
         void UpdateImageInternal(IRenderer renderer, ScrollZoomWindow ctx, object newImage);
         ImageDescriptor HistogramImage { get; }
+
+        /// <summary>
+        /// A task that ends with the next incoming frame as an RGB32 bitmap; null while a snap
+        /// is already pending.
+        /// </summary>
+        Task<Bitmap> SnapImageAsync();
+
+        /// <summary>
+        /// Asks for the displayed image (rotated and flipped, not zoomed) to be grabbed on the
+        /// next render pass, and returns the one grabbed before (null the first time).
+        /// </summary>
+        Bitmap GetTransformedImage();
     }
 
     /// <summary>
@@ -87,8 +100,10 @@ namespace ScrollZoomWindow
             // UpdateImageInternal.
             var ret = new Task<Bitmap>(() =>
             {
-                _snapImage = true;
+                // The handle is reset before the request is raised, so a frame converted in
+                // between still wakes this wait.
                 _waitHandle.Reset();
+                _snapImage = true;
                 _waitHandle.Wait();
 
                 return _snapBitmap;

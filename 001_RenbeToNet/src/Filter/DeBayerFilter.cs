@@ -10,7 +10,7 @@ namespace RenbeTo.Net.Filter
     /// Demosaics 8-bit Bayer data to RGB32 and 16-bit Bayer data to YUV16Planar in native code.
     /// </summary>
     [ImageTransformExport(100, true)]
-    public class DeBayerFilter : BRARERIX.Image.ImageTransformBase
+    public class DeBayerFilter : RenbeTo.Net.ImageTransformBase
     {
         private volatile bool _needFree;
         #region Enums

@@ -80,10 +80,6 @@ namespace RenbeTo.Net.Filter
             int srcStride = src.Stride;
             int dstStride = dest.Stride;
 
-            int imageSize = width * height;
-            int cb_offset = imageSize * 1;
-            int cr_offset = imageSize * 2;
-
             // Rows are addressed by width, not by Stride, so this path assumes rows without
             // padding.
             int ystride = width;
@@ -103,11 +99,6 @@ namespace RenbeTo.Net.Filter
                     // The weights sum to 255 and the result is shifted by 8, so the output never
                     // exceeds 255.
                     pOut[ offset ] = (byte)( ( ( lut[ v] * k1 ) + ( v * k2 ) ) >> 8 );
-
-                    // These copy two further planes of width*height bytes after the first one, so
-                    // the buffers must hold three planes.
-                    pOut[ offset + cb_offset ] = pIn[ offset + cb_offset ];
-                    pOut[ offset + cr_offset ] = pIn[ offset + cr_offset ];
                 }
             }
         }
@@ -121,12 +112,8 @@ namespace RenbeTo.Net.Filter
             int srcStride = src.Stride;
             int dstStride = dest.Stride;
 
-            int imageSize = width * height;
-            int cb_offset = imageSize * 1;
-            int cr_offset = imageSize * 2;
-
-            // Here rows are addressed by Stride in bytes, while cb_offset and cr_offset count
-            // pixels, not bytes.
+            // Here rows are addressed by Stride in bytes. A Y8 or Y16 image has this one plane
+            // only, so nothing follows it to copy.
             int ystride = srcStride;
             int[] lut = build_cumulative_histogram_lut16( src );
             // The blend uses 64 steps. For example, factor 0.5 gives k1 = 32 and k2 = 32, the mean
@@ -146,9 +133,6 @@ namespace RenbeTo.Net.Filter
                     int r = ( ( lut[ v] * k1 ) + ( v * k2 ) ) >> 6;
 
                     pOut16[ x ] = (ushort)( r << 4 );
-
-                    pOut16[ x + cb_offset ] = pIn16[ x + cb_offset ];
-                    pOut16[ x + cr_offset ] = pIn16[ x + cr_offset ];
                 }
             }
         }

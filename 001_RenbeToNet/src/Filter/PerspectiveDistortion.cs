@@ -72,6 +72,16 @@ namespace RenbeTo.Net.Filter
 
         private bool _needFree = false;
 
+        /// <summary>
+        /// Accepts the four formats Transform handles, RGB32 first. The lock that guards the
+        /// tables is made here (the first commit had no constructor, so the lock was null).
+        /// </summary>
+        public PerspectiveDistortion()
+            : base("Perspective Distortion", new ImageType[] { ImageType.RGB32, ImageType.RGB24, ImageType.Y800, ImageType.Y16 })
+        {
+            lockObj = new Object();
+        }
+
         public override bool FreeMemory()
         {
             if (_needFree)

@@ -10,7 +10,7 @@ namespace RenbeTo.Net.Filter
     /// Highlight/shadow correction. An inverted, blurred mask at 1/8 resolution is soft-light
     /// blended with the image and then mixed with an equalized copy.
     /// </summary>
-    [ImageTransformExport( 325, enabled: true )]
+    [ImageTransformExport( 325, visible: true )]
     class SoftLight : ImageTransformBase
     {
         ImageDescriptor _DestCache;

@@ -409,9 +409,9 @@ namespace RenbeTo.Net.Filter
                 {
                     System.Drawing.Point p = points[i];
                     UInt16* row = (UInt16*)(sourcePtr + p.Y * stride);
-                    // row is a UInt16 pointer, so p.X + stride + 1 moves stride 16-bit values
-                    // forward, which is two byte-strides and not one.
-                    sum += (row[p.X] + row[p.X + 1] + row[p.X + stride + 1]) / 3;
+                    // row is a UInt16 pointer, so the byte stride is halved to reach the pixel
+                    // one line below and to the right.
+                    sum += (row[p.X] + row[p.X + 1] + row[p.X + stride / 2 + 1]) / 3;
                 }
             }
             return (int)(sum / points.Length) >> 8;

@@ -23,8 +23,8 @@ namespace RenbeTo.Net.Test
 
         public override Image Image
         {
-            get { return MenuItem.Image; }
-            set { MenuItem.Image = value; }
+            get { return base.Image; }
+            set { base.Image = value; }
         }
 
         public bool AutoCheckOnClick

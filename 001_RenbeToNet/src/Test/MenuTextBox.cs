@@ -13,18 +13,18 @@ namespace RenbeTo.Net.Test
         }
 
         /// <summary>
-        /// Reads and writes Width and Height one by one instead of the base Size property.
+        /// Reads and writes the base Size property (Width and Height go through Size, so using
+        /// them here would recurse).
         /// </summary>
         public override Size Size 
         { 
             get 
             {
-                return new Size(this.Width, this.Height);
+                return base.Size;
             }
             set 
             {
-                this.Width = value.Width;
-                this.Height = value.Height;
+                base.Size = value;
             } 
         }
 

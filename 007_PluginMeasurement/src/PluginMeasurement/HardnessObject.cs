@@ -24,6 +24,11 @@ namespace PluginMeasurement
         new PointF(a.X + 32, a.Y + 32), new PointF(a.X - 32, a.Y + 32), new PointF(a.X, a.Y - 32), new PointF(a.X + 32, a.Y),
         new PointF(a.X, a.Y + 32),new PointF(a.X - 32, a.Y)  }) { AutoClose = true; }
 
+        /// <summary>
+        /// The form BaseTool.CreateObject calls: the square is centred on the first point.
+        /// </summary>
+        public HardnessObject(params PointF[] points) : this(points[0]) { }
+
         public HardnessObject() : base("Hardness", new PointF[8] { PointF.Empty, PointF.Empty, PointF.Empty, PointF.Empty, PointF.Empty, PointF.Empty, PointF.Empty, PointF.Empty }) { AutoClose = true; }
 
 

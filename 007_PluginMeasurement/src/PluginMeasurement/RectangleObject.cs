@@ -75,7 +75,8 @@ namespace PluginMeasurement
         {
             get
             {
-                return Measurement.Round(GetArea(_vertices));
+                // Only the four corners: the rotation handle at index 4 is no corner.
+                return Measurement.Round(GetArea(_vertices.Take(4).ToList()));
             }
         }
 
@@ -90,8 +91,7 @@ namespace PluginMeasurement
             {
                 return 0;
             }
-            // Only the four corners should count toward the area, but the handle at index 4 is
-            // included in the loop; it lies on edge 0-1, so it adds no area.
+            // Shoelace formula over the corners Area passes in (the rotation handle is left out).
             float total = GetDeterminant(vertices[vertices.Count - 1].X, vertices[vertices.Count - 1].Y, vertices[0].X, vertices[0].Y);
 
             for (int i = 1; i < vertices.Count; i++)

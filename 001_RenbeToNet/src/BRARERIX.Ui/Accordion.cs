@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace BRARERIX.Ui
+{
+    /// <summary>
+    /// One page of an accordion: a title bar and the Content panel below it. A click on the title
+    /// folds the content in or out while Expandable is set.
+    /// </summary>
+    public class AccordionPage : UserControl
+    {
+        private Label _title = new Label();
+
+        /// <summary>
+        /// Creates an empty, unfolded page.
+        /// </summary>
+        public AccordionPage()
+        {
+            Expandable = true;
+            Content = new Panel();
+            Content.AutoSize = true;
+            Content.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            Content.Dock = DockStyle.Top;
+            Content.Parent = this;
+            _title.Dock = DockStyle.Top;
+            _title.Height = (int)(20 * WinnFormsUtil.DpiScaling);
+            _title.BackColor = SystemColors.ControlDark;
+            _title.ForeColor = SystemColors.ControlLightLight;
+            _title.TextAlign = ContentAlignment.MiddleLeft;
+            _title.Parent = this;
+            _title.Click += (s, e) =>
+            {
+                if (Expandable)
+                {
+                    Content.Visible = !Content.Visible;
+                    Height = PreferredHeight;
+                }
+            };
+            AutoScroll = false;
+        }
+
+        /// <summary>
+        /// The panel holding the page's controls.
+        /// </summary>
+        public Panel Content { get; private set; }
+
+        /// <summary>
+        /// Whether a click on the title folds the page.
+        /// </summary>
+        public bool Expandable { get; set; }
+
+        /// <summary>
+        /// The page's title.
+        /// </summary>
+        public override string Text
+        {
+            get { return _title.Text; }
+            set { _title.Text = value; }
+        }
+
+        /// <summary>
+        /// Title height plus the content's height while it is shown.
+        /// </summary>
+        public int PreferredHeight
+        {
+            get { return _title.Height + (Content.Visible ? Content.PreferredSize.Height : 0); }
+        }
+    }
+
+    /// <summary>
+    /// A column of AccordionPages, stacked from the top in the order they were added.
+    /// </summary>
+    public class AccordionControl : Panel
+    {
+        /// <summary>
+        /// Creates an empty accordion that scrolls when the pages do not fit.
+        /// </summary>
+        public AccordionControl()
+        {
+            Pages = new List<AccordionPage>();
+            AutoScroll = true;
+        }
+
+        /// <summary>
+        /// The pages, top to bottom.
+        /// </summary>
+        public List<AccordionPage> Pages { get; private set; }
+
+        /// <summary>
+        /// Adds a page at the bottom.
+        /// </summary>
+        public void AddPage(AccordionPage page)
+        {
+            Pages.Add(page);
+            page.Parent = this;
+            UpdateLayout();
+        }
+
+        /// <summary>
+        /// Sizes every page to its content and stacks the pages.
+        /// </summary>
+        public void UpdateLayout()
+        {
+            int top = 0;
+            foreach (var page in Pages)
+            {
+                page.SetBounds(0, top, ClientSize.Width, page.PreferredHeight);
+                top += page.Height;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Shows the public properties of an object for editing, in one accordion page.
+    /// </summary>
+    public class ParameterContainer : UserControl
+    {
+        private object _selectedObject;
+
+        /// <summary>
+        /// Creates an empty container.
+        /// </summary>
+        public ParameterContainer()
+        {
+            AccordionControl = new AccordionControl();
+            AccordionControl.Dock = DockStyle.Fill;
+            AccordionControl.Parent = this;
+        }
+
+        /// <summary>
+        /// The accordion holding the pages.
+        /// </summary>
+        public AccordionControl AccordionControl { get; private set; }
+
+        /// <summary>
+        /// The object edited. Setting it replaces the pages with one page, titled with the object's
+        /// type name, holding a property grid for it.
+        /// </summary>
+        public object SelectedObject
+        {
+            get { return _selectedObject; }
+            set
+            {
+                _selectedObject = value;
+                foreach (var old in AccordionControl.Pages)
+                {
+                    old.Dispose();
+                }
+                AccordionControl.Pages.Clear();
+                if (value == null)
+                {
+                    return;
+                }
+                var page = new AccordionPage();
+                page.Text = value.GetType().Name;
+                var grid = new PropertyGrid();
+                grid.Size = new Size((int)(400 * WinnFormsUtil.DpiScaling), (int)(300 * WinnFormsUtil.DpiScaling));
+                grid.SelectedObject = value;
+                grid.Parent = page.Content;
+                AccordionControl.AddPage(page);
+            }
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Windows.Forms;
+
+namespace RenbeTo.Net
+{
+    /// <summary>
+    /// Entry point of the program.
+    /// </summary>
+    static class Program
+    {
+        /// <summary>
+        /// Opens the main window and runs the message loop until it closes.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new ZalnevikMainView());
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using System.Windows.Forms;
+using BRARERIX.Ui;
+
+namespace PropertyDialogDesign
+{
+    /// <summary>
+    /// One row of a property view: the label in column 0 and the value view in column 1 of the
+    /// page's table.
+    /// </summary>
+    class PropertyElementRow
+    {
+        /// <summary>
+        /// Creates a row.
+        /// </summary>
+        public PropertyElementRow(PropertyInterfaceView view, PropertyLabel label, AccordionPage page, int rowIndex)
+        {
+            View = view;
+            Label = label;
+            Page = page;
+            RowIndex = rowIndex;
+        }
+
+        /// <summary>
+        /// The value view; its Tag holds the interface.
+        /// </summary>
+        public PropertyInterfaceView View { get; private set; }
+
+        /// <summary>
+        /// The row's caption.
+        /// </summary>
+        public PropertyLabel Label { get; private set; }
+
+        /// <summary>
+        /// The page whose content table holds the row.
+        /// </summary>
+        public AccordionPage Page { get; private set; }
+
+        /// <summary>
+        /// The row's index in the page's table.
+        /// </summary>
+        public int RowIndex { get; private set; }
+    }
+
+    /// <summary>
+    /// Caption of a row. Visible2 keeps the wanted visibility, which Visible does not report while
+    /// the page is hidden.
+    /// </summary>
+    class PropertyLabel : Label
+    {
+        private bool _visible2 = true;
+
+        /// <summary>
+        /// Creates a caption sized to its text.
+        /// </summary>
+        public PropertyLabel()
+        {
+            AutoSize = true;
+            Anchor = AnchorStyles.Left;
+        }
+
+        /// <summary>
+        /// Shows or hides the caption and remembers the choice.
+        /// </summary>
+        public bool Visible2
+        {
+            get { return _visible2; }
+            set
+            {
+                _visible2 = value;
+                Visible = value;
+            }
+        }
+    }
+}
