@@ -454,7 +454,7 @@ namespace RenbeTo.Net
         }
 
         /// <summary>
-        /// Saves the raw buffer as a DNG file.
+        /// Saves the raw buffer as a DNG file. Failures raise Error.
         /// </summary>
         public void SaveRawImage(ImageDescriptor buffer, string filename)
         {

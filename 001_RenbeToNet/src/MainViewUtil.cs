@@ -29,6 +29,7 @@ namespace RenbeTo.Net
         private FilterDialog _filterDialog;
         private IImageTransform _filterDialogFilter;
         private Form _sequenceTimerDialog;
+        private HistogramDialog _histogramDialog;
         private volatile string _snapFileName;
         private long _snapStart;
         private IFont _snapFont;
@@ -279,7 +280,12 @@ namespace RenbeTo.Net
         /// </summary>
         public void ShowSequenceTimerDialog(ImageSequenceProces process)
         {
-            throw new NotImplementedException("issue 8");
+            if (_sequenceTimerDialog == null || _sequenceTimerDialog.IsDisposed)
+            {
+                _sequenceTimerDialog = new SequenceTimerDialog(process);
+                _sequenceTimerDialog.Show((Form)_view);
+            }
+            _sequenceTimerDialog.Activate();
         }
 
         /// <summary>
@@ -299,7 +305,10 @@ namespace RenbeTo.Net
         /// </summary>
         public void ShowImageSequenceSettings(SequenceSettings settings)
         {
-            throw new NotImplementedException("issue 8");
+            using (var dlg = new SequenceSettingsDialog(settings))
+            {
+                dlg.ShowDialog((Form)_view);
+            }
         }
 
         /// <summary>
@@ -307,7 +316,12 @@ namespace RenbeTo.Net
         /// </summary>
         public void ShowHistogramDialog()
         {
-            throw new NotImplementedException("issue 8");
+            if (_histogramDialog == null || _histogramDialog.IsDisposed)
+            {
+                _histogramDialog = new HistogramDialog(() => ((MainViewController)_controller).HistogramImage);
+                _histogramDialog.Show((Form)_view);
+            }
+            _histogramDialog.Activate();
         }
 
         /// <summary>

@@ -506,8 +506,8 @@ namespace ScrollZoomWindow
                             _updateTexture = true;
                         }
                     }
-                    // Set after every pass, whether or not a plugin was swapped, so a waiting
-                    // RenderPlugin setter is released by the first pass that completes.
+                    // Set after every pass, whether or not a plugin was swapped; the RenderPlugin
+                    // setter no longer waits for it.
                     _renderPluginWaitHandle.Set();
                 }
             }

@@ -5,51 +5,36 @@ using System.Reflection;
 using System.Windows.Forms;
 using ImageSource;
 using RenbeTo.Net;
+using Tests.Part001;
 using Xunit;
 
 namespace Tests.Part007props
 {
     /// <summary>
-    /// The main view behind the licence check with the first simulated camera open: the serial
-    /// message box is dismissed and the view is put in the state a successful check leaves.
+    /// The main view behind the licence check (Part001's harness) with a simulated camera open,
+    /// chosen as the device menu chooses it.
     /// </summary>
-    public sealed class OpenCameraView : IDisposable
+    public sealed class OpenCamera : IDisposable
     {
-        public ZalnevikMainView View { get; private set; }
-        public MainViewModel Model { get; private set; }
-        public VideoCaptureDevice Device { get { return Model.Device; } }
+        public MainViewHarness H { get; private set; }
 
-        public OpenCameraView()
+        public OpenCamera()
         {
-            var dismiss = new Timer { Interval = 100 };
-            dismiss.Tick += (s, e) =>
+            H = MainViewHarness.StartBehindCheck();
+            H.Invoke(() =>
             {
-                foreach (var f in Application.OpenForms.OfType<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                    f.Close();
-            };
-            dismiss.Start();
-            try
-            {
-                View = new ZalnevikMainView();
-            }
-            finally
-            {
-                dismiss.Stop();
-                dismiss.Dispose();
-            }
-            typeof(ZalnevikMainView).GetField("_validDeviceIsConnected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(View, true);
-            Model = MainViewModel.Instance;
-            // The controller is internal: the device is chosen as the device menu does it.
-            var controller = typeof(ZalnevikMainView).GetField("_controller", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(View);
-            controller.GetType().GetMethod("OnDeviceChange").Invoke(controller, new object[] { VideoCaptureDevice.UniqueDeviceList.First() });
+                // The controller class is internal to the program.
+                var controller = H.GetField<object>("_controller");
+                controller.GetType().GetMethod("OnDeviceChange").Invoke(controller, new object[] { VideoCaptureDevice.UniqueDeviceList.First() });
+            });
+            Assert.True(Device != null && Device.DeviceValid, "a simulated camera is open");
         }
+
+        public VideoCaptureDevice Device { get { return MainViewModel.Instance.Device; } }
 
         public void Dispose()
         {
-            foreach (var f in Application.OpenForms.OfType<Form>().Where(f => f != View).ToList())
-                f.Close();
-            Model.CloseDevice();
-            View.Dispose();
+            H.Dispose();
         }
 
         /// <summary>
@@ -74,17 +59,16 @@ namespace Tests.Part007props
         }
 
         /// <summary>
-        /// The property dialog as the Device properties button opens it.
+        /// The property dialog as the Device properties button opens it (call on the view's thread).
         /// </summary>
         public PropertyDialog OpenPropertyDialog()
         {
-            View.ShowpropertyDialog();
-            Application.DoEvents();
+            H.View.ShowpropertyDialog();
             return Application.OpenForms.OfType<PropertyDialog>().Single();
         }
 
         /// <summary>
-        /// The dialog control whose interface belongs to the given property element.
+        /// The control whose Tag is the interface of the given property element.
         /// </summary>
         public static T ControlOf<T>(Control root, PropertyID property, PropertyElementID element) where T : Control
         {
@@ -102,11 +86,13 @@ namespace Tests.Part007props
         [Fact]
         public void RangeControl_MovedByTheUser_WritesTheBrightness()
         {
-            using (var v = new OpenCameraView())
+            using (var v = new OpenCamera())
             {
-                var dlg = v.OpenPropertyDialog();
-                var ctrl = OpenCameraView.ControlOf<RangeControl>(dlg, PropertyID.Brightness, PropertyElementID.Value);
-                ctrl.Controls.OfType<TrackBar>().Single().Value = 100;
+                v.H.Invoke(() =>
+                {
+                    var ctrl = OpenCamera.ControlOf<RangeControl>(v.OpenPropertyDialog(), PropertyID.Brightness, PropertyElementID.Value);
+                    ctrl.Controls.OfType<TrackBar>().Single().Value = 100;
+                });
                 Assert.Equal(100, v.Device.FindInterface<RangeInterface>(PropertyID.Brightness, PropertyElementID.Value).Value);
             }
         }
@@ -114,28 +100,34 @@ namespace Tests.Part007props
         [Fact]
         public void DefaultButton_RestoresTheBrightnessAndTheControl()
         {
-            using (var v = new OpenCameraView())
+            using (var v = new OpenCamera())
             {
-                var dlg = v.OpenPropertyDialog();
                 var itf = v.Device.FindInterface<RangeInterface>(PropertyID.Brightness, PropertyElementID.Value);
-                var ctrl = OpenCameraView.ControlOf<RangeControl>(dlg, PropertyID.Brightness, PropertyElementID.Value);
-                ctrl.Controls.OfType<TrackBar>().Single().Value = itf.Default + 50;
-                OpenCameraView.All(dlg).OfType<Button>().Single(b => b.Name == "cmdDefault").PerformClick();
+                int shown = v.H.Invoke(() =>
+                {
+                    var dlg = v.OpenPropertyDialog();
+                    var ctrl = OpenCamera.ControlOf<RangeControl>(dlg, PropertyID.Brightness, PropertyElementID.Value);
+                    ctrl.Controls.OfType<TrackBar>().Single().Value = itf.Default + 50;
+                    OpenCamera.All(dlg).OfType<Button>().Single(b => b.Name == "cmdDefault").PerformClick();
+                    return ctrl.Value;
+                });
                 Assert.Equal(itf.Default, itf.Value);
-                Assert.Equal(itf.Default, ctrl.Value);
+                Assert.Equal(itf.Default, shown);
             }
         }
 
         [Fact]
         public void SwitchControl_Toggled_TogglesAutoExposure()
         {
-            using (var v = new OpenCameraView())
+            using (var v = new OpenCamera())
             {
-                var dlg = v.OpenPropertyDialog();
                 var itf = v.Device.FindInterface<SwitchInterface>(PropertyID.Exposure, PropertyElementID.Auto);
                 bool before = itf.Switch;
-                var ctrl = OpenCameraView.ControlOf<SwitchControl>(dlg, PropertyID.Exposure, PropertyElementID.Auto);
-                ctrl.Checked = !ctrl.Checked;
+                v.H.Invoke(() =>
+                {
+                    var ctrl = OpenCamera.ControlOf<SwitchControl>(v.OpenPropertyDialog(), PropertyID.Exposure, PropertyElementID.Auto);
+                    ctrl.Checked = !ctrl.Checked;
+                });
                 Assert.Equal(!before, itf.Switch);
             }
         }
@@ -143,13 +135,17 @@ namespace Tests.Part007props
         [Fact]
         public void MapStringsControl_Selected_SetsTheListValue()
         {
-            using (var v = new OpenCameraView())
+            using (var v = new OpenCamera())
             {
-                var dlg = v.OpenPropertyDialog();
-                var ctrl = OpenCameraView.All(dlg).OfType<MapStringsControl>().First();
-                var itf = (ListValueInterface)ctrl.Tag;
-                var other = itf.Values.First(s => s != itf.Value);
-                ctrl.Controls.OfType<ComboBox>().Single().SelectedItem = other;
+                ListValueInterface itf = null;
+                string other = null;
+                v.H.Invoke(() =>
+                {
+                    var ctrl = OpenCamera.All(v.OpenPropertyDialog()).OfType<MapStringsControl>().First();
+                    itf = (ListValueInterface)ctrl.Tag;
+                    other = itf.Values.First(s => s != itf.Value);
+                    ctrl.Controls.OfType<ComboBox>().Single().SelectedItem = other;
+                });
                 Assert.Equal(other, itf.Value);
             }
         }
@@ -157,43 +153,51 @@ namespace Tests.Part007props
         [Fact]
         public void ExposureControl_Typed1By250_Sets4Milliseconds()
         {
-            using (var v = new OpenCameraView())
+            using (var v = new OpenCamera())
             {
-                var dlg = v.OpenPropertyDialog();
-                var ctrl = OpenCameraView.ControlOf<AbsoluteValueControl>(dlg, PropertyID.Exposure, PropertyElementID.Value);
-                var box = ctrl.Controls.OfType<CustomNumericUpDown>().Single();
-                // Typing goes into the box's text field; leaving the field commits it.
-                box.Controls.OfType<TextBox>().Single().Text = "1/250";
-                typeof(UpDownBase).GetMethod("ValidateEditText", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, null);
+                string shown = v.H.Invoke(() =>
+                {
+                    var ctrl = OpenCamera.ControlOf<AbsoluteValueControl>(v.OpenPropertyDialog(), PropertyID.Exposure, PropertyElementID.Value);
+                    var box = ctrl.Controls.OfType<CustomNumericUpDown>().Single();
+                    // The text goes into the box's text field; leaving the field commits it.
+                    box.Controls.OfType<TextBox>().Single().Text = "1/250";
+                    typeof(UpDownBase).GetMethod("ValidateEditText", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, null);
+                    return box.DisplayText;
+                });
                 Assert.Equal(0.004, v.Device.FindInterface<AbsoluetValueInterface>(PropertyID.Exposure, PropertyElementID.Value).Value, 6);
-                Assert.Equal("1/250 s", box.DisplayText);
+                Assert.Equal("1/250 s", shown);
             }
         }
 
         [Fact]
-        public void PropertyDialog_ChangeMadeElsewhere_RefreshesTheRow()
+        public void UpdatePropertyDialog_ChangeMadeElsewhere_RefreshesTheRow()
         {
-            using (var v = new OpenCameraView())
+            using (var v = new OpenCamera())
             {
-                var dlg = v.OpenPropertyDialog();
-                var itf = v.Device.FindInterface<RangeInterface>(PropertyID.Brightness, PropertyElementID.Value);
-                itf.Value = 77;
-                v.View.UpdatePropertyDialog(PropertyID.Brightness);
-                Assert.Equal(77, OpenCameraView.ControlOf<RangeControl>(dlg, PropertyID.Brightness, PropertyElementID.Value).Value);
+                int shown = v.H.Invoke(() =>
+                {
+                    var dlg = v.OpenPropertyDialog();
+                    v.Device.FindInterface<RangeInterface>(PropertyID.Brightness, PropertyElementID.Value).Value = 77;
+                    v.H.View.UpdatePropertyDialog(PropertyID.Brightness);
+                    return OpenCamera.ControlOf<RangeControl>(dlg, PropertyID.Brightness, PropertyElementID.Value).Value;
+                });
+                Assert.Equal(77, shown);
             }
         }
 
         [Fact]
         public void RibbonPropertyMenu_Slider_WritesItsProperty()
         {
-            using (var v = new OpenCameraView())
+            using (var v = new OpenCamera())
             {
-                // The device tab's property menu of the "Image" category; its row view holds the
-                // interface, the slider is inside it.
-                var button = v.View.GetMenuControl<MenuPropertyPageButton>(OpenCameraView.MenuID("Tab_Device"), OpenCameraView.MenuID("Group_Properties"), "Image");
-                var row = OpenCameraView.ControlOf<Control>(button.PanelContainer, PropertyID.Brightness, PropertyElementID.Value);
-                var ctrl = OpenCameraView.All(row).OfType<RangeControl>().Single();
-                ctrl.Controls.OfType<TrackBar>().Single().Value = 120;
+                v.H.Invoke(() =>
+                {
+                    // The device tab's property menu of the "Image" category; its row view holds
+                    // the interface, the slider is inside it.
+                    var button = v.H.View.GetMenuControl<MenuPropertyPageButton>(OpenCamera.MenuID("Tab_Device"), OpenCamera.MenuID("Group_Properties"), "Image");
+                    var row = OpenCamera.ControlOf<Control>(button.PanelContainer, PropertyID.Brightness, PropertyElementID.Value);
+                    OpenCamera.All(row).OfType<RangeControl>().Single().Controls.OfType<TrackBar>().Single().Value = 120;
+                });
                 Assert.Equal(120, v.Device.FindInterface<RangeInterface>(PropertyID.Brightness, PropertyElementID.Value).Value);
             }
         }

@@ -3,6 +3,7 @@ using ImageSource;
 using System.Collections.Generic;
 using System.Linq;
 using BRARERIX.Image;
+using BRARERIX.Helper;
 
 namespace RenbeTo.Net.Filter
 {

@@ -396,6 +396,11 @@ namespace DevComponents.DotNetBar
                 }
                 _placed.Clear();
                 _placed.AddRange(views);
+                // Views join the host before they are measured, so they measure in the host's font.
+                foreach (Control v in views)
+                {
+                    if (v.Parent != _host) _host.Controls.Add(v);
+                }
 
                 List<Size> sizes = shown.Select(i => i.PreferredSize).ToList();
                 Size used = Measure(shown, vertical, spacing);
@@ -433,7 +438,6 @@ namespace DevComponents.DotNetBar
                         }
                     }
                     Control v = views[i];
-                    if (v.Parent != _host) _host.Controls.Add(v);
                     v.Bounds = r;
                     v.Visible = true;
                 }

@@ -1,0 +1,213 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using BitMiracle.LibTiff.Classic;
+using RenbeTo.Net;
+using Tests.Part001;
+using Xunit;
+
+namespace Tests.SnapSequence
+{
+    /// <summary>
+    /// Snap and save, image sequences and the histogram, driven through the main view behind the
+    /// licence check with an image file as the device.
+    /// </summary>
+    [Collection("WinForms")]
+    public class SnapSequenceTests : IDisposable
+    {
+        private const int W = 40;
+        private const int H = 30;
+
+        private readonly string _dir;
+        private readonly string _source;
+        private readonly MainViewHarness _h;
+        private readonly object _controller;
+
+        public SnapSequenceTests()
+        {
+            _dir = Path.Combine(Path.GetTempPath(), "snapseq_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(_dir);
+            _source = Path.Combine(_dir, "source.png");
+            using (var bmp = new Bitmap(W, H, PixelFormat.Format24bppRgb))
+            {
+                for (int y = 0; y < H; y++)
+                    for (int x = 0; x < W; x++)
+                        bmp.SetPixel(x, y, Color.FromArgb(x * 6, y * 8, (x + y) % 2 == 0 ? 255 : 0));
+                bmp.Save(_source, ImageFormat.Png);
+            }
+            _h = MainViewHarness.StartBehindCheck();
+            _controller = _h.GetField<object>("_controller");
+            _h.Invoke(() => Controller("OnDeviceChange", _source));
+            Assert.True(MainViewHarness.WaitFor(() => Model.Device != null && Model.Device.ImageActiveBuffer != null), "no frames from the image file");
+        }
+
+        public void Dispose()
+        {
+            _h.Dispose();
+        }
+
+        private MainViewModel Model { get { return MainViewModel.Instance; } }
+
+        private object Controller(string method, params object[] args)
+        {
+            return _controller.GetType().GetMethod(method).Invoke(_controller, args);
+        }
+
+        /// <summary>
+        /// Runs the snap button's controller call and answers the save dialog with the file name.
+        /// </summary>
+        private void SnapAs(string filename)
+        {
+            _h.View.BeginInvoke((MethodInvoker)(() => Controller("OnSnapImage")));
+            Form form = null;
+            Assert.True(MainViewHarness.WaitFor(() => (form = _h.Invoke(() => Application.OpenForms.Cast<Form>()
+                .FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible))) != null), "no save dialog");
+            _h.Invoke(() =>
+            {
+                var dialog = form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                var fileDialog = typeof(FileDialog);
+                ((ComboBox)fileDialog.GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).Text = filename;
+                fileDialog.GetMethod("OnClickOpenSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
+            });
+        }
+
+        private static void AssertSamePixels(Bitmap expected, string file)
+        {
+            Assert.True(MainViewHarness.WaitFor(() => File.Exists(file)), file + " not written");
+            using (var saved = new Bitmap(file))
+            {
+                Assert.Equal(expected.Size, saved.Size);
+                for (int y = 0; y < expected.Height; y++)
+                    for (int x = 0; x < expected.Width; x++)
+                        Assert.Equal(expected.GetPixel(x, y).ToArgb(), saved.GetPixel(x, y).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void Snap_Png_HoldsFilePixels_RotatedAsTheView()
+        {
+            var plain = Path.Combine(_dir, "plain.png");
+            SnapAs(plain);
+            using (var original = new Bitmap(_source))
+            {
+                AssertSamePixels(original, plain);
+            }
+
+            // Rotate right turns the view's angle to 90: the image is saved turned a quarter
+            // counter-clockwise, as the view shows it (the top right corner comes top left).
+            _h.Invoke(() => _h.Call("cmdRotateRight_Click"));
+            var rotated = Path.Combine(_dir, "rotated.png");
+            SnapAs(rotated);
+            using (var original = new Bitmap(_source))
+            using (var expected = new Bitmap(H, W))
+            {
+                for (int y = 0; y < W; y++)
+                    for (int x = 0; x < H; x++)
+                        expected.SetPixel(x, y, original.GetPixel(W - 1 - y, x));
+                AssertSamePixels(expected, rotated);
+            }
+        }
+
+        [Fact]
+        public void Snap_UnknownExtension_ShowsUnknownFormatError()
+        {
+            var file = Path.Combine(_dir, "image.xyz");
+            SnapAs(file);
+            Assert.True(MainViewHarness.WaitFor(() => _h.Messages.Contains(RenbeTo.Net.Localization.String_UnknownFileFormat)), "no error message");
+            Assert.False(File.Exists(file));
+        }
+
+        [Fact]
+        public void Snap_Dng_WritesReadableRawFileOfTheBufferSize()
+        {
+            var file = Path.Combine(_dir, "raw.dng");
+            SnapAs(file);
+            Assert.True(MainViewHarness.WaitFor(() => File.Exists(file) && new FileInfo(file).Length > W * H * 3), "no DNG written");
+            using (var tif = Tiff.Open(file, "r"))
+            {
+                Assert.NotNull(tif);
+                Assert.Equal(W, tif.GetField(TiffTag.IMAGEWIDTH)[0].ToInt());
+                Assert.Equal(H, tif.GetField(TiffTag.IMAGELENGTH)[0].ToInt());
+                Assert.NotNull(tif.GetField(TiffTag.DNGVERSION));
+                // The first line holds the buffer's first line, in R G B order.
+                int samples = tif.GetField(TiffTag.SAMPLESPERPIXEL)[0].ToInt();
+                Assert.Equal(3, samples);
+                var line = new byte[tif.ScanlineSize()];
+                Assert.True(tif.ReadScanline(line, 1));
+                Assert.Equal(new byte[] { 5 * 6, 1 * 8, 255 }, line.Skip(5 * 3).Take(3).ToArray());
+            }
+        }
+
+        [Fact]
+        public void Sequence_OneSecondEndAfterThree_WritesThreeNumberedFiles()
+        {
+            var settings = Model.SequenceSettings;
+            settings.TargetDir = _dir;
+            settings.FilenamePrefix = "seq";
+            settings.IntervallMinutes = 0;
+            settings.IntervallSeconds = 1;
+            settings.EndAfterFramesEnabled = true;
+            settings.EndAfterFrames = 3;
+            settings.EndAfterIntervallEnabled = false;
+            settings.ImageFormatName = "Png";
+
+            // The timer dialog's Start button starts the timed snapping.
+            _h.Invoke(() => Controller("ShowSequenceTimerDialog"));
+            var dialog = _h.Invoke(() => Application.OpenForms.OfType<SequenceTimerDialog>().Single());
+            _h.Invoke(() => All(dialog).OfType<Button>().Single(b => b.Text == "Start").PerformClick());
+            Assert.True(MainViewHarness.WaitFor(() => Model.ImageSequenceProces.IsRunning, 5000), "not started");
+            Assert.True(MainViewHarness.WaitFor(() => !Model.ImageSequenceProces.IsRunning, 10000), "not ended");
+            System.Threading.Thread.Sleep(1500);
+
+            var files = Directory.GetFiles(_dir, "seq*").Select(Path.GetFileName).OrderBy(n => n).ToArray();
+            Assert.Equal(new[] { "seq_0.png", "seq_1.png", "seq_2.png" }, files);
+            using (var original = new Bitmap(_source))
+            {
+                AssertSamePixels(original, Path.Combine(_dir, "seq_2.png"));
+            }
+        }
+
+        [Fact]
+        public void SequenceHotKey_SavesOneNumberedImage()
+        {
+            var settings = Model.SequenceSettings;
+            settings.TargetDir = _dir;
+            settings.FilenamePrefix = "key";
+            settings.ImageFormatName = "Bmp";
+            _h.Invoke(() => Controller("OnKeyDown", new KeyEventArgs(settings.HotKey)));
+            Assert.True(MainViewHarness.WaitFor(() => File.Exists(Path.Combine(_dir, "key_0.bmp"))), "no image saved");
+            Assert.Equal(1, Model.ImageSequenceProces.FrameCount);
+            Assert.False(Model.ImageSequenceProces.IsRunning);
+        }
+
+        [Fact]
+        public void HistogramDialog_CountsTheCurrentImage()
+        {
+            _h.Invoke(() => _h.Call("cmdShowHistogram_Click_1"));
+            var dialog = _h.Invoke(() => Application.OpenForms.OfType<HistogramDialog>().Single());
+            int[][] histogram = null;
+            var field = typeof(HistogramDialog).GetField("_histogram", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(MainViewHarness.WaitFor(() => (histogram = (int[][])field.GetValue(dialog)) != null), "no histogram");
+            Assert.Equal(W * H, histogram[2].Sum());
+            // Blue is 255 on every other pixel and 0 on the rest.
+            Assert.Equal(W * H / 2, histogram[2][255]);
+            Assert.Equal(W * H / 2, histogram[2][0]);
+            // Green is y * 8: one line of W pixels per value.
+            Assert.Equal(W, histogram[1][8]);
+        }
+
+        private static System.Collections.Generic.IEnumerable<Control> All(Control root)
+        {
+            foreach (Control c in root.Controls)
+            {
+                yield return c;
+                foreach (var child in All(c))
+                    yield return child;
+            }
+        }
+    }
+}
