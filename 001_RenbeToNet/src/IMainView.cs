@@ -48,7 +48,7 @@ namespace RenbeTo.Net
         /// </summary>
         void UpdateOverlayParams(ImageTransformParameters param);
         /// <summary>
-        /// Shows the given text (the device pipeline's profile) in the overlay.
+        /// Keeps the given text (the device pipeline's profile) for the overlay of the next frame.
         /// </summary>
         void UpdateOverlayParams(string text);
         /// <summary>
@@ -56,8 +56,8 @@ namespace RenbeTo.Net
         /// </summary>
         void UpdateImage(ImageDescriptor image);
         /// <summary>
-        /// Draws the frame of a device's ImageReady event; frameTimeMicroseconds is the expected
-        /// time between frames.
+        /// Runs the enabled filters on the frame of a device's ImageReady event and draws the
+        /// result; frameTimeMicroseconds is the expected time between frames.
         /// </summary>
         void UpdateImage(ImageReadyEventArgs e, int frameTimeMicroseconds);
         /// <summary>

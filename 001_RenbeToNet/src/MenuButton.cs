@@ -9,7 +9,8 @@ namespace RenbeTo.Net
     public class MenuButton : ButtonItem, IMenuButton
     {
         /// <summary>
-        /// Creates a button whose name and text are the given name.
+        /// Creates a button whose name and text are the given name, shown like the ribbon's own
+        /// buttons: the image above the text.
         /// </summary>
         public MenuButton(string name)
             : base(name)
@@ -17,6 +18,8 @@ namespace RenbeTo.Net
             Text = name;
             Checked = false;
             AutoCheckOnClick = false;
+            ButtonStyle = eButtonStyle.ImageAndText;
+            ImagePosition = eImagePosition.Top;
         }
 
         /// <summary>

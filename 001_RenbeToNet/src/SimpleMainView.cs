@@ -363,23 +363,28 @@ namespace RenbeTo.Net
             }
         }
 
+        volatile string _pipelineOverlayText = string.Empty;
+
         /// <summary>
-        /// Draws the frame of the device's ImageReady event. frameTimeMicroseconds, the expected
-        /// time between frames, is not needed for drawing.
+        /// Runs the enabled filters on the frame of the device's ImageReady event, shows their
+        /// overlay text after the device pipeline's, and draws the result. frameTimeMicroseconds,
+        /// the expected time between frames, is not needed for drawing.
         /// </summary>
         public void UpdateImage(ImageReadyEventArgs e, int frameTimeMicroseconds)
         {
-            UpdateImage(e.Image);
+            var param = new ImageTransformParameters(_controller.Model.Device?.Source);
+            param.AddOverlayLine(_pipelineOverlayText);
+            var image = FilterList.NotifyNewImage(e.Image, param);
+            UpdateOverlayParams(param);
+            UpdateImage(image);
         }
 
         /// <summary>
-        /// Shows the text (the device pipeline's profile) in the debug overlay.
+        /// Keeps the text (the device pipeline's profile) for the overlay of the next frame.
         /// </summary>
         public void UpdateOverlayParams(string text)
         {
-            var param = new ImageTransformParameters(_controller.Model.Device?.Source);
-            param.AddOverlayLine(text);
-            UpdateOverlayParams(param);
+            _pipelineOverlayText = text;
         }
 
         /// <summary>

@@ -460,23 +460,35 @@ namespace RenbeTo.Net
             InStackProfiler.EndSection();
         }
 
+        volatile string _pipelineOverlayText = string.Empty;
+
         /// <summary>
-        /// Draws the frame of the device's ImageReady event. frameTimeMicroseconds, the expected
-        /// time between frames, is not needed for drawing.
+        /// Runs the enabled filters on the frame of the device's ImageReady event, shows their
+        /// overlay text after the device pipeline's, and draws the result. frameTimeMicroseconds,
+        /// the expected time between frames, is not needed for drawing.
         /// </summary>
         public void UpdateImage(ImageReadyEventArgs e, int frameTimeMicroseconds)
         {
-            UpdateImage(e.Image);
+            var param = new ImageTransformParameters(model.Device?.Source);
+            param.AddOverlayLine(_pipelineOverlayText);
+            var image = FilterList.NotifyNewImage(e.Image, param);
+            UpdateOverlayParams(param);
+            // The live view draws RGB32 only; other frame types are converted into a kept image.
+            lock (_liveViewImageLock)
+            {
+                UpdateImage(LiveViewImage.ToRGB32(image, ref _liveViewImage));
+            }
         }
 
+        ImageDescriptor _liveViewImage;
+        object _liveViewImageLock = new object();
+
         /// <summary>
-        /// Shows the text (the device pipeline's profile) in the debug overlay.
+        /// Keeps the text (the device pipeline's profile) for the overlay of the next frame.
         /// </summary>
         public void UpdateOverlayParams(string text)
         {
-            var param = new ImageTransformParameters(model.Device?.Source);
-            param.AddOverlayLine(text);
-            UpdateOverlayParams(param);
+            _pipelineOverlayText = text;
         }
 
         /// <summary>

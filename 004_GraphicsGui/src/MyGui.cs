@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Rendering;
 
@@ -7,14 +8,16 @@ namespace GraphicsGui
 {
     /// <summary>
     /// The overlay of one host control: the registered panels and the renderer they are drawn
-    /// with. Init starts it for a host, Reset hands it the host's (new) renderer, and Render,
-    /// called on the render thread after the scene, draws the visible panels by layer.
+    /// with. Init starts it for a host, Reset hands it the host's (new) renderer on the host's
+    /// render thread, and Render, called on that thread after the scene, draws the visible
+    /// panels by layer.
     /// </summary>
     public static class MyGui
     {
         private static readonly object _lock = new object();
         private static readonly List<MyPanel> _panels = new List<MyPanel>();
         private static IRenderer _renderer;
+        private static Thread _renderThread;
         private static Control _host;
 
         /// <summary>
@@ -27,13 +30,14 @@ namespace GraphicsGui
             {
                 _host = host;
                 _renderer = null;
+                _renderThread = null;
                 _panels.Clear();
             }
         }
 
         /// <summary>
-        /// Sets the renderer the panels are drawn with and lets every gadget reload what it made
-        /// with the previous one.
+        /// Sets the renderer the panels are drawn with, on the thread that draws with it, and lets
+        /// every gadget reload what it made with the previous one.
         /// </summary>
         public static void Reset(IRenderer renderer)
         {
@@ -41,6 +45,7 @@ namespace GraphicsGui
             lock (_lock)
             {
                 _renderer = renderer;
+                _renderThread = Thread.CurrentThread;
                 panels = _panels.ToArray();
             }
             foreach (var panel in panels)
@@ -50,8 +55,9 @@ namespace GraphicsGui
         }
 
         /// <summary>
-        /// Draws the visible panels, lowest layer first. Does nothing before Reset or once the
-        /// host is disposed.
+        /// Draws the visible panels, lowest layer first. Does nothing before Reset, once the
+        /// host is disposed, or on a thread other than the one Reset ran on (the render thread
+        /// of an earlier host must not draw with this host's renderer).
         /// </summary>
         public static void Render()
         {
@@ -60,7 +66,7 @@ namespace GraphicsGui
             lock (_lock)
             {
                 renderer = _renderer;
-                if (renderer == null || _host == null || _host.IsDisposed)
+                if (renderer == null || _host == null || _host.IsDisposed || _renderThread != Thread.CurrentThread)
                 {
                     return;
                 }

@@ -64,7 +64,21 @@ namespace Tests.Part007props
         public PropertyDialog OpenPropertyDialog()
         {
             H.View.ShowpropertyDialog();
-            return Application.OpenForms.OfType<PropertyDialog>().Single();
+            var util = H.GetField<object>("_util");
+            return (PropertyDialog)util.GetType().GetField("_propertyDialog", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(util);
+        }
+
+        /// <summary>
+        /// The pop-up page of the device tab's property menu of a category (call on the view's
+        /// thread). ZalnevikMainView switches these menus off; they are built here as the
+        /// controller builds them with the switch on.
+        /// </summary>
+        public Control PropertyMenu(string category)
+        {
+            var controller = H.GetField<object>("_controller");
+            controller.GetType().GetProperty("PropertyMenuControlsEnabled").SetValue(controller, true, null);
+            controller.GetType().GetMethod("UpdatePropertiesMenu", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(controller, null);
+            return H.View.GetMenuControl<MenuPropertyPageButton>(MenuID("Tab_Device"), MenuID("Group_Properties"), category).PanelContainer;
         }
 
         /// <summary>
@@ -84,29 +98,29 @@ namespace Tests.Part007props
     public class PropertyDialogTests
     {
         [Fact]
-        public void RangeControl_MovedByTheUser_WritesTheBrightness()
+        public void RangeControl_MovedByTheUser_WritesTheGain()
         {
             using (var v = new OpenCamera())
             {
                 v.H.Invoke(() =>
                 {
-                    var ctrl = OpenCamera.ControlOf<RangeControl>(v.OpenPropertyDialog(), PropertyID.Brightness, PropertyElementID.Value);
+                    var ctrl = OpenCamera.ControlOf<RangeControl>(v.OpenPropertyDialog(), PropertyID.Gain, PropertyElementID.Value);
                     ctrl.Controls.OfType<TrackBar>().Single().Value = 100;
                 });
-                Assert.Equal(100, v.Device.FindInterface<RangeInterface>(PropertyID.Brightness, PropertyElementID.Value).Value);
+                Assert.Equal(100, v.Device.FindInterface<RangeInterface>(PropertyID.Gain, PropertyElementID.Value).Value);
             }
         }
 
         [Fact]
-        public void DefaultButton_RestoresTheBrightnessAndTheControl()
+        public void DefaultButton_RestoresTheGainAndTheControl()
         {
             using (var v = new OpenCamera())
             {
-                var itf = v.Device.FindInterface<RangeInterface>(PropertyID.Brightness, PropertyElementID.Value);
+                var itf = v.Device.FindInterface<RangeInterface>(PropertyID.Gain, PropertyElementID.Value);
                 int shown = v.H.Invoke(() =>
                 {
                     var dlg = v.OpenPropertyDialog();
-                    var ctrl = OpenCamera.ControlOf<RangeControl>(dlg, PropertyID.Brightness, PropertyElementID.Value);
+                    var ctrl = OpenCamera.ControlOf<RangeControl>(dlg, PropertyID.Gain, PropertyElementID.Value);
                     ctrl.Controls.OfType<TrackBar>().Single().Value = itf.Default + 50;
                     OpenCamera.All(dlg).OfType<Button>().Single(b => b.Name == "cmdDefault").PerformClick();
                     return ctrl.Value;
@@ -151,14 +165,16 @@ namespace Tests.Part007props
         }
 
         [Fact]
-        public void ExposureControl_Typed1By250_Sets4Milliseconds()
+        public void ExposureMenuControl_Typed1By250_Sets4Milliseconds()
         {
             using (var v = new OpenCamera())
             {
                 string shown = v.H.Invoke(() =>
                 {
-                    var ctrl = OpenCamera.ControlOf<AbsoluteValueControl>(v.OpenPropertyDialog(), PropertyID.Exposure, PropertyElementID.Value);
-                    var box = ctrl.Controls.OfType<CustomNumericUpDown>().Single();
+                    // The dialog shows the exposure's range interface; the ribbon menu of the
+                    // "Exposure" category shows its absolute value in seconds.
+                    var row = OpenCamera.ControlOf<Control>(v.PropertyMenu("Exposure"), PropertyID.Exposure, PropertyElementID.Value);
+                    var box = OpenCamera.All(row).OfType<CustomNumericUpDown>().Single();
                     // The text goes into the box's text field; leaving the field commits it.
                     box.Controls.OfType<TextBox>().Single().Text = "1/250";
                     typeof(UpDownBase).GetMethod("ValidateEditText", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, null);
@@ -177,9 +193,9 @@ namespace Tests.Part007props
                 int shown = v.H.Invoke(() =>
                 {
                     var dlg = v.OpenPropertyDialog();
-                    v.Device.FindInterface<RangeInterface>(PropertyID.Brightness, PropertyElementID.Value).Value = 77;
-                    v.H.View.UpdatePropertyDialog(PropertyID.Brightness);
-                    return OpenCamera.ControlOf<RangeControl>(dlg, PropertyID.Brightness, PropertyElementID.Value).Value;
+                    v.Device.FindInterface<RangeInterface>(PropertyID.Gain, PropertyElementID.Value).Value = 77;
+                    v.H.View.UpdatePropertyDialog(PropertyID.Gain);
+                    return OpenCamera.ControlOf<RangeControl>(dlg, PropertyID.Gain, PropertyElementID.Value).Value;
                 });
                 Assert.Equal(77, shown);
             }
@@ -192,13 +208,11 @@ namespace Tests.Part007props
             {
                 v.H.Invoke(() =>
                 {
-                    // The device tab's property menu of the "Image" category; its row view holds
-                    // the interface, the slider is inside it.
-                    var button = v.H.View.GetMenuControl<MenuPropertyPageButton>(OpenCamera.MenuID("Tab_Device"), OpenCamera.MenuID("Group_Properties"), "Image");
-                    var row = OpenCamera.ControlOf<Control>(button.PanelContainer, PropertyID.Brightness, PropertyElementID.Value);
+                    // The row view holds the interface, the slider is inside it.
+                    var row = OpenCamera.ControlOf<Control>(v.PropertyMenu("Color"), PropertyID.WhiteBalance, PropertyElementID.WhiteBalanceRed);
                     OpenCamera.All(row).OfType<RangeControl>().Single().Controls.OfType<TrackBar>().Single().Value = 120;
                 });
-                Assert.Equal(120, v.Device.FindInterface<RangeInterface>(PropertyID.Brightness, PropertyElementID.Value).Value);
+                Assert.Equal(120, v.Device.FindInterface<RangeInterface>(PropertyID.WhiteBalance, PropertyElementID.WhiteBalanceRed).Value);
             }
         }
     }

@@ -22,7 +22,7 @@ namespace PropertyDialogDesign
         private readonly Func<List<Property>> _getItems;
         private readonly List<PropertyElementID> _ignore;
         private readonly Dictionary<PropertyID, string> _customGroups;
-        private readonly Dictionary<string, AccordionControl> _accordions = new Dictionary<string, AccordionControl>();
+        private readonly Dictionary<MenuPropertyPageButton, AccordionControl> _accordions = new Dictionary<MenuPropertyPageButton, AccordionControl>();
         private readonly Dictionary<AccordionPage, MenuPropertyPageButton> _pageButtons = new Dictionary<AccordionPage, MenuPropertyPageButton>();
         private readonly List<PropertyElementRow> _rows = new List<PropertyElementRow>();
         private readonly Dictionary<PropertyElementRow, string> _rowCategories = new Dictionary<PropertyElementRow, string>();
@@ -244,13 +244,13 @@ namespace PropertyDialogDesign
 
         /// <summary>
         /// Finds or makes the accordion page of a page name in the button of a group, emptying the
-        /// button's pop-up the first time this view uses it.
+        /// button's pop-up the first time this view uses it (several groups may share a button).
         /// </summary>
         private AccordionPage GetPage(string group, string pageName)
         {
             AccordionControl accordion;
             MenuPropertyPageButton button = _getButton(group);
-            if (!_accordions.TryGetValue(group, out accordion))
+            if (!_accordions.TryGetValue(button, out accordion))
             {
                 foreach (Control old in button.PanelContainer.Controls.OfType<Control>().ToList())
                 {
@@ -259,7 +259,7 @@ namespace PropertyDialogDesign
                 accordion = new AccordionControl();
                 accordion.Location = new Point(0, 0);
                 accordion.Parent = button.PanelContainer;
-                _accordions.Add(group, accordion);
+                _accordions.Add(button, accordion);
                 // The pop-up reads the rows back each time it opens, for as long as this view's
                 // accordion is in it.
                 EventHandler update = (s, e) =>

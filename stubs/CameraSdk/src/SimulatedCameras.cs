@@ -191,6 +191,7 @@ namespace BRARERIX.Imaging
                 items.Add(RangeItem(VCDGUIDs.VCDID_Saturation, "Saturation", "Color", Saturation));
                 items.Add(new VCDPropertyItem(VCDGUIDs.VCDID_WhiteBalance, "White Balance", "Color",
                     new VCDPropertyElement(VCDGUIDs.VCDElement_Auto, "Auto", WbAuto),
+                    new VCDPropertyElement(VCDGUIDs.VCDElement_Auto_Preset, "Auto Preset", new VCDMapStringsProperty(new[] { "Auto", "Daylight", "Tungsten", "Fluorescent" }, 0)),
                     new VCDPropertyElement(VCDGUIDs.VCDElement_OnePush, "One Push", new VCDButtonProperty(OnePushWhiteBalance)),
                     new VCDPropertyElement(VCDGUIDs.VCDElement_WhiteBalanceRed, "White Balance Red", new VCDRangeProperty(WbRed)),
                     new VCDPropertyElement(VCDGUIDs.VCDElement_WhiteBalanceGreen, "White Balance Green", new VCDRangeProperty(WbGreen)),

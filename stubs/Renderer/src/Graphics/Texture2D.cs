@@ -134,6 +134,18 @@ namespace BRARERIX.Graphics
         }
 
         /// <summary>
+        /// Frees the texels of a texture that was not disposed (a device's textures go with it).
+        /// </summary>
+        ~Texture2D()
+        {
+            if (_scan0 != IntPtr.Zero)
+            {
+                Marshal.FreeHGlobal(_scan0);
+                _scan0 = IntPtr.Zero;
+            }
+        }
+
+        /// <summary>
         /// Releases the bitmap and the texels. Safe to call twice.
         /// </summary>
         public void Dispose()
@@ -144,6 +156,7 @@ namespace BRARERIX.Graphics
                 _bitmap = null;
                 Marshal.FreeHGlobal(_scan0);
                 _scan0 = IntPtr.Zero;
+                GC.SuppressFinalize(this);
             }
         }
     }
