@@ -23,13 +23,13 @@ namespace RenbeTo.Net
             this.HorizontalPatternCount = 8;
         }
 
-        [ImageTransformRangeParamater("Constant", -255, 255)]
+        [ImageTransformRangeParamater("Constant", -255, 255, 0)]
         public int Value { get; set; }
 
-        [ImageTransformRangeParamater("Vertical Pattern Count", 1, 64)]
+        [ImageTransformRangeParamater("Vertical Pattern Count", 1, 64, 8)]
         public int VerticalPatternCount { get; set; }
 
-        [ImageTransformRangeParamater("Horizontal Pattern Count", 1, 64)]
+        [ImageTransformRangeParamater("Horizontal Pattern Count", 1, 64, 8)]
         public int HorizontalPatternCount { get; set; }
 
         private int[] _lut = new int[256];

@@ -64,43 +64,61 @@ namespace RenbeTo.Net
                 {
                     return;
                 }
-                using (var bmp = image.CreateRGB32Bitmap())
-                {
-                    _histogram = Compute(bmp, out _gray);
-                }
+                _histogram = Compute(image, out _gray);
                 _info.Text = string.Format("{0} x {1}, {2}", image.Width, image.Height, image.Type);
             }
             _plot.Invalidate();
         }
 
         /// <summary>
-        /// Counts of the 256 values of red, green and blue (in that order) of an RGB32 bitmap;
-        /// gray is true when every pixel has equal red, green and blue.
+        /// Counts of the 256 values of red, green and blue (in that order) of the image; 16 bit
+        /// samples count by their high byte. gray is true for single plane images. Types other
+        /// than Y800, Y16, RGB24, RGB32 and RGB64 give null.
         /// </summary>
-        public static unsafe int[][] Compute(Bitmap bmp, out bool gray)
+        public static unsafe int[][] Compute(ImageDescriptor image, out bool gray)
         {
             var histogram = new int[][] { new int[256], new int[256], new int[256] };
-            gray = true;
-            var data = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppRgb);
-            try
+            gray = image.Type == ImageType.Y800 || image.Type == ImageType.Y16;
+            using (var data = image.GetImageData(ImageLockMode.ReadOnly))
             {
                 for (int y = 0; y < data.Height; y++)
                 {
-                    byte* p = (byte*)data.Scan0 + (long)y * data.Stride;
-                    for (int x = 0; x < data.Width; x++, p += 4)
+                    byte* row = data.BytePtr + (long)y * data.Stride;
+                    for (int x = 0; x < data.Width; x++)
                     {
-                        histogram[0][p[2]]++;
-                        histogram[1][p[1]]++;
-                        histogram[2][p[0]]++;
-                        gray &= p[0] == p[1] && p[1] == p[2];
+                        switch (image.Type)
+                        {
+                            case ImageType.Y800:
+                                Count(histogram, row[x], row[x], row[x]);
+                                break;
+                            case ImageType.Y16:
+                                int v = ((ushort*)row)[x] >> 8;
+                                Count(histogram, v, v, v);
+                                break;
+                            case ImageType.RGB24:
+                                Count(histogram, row[x * 3 + 2], row[x * 3 + 1], row[x * 3]);
+                                break;
+                            case ImageType.RGB32:
+                                Count(histogram, row[x * 4 + 2], row[x * 4 + 1], row[x * 4]);
+                                break;
+                            case ImageType.RGB64:
+                                ushort* p = (ushort*)row + x * 4;
+                                Count(histogram, p[2] >> 8, p[1] >> 8, p[0] >> 8);
+                                break;
+                            default:
+                                return null;
+                        }
                     }
                 }
             }
-            finally
-            {
-                bmp.UnlockBits(data);
-            }
             return histogram;
+        }
+
+        private static void Count(int[][] histogram, int r, int g, int b)
+        {
+            histogram[0][r]++;
+            histogram[1][g]++;
+            histogram[2][b]++;
         }
 
         /// <summary>

@@ -265,5 +265,10 @@ namespace RenbeTo.Net
         /// The model the controller drives.
         /// </summary>
         MainViewModel Model { get; }
+
+        /// <summary>
+        /// Opens the named device (an entry of the device list).
+        /// </summary>
+        void OnDeviceChange(string name);
     }
 }

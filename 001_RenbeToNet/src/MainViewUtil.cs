@@ -110,19 +110,37 @@ namespace RenbeTo.Net
 
         #region Device
         /// <summary>
-        /// Lets the user choose a device.
+        /// Lets the user choose a device; the chosen one is opened through the controller.
         /// </summary>
         public void SelectDevice()
         {
-            throw new NotImplementedException("issue 6");
+            using (var dlg = new SelectDeviceDialog(VideoCaptureDevice.UniqueDeviceList))
+            {
+                if (dlg.ShowDialog((Form)_view) == DialogResult.OK)
+                {
+                    _controller.OnDeviceChange(dlg.SelectedDevice);
+                }
+            }
         }
 
         /// <summary>
-        /// Asks for video format, frame rate, video norm and input channel of the device.
+        /// Asks for video format (a size "WxH"), frame rate, video norm and input channel of the
+        /// device; the arguments are set only on OK.
         /// </summary>
         public DialogResult ShowDeviceDialog(VideoCaptureDevice device, ref string fmt, ref string fps, ref string videoNorm, ref string inputChannel)
         {
-            throw new NotImplementedException("issue 6");
+            using (var dlg = new DeviceDialog(device))
+            {
+                var result = dlg.ShowDialog((Form)_view);
+                if (result == DialogResult.OK)
+                {
+                    fmt = dlg.VideoFormat;
+                    fps = dlg.Framerate;
+                    videoNorm = dlg.VideoNorm;
+                    inputChannel = dlg.InputChannel;
+                }
+                return result;
+            }
         }
         #endregion
 

@@ -14,8 +14,6 @@ namespace RenbeTo.Net
         [STAThread]
         static void Main()
         {
-            Application.EnableVisualStyles();
-            Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new ZalnevikMainView());
         }
     }

@@ -130,13 +130,17 @@ namespace RenbeTo.Net
         }
 
         /// <summary>
-        /// Removes all items of a group.
+        /// Removes all items of a group; a group that does not exist is not created.
         /// </summary>
         public void ClearMenu(string tabName, string groupName)
         {
-            var bar = GetBar(tabName, groupName);
-            bar.Items.Clear();
-            bar.RecalcLayout();
+            var bar = _ribbon.Controls.OfType<RibbonPanel>().Where(p => p.Name == tabName)
+                .SelectMany(p => p.Controls.OfType<RibbonBar>()).FirstOrDefault(b => b.Name == groupName);
+            if (bar != null)
+            {
+                bar.Items.Clear();
+                bar.RecalcLayout();
+            }
         }
 
         /// <summary>

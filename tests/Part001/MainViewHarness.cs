@@ -168,7 +168,8 @@ namespace Tests.Part001
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
             {
-                if (f.GetType().Name != "MessageBoxForm" || !f.Visible)
+                // A box already answered may still be open until its modal loop ends.
+                if (f.GetType().Name != "MessageBoxForm" || !f.Visible || f.DialogResult != DialogResult.None)
                 {
                     continue;
                 }

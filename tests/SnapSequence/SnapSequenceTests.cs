@@ -78,6 +78,7 @@ namespace Tests.SnapSequence
         private static void AssertSamePixels(Bitmap expected, string file)
         {
             Assert.True(MainViewHarness.WaitFor(() => File.Exists(file)), file + " not written");
+            System.Threading.Thread.Sleep(300);
             using (var saved = new Bitmap(file))
             {
                 Assert.Equal(expected.Size, saved.Size);
@@ -97,8 +98,8 @@ namespace Tests.SnapSequence
                 AssertSamePixels(original, plain);
             }
 
-            // Rotate right turns the view's angle to 90: the image is saved turned a quarter
-            // counter-clockwise, as the view shows it (the top right corner comes top left).
+            // Rotate right turns the view's angle to 90: the view shows the image turned a
+            // quarter clockwise (the top left corner comes top right), and so it is saved.
             _h.Invoke(() => _h.Call("cmdRotateRight_Click"));
             var rotated = Path.Combine(_dir, "rotated.png");
             SnapAs(rotated);
@@ -107,8 +108,21 @@ namespace Tests.SnapSequence
             {
                 for (int y = 0; y < W; y++)
                     for (int x = 0; x < H; x++)
-                        expected.SetPixel(x, y, original.GetPixel(W - 1 - y, x));
+                        expected.SetPixel(x, y, original.GetPixel(y, H - 1 - x));
                 AssertSamePixels(expected, rotated);
+            }
+
+            // A mirrored view is mirrored before the turn, as the view draws it.
+            _h.Invoke(() => _h.Call("cmdHFlip_Click"));
+            var mirrored = Path.Combine(_dir, "mirrored.png");
+            SnapAs(mirrored);
+            using (var original = new Bitmap(_source))
+            using (var expected = new Bitmap(H, W))
+            {
+                for (int y = 0; y < W; y++)
+                    for (int x = 0; x < H; x++)
+                        expected.SetPixel(x, y, original.GetPixel(W - 1 - y, H - 1 - x));
+                AssertSamePixels(expected, mirrored);
             }
         }
 

@@ -28,6 +28,32 @@ namespace BRARERIX.Image
             }
         }
 
+        [ColorConvertFunction(ImageType.RGB24, ImageType.RGB32, Algorithm.OptimizationLevel.CSharp)]
+        unsafe static void Convert_RGB24_to_RGB32_csharp(ImageData dest_data, ImageData src_data)
+        {
+            var src = (byte*)src_data.BytePtr;
+            var dest = (byte*)dest_data.BytePtr;
+
+            for (int y = 0; y < src_data.Height; ++y)
+            {
+                // Keeps the row order, as the RGB32 copy of CreateRGB32Bitmap does, so a snapped
+                // RGB24 image (a JPEG file, for example) comes out upright.
+                var src_scanptr = (RGB24*)(src + src_data.Stride * y);
+                var dest_scanptr = (RGB32*)(dest + dest_data.Stride * y);
+
+                for (int x = 0; x < src_data.Width; ++x)
+                {
+                    var s = src_scanptr++;
+                    var d = dest_scanptr++;
+
+                    d->B = s->B;
+                    d->G = s->G;
+                    d->R = s->R;
+                    d->A = 255;
+                }
+            }
+        }
+
         [ColorConvertFunction(ImageType.Y800, ImageType.RGB64, Algorithm.OptimizationLevel.CSharp)]
         unsafe static void Convert_Y800_to_RGB64_csharp(ImageData dest_data, ImageData src_data)
         {

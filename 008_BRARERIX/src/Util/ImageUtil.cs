@@ -10,7 +10,7 @@ namespace Util
     {
         /// <summary>
         /// Returns a copy of bmp with the view's transform applied: first the flips, then the
-        /// rotation by angle degrees counter-clockwise (as the live view shows it). Angles other
+        /// rotation by angle degrees clockwise (as the live view shows it). Angles other
         /// than 90, 180 and 270 rotate nothing.
         /// </summary>
         /// <param name="bmp">Source bitmap, left unchanged</param>
@@ -19,7 +19,9 @@ namespace Util
         /// <param name="hflip">Flip left and right</param>
         public static Bitmap TransformBitmap(Bitmap bmp, double angle, bool vflip, bool hflip)
         {
-            var result = new Bitmap(bmp);
+            // A clone, not new Bitmap(bmp): under Mono's libgdiplus a flip without rotation leaves a
+            // bitmap made by new Bitmap(bmp) unchanged.
+            var result = (Bitmap)bmp.Clone();
 
             if (vflip && hflip)
             {
@@ -37,13 +39,13 @@ namespace Util
             switch ((((int)angle % 360) + 360) % 360)
             {
                 case 90:
-                    result.RotateFlip(RotateFlipType.Rotate270FlipNone);
+                    result.RotateFlip(RotateFlipType.Rotate90FlipNone);
                     break;
                 case 180:
                     result.RotateFlip(RotateFlipType.Rotate180FlipNone);
                     break;
                 case 270:
-                    result.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                    result.RotateFlip(RotateFlipType.Rotate270FlipNone);
                     break;
             }
 
