@@ -434,7 +434,12 @@ namespace RenbeTo.Net
                         OnError(ErrorID.UnknownImageFormat, new NotSupportedException(filename));
                         return;
                 }
-                image.Save(filename, format);
+                // The file is opened here, so a missing folder or a locked file is an IOException
+                // (Mono's GDI+ reports them only as a generic error).
+                using (var stream = File.Create(filename))
+                {
+                    image.Save(stream, format);
+                }
             }
             catch (Exception ex) when (ex is IOException || ex is ExternalException || ex is UnauthorizedAccessException)
             {

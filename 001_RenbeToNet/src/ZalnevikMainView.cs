@@ -190,6 +190,9 @@ namespace RenbeTo.Net
                 InitScrollZoomWindow();
                 _controller = new MainViewController(this, model);
                 _util = new MainViewUtil(this, _controller);
+                // The saved rotate and flip go to the live view at once: from here on the live
+                // view's layout events store its transform in the model, before OnFormLoad applies it.
+                SetLiveViewTransform(model.ImageTransform.Angle, model.ImageTransform.VFlip, model.ImageTransform.HFlip);
                 LastWindowState = this.WindowState;
                 // Only the two supported cultures check a menu entry; any other setting leaves
                 // both unchecked.
@@ -815,6 +818,9 @@ namespace RenbeTo.Net
 
         public PluginInterface.IMenuListButton AddMenuButtonList(string tabName, string groupName, string controlName)
         {
+            // As in SimpleMainView, adding a list again replaces the old one, so the controller's
+            // rebuilt device menus do not collect their entries and handlers twice.
+            _menuUtil.RemoveMenuItem(controlName);
             MenuListButton ret = _menuUtil.GetMenuControl<MenuListButton>(tabName, groupName, controlName);
             UpdateLiveViewPanelLayout();
             return ret;
@@ -1048,6 +1054,9 @@ namespace RenbeTo.Net
             }
             set
             {
+                // The controller disables snapping when live stops (also after "no images in
+                // live mode") and enables it when live starts.
+                cmdSnapTool.Enabled = value;
             }
         }
 

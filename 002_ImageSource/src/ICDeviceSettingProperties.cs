@@ -243,11 +243,7 @@ namespace ImageSource
                 Name = string.Format("{0} ({1}x{2})", type, width, height),
                 Width = width,
                 Height = height,
-                PixelFormat = type,
-                vBinning = 1,
-                hBinning = 1,
-                vSkipping = 1,
-                hSkipping = 1
+                PixelFormat = type
             };
             Formats = new List<VideoFormat> { format };
             var element = new FixedElement(this, PropertyElementID.Value);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -19,7 +18,6 @@ namespace ImageSource
         #region field
 
         private readonly object _lock = new object();
-        private readonly ICImageSource _source;
         private int[] _sum;
         private int _count;
         private ImageType _type;
@@ -30,7 +28,6 @@ namespace ImageSource
         /// <summary>A disabled filter for the given source.</summary>
         public WdrFilter(ICImageSource source)
         {
-            _source = source;
             BufferCount = 2;
         }
 
@@ -113,15 +110,11 @@ namespace ImageSource
     {
         private readonly WdrFilter _wdrFilter;
 
-        /// <summary>A container for the given WDR stage and device name.</summary>
+        /// <summary>A container for the given WDR stage (the device name is not kept: nothing reads it).</summary>
         public FrameFilterContainer(WdrFilter wdrFilter, string name)
         {
             _wdrFilter = wdrFilter;
-            Name = name;
         }
-
-        /// <summary>Name of the device the frames come from.</summary>
-        public string Name { get; private set; }
 
         /// <summary>Raised on the camera's delivery thread for every delivered frame.</summary>
         public event EventHandler<ImageReadyEventArgs> ImageAvailable;

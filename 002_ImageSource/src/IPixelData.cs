@@ -5,7 +5,5 @@ namespace ImageSource
     /// </summary>
     interface IPixelData
     {
-        /// <summary>The sample at column x, line y, scaled to 0..255.</summary>
-        int get(int x, int y);
     }
 }

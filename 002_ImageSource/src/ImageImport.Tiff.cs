@@ -1,7 +1,6 @@
 using System;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Runtime.InteropServices;
 using BRARERIX.Image;
 
 namespace ImageSource

@@ -54,9 +54,6 @@ namespace ImageSource
         /// <summary>Raised when sources appear or disappear.</summary>
         event EventHandler<DeviceListChangedEventArgs> DeviceListChnaged;
 
-        /// <summary>Open-file dialog filter of the files this factory opens; empty for cameras.</summary>
-        string FileFilter { get; }
-
         /// <summary>Serial number of a listed source; empty when unknown.</summary>
         string GetDeviceSerialNumber(string name);
 
@@ -136,14 +133,10 @@ namespace ImageSource
     /// </summary>
     public class DeviceLostEventArgs : EventArgs
     {
-        /// <summary>Arguments for the given source.</summary>
+        /// <summary>Arguments for the given source (the source is not kept: nothing reads it).</summary>
         public DeviceLostEventArgs(ImageSource source)
         {
-            Source = source;
         }
-
-        /// <summary>The source whose device was lost.</summary>
-        public ImageSource Source { get; private set; }
 
         /// <summary>Name of the lost device.</summary>
         public string DeviceName { get; set; }
@@ -154,13 +147,12 @@ namespace ImageSource
     /// </summary>
     public class PropertyUpdateEventArgs : EventArgs
     {
-        /// <summary>Arguments for one interface of one element of one property.</summary>
+        /// <summary>Arguments for one interface of one element of one property (the value is not kept: nothing reads it).</summary>
         public PropertyUpdateEventArgs(PropertyID propertyID, PropertyElementID elementID, PropertyInterfaceID interfaceID, object value)
         {
             PropertyID = propertyID;
             ElementID = elementID;
             InterfaceID = interfaceID;
-            Value = value;
         }
 
         /// <summary>The property.</summary>
@@ -171,9 +163,6 @@ namespace ImageSource
 
         /// <summary>The interface.</summary>
         public PropertyInterfaceID InterfaceID { get; private set; }
-
-        /// <summary>The new value, when known.</summary>
-        public object Value { get; private set; }
 
         /// <summary>Set to refuse the change.</summary>
         public bool Cancel { get; set; }

@@ -22,7 +22,6 @@ namespace GraphicsGui
             Color = Color.Black;
             Alpha = 1.0f;
             Visible = true;
-            MouseEventsEnabled = true;
         }
 
         /// <summary>

@@ -73,6 +73,9 @@ namespace Tests.SnapSequence
                 ((ComboBox)fileDialog.GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).Text = filename;
                 fileDialog.GetMethod("OnClickOpenSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
             });
+            // The snap is saved on the view's thread once the dialog is gone.
+            Assert.True(MainViewHarness.WaitFor(() => !_h.Invoke(() => form.Visible)), "save dialog stays open");
+            _h.Invoke(() => { });
         }
 
         private static void AssertSamePixels(Bitmap expected, string file)
@@ -196,6 +199,17 @@ namespace Tests.SnapSequence
             Assert.True(MainViewHarness.WaitFor(() => File.Exists(Path.Combine(_dir, "key_0.bmp"))), "no image saved");
             Assert.Equal(1, Model.ImageSequenceProces.FrameCount);
             Assert.False(Model.ImageSequenceProces.IsRunning);
+        }
+
+        [Fact]
+        public void SequenceSnap_IntoMissingFolder_ShowsSaveError()
+        {
+            var settings = Model.SequenceSettings;
+            settings.TargetDir = Path.Combine(_dir, "missing");
+            settings.FilenamePrefix = "io";
+            _h.Invoke(() => _h.Call("btnSaveToSequence_Click"));
+            Assert.True(MainViewHarness.WaitFor(() => _h.Messages.Contains(RenbeTo.Net.Localization.String_FailedToSaveImage)), "no error message");
+            Assert.False(Directory.Exists(settings.TargetDir));
         }
 
         [Fact]

@@ -73,8 +73,8 @@ namespace RenbeTo.Net.Filter
         private bool _needFree = false;
 
         /// <summary>
-        /// Accepts the four formats Transform handles, RGB32 first. The lock that guards the
-        /// tables is made here (the first commit had no constructor, so the lock was null).
+        /// Accepts the four formats Transform handles, RGB32 first, and makes the lock that
+        /// guards the tables.
         /// </summary>
         public PerspectiveDistortion()
             : base("Perspective Distortion", new ImageType[] { ImageType.RGB32, ImageType.RGB24, ImageType.Y800, ImageType.Y16 })

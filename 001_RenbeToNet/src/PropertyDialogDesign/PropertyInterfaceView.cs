@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using RenbeTo.Net;
@@ -53,7 +54,7 @@ namespace PropertyDialogDesign
         /// <summary>
         /// Creates the view with the strings to choose from.
         /// </summary>
-        public MapStringView(System.Collections.Generic.IEnumerable<string> items)
+        public MapStringView(IEnumerable<string> items)
         {
             _ctrl.Items = items;
             SetContent(_ctrl);

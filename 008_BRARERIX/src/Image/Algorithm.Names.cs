@@ -3,17 +3,6 @@ namespace BRARERIX.Image
     public static partial class Algorithm
     {
         /// <summary>
-        /// Other names of the optimization levels: C is the plain native code, SSE the vector code.
-        /// </summary>
-        public static class OpimizationLevel
-        {
-            /// <summary>Plain native code.</summary>
-            public const OptimizationLevel C = OptimizationLevel.C;
-            /// <summary>Vector native code.</summary>
-            public const OptimizationLevel SSE = OptimizationLevel.SSE2;
-        }
-
-        /// <summary>
         /// Other names of the optimization levels: Safe is the plain native code, AdvancedSSE the
         /// vector code.
         /// </summary>

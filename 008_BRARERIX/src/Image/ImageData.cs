@@ -1,6 +1,4 @@
 using System;
-using System.Drawing;
-using System.Drawing.Imaging;
 
 namespace BRARERIX.Image
 {
@@ -10,14 +8,13 @@ namespace BRARERIX.Image
     /// </summary>
     public unsafe class ImageData : IDisposable
     {
-        internal ImageData(IntPtr scan0, int width, int height, int stride, ImageType type, ImageLockMode mode)
+        internal ImageData(IntPtr scan0, int width, int height, int stride, ImageType type)
         {
             Scan0 = scan0;
             Width = width;
             Height = height;
             Stride = stride;
             Type = type;
-            LockMode = mode;
         }
 
         /// <summary>Width in pixels.</summary>
@@ -25,9 +22,6 @@ namespace BRARERIX.Image
 
         /// <summary>Height in lines.</summary>
         public int Height { get; private set; }
-
-        /// <summary>Width and height.</summary>
-        public Size Size { get { return new Size(Width, Height); } }
 
         /// <summary>
         /// Bytes from one line to the next; negative when the view runs bottom-up.
@@ -37,9 +31,6 @@ namespace BRARERIX.Image
 
         /// <summary>Pixel layout.</summary>
         public ImageType Type { get; private set; }
-
-        /// <summary>The lock mode the view was taken with.</summary>
-        public ImageLockMode LockMode { get; private set; }
 
         /// <summary>First line of the view.</summary>
         public IntPtr Scan0 { get; private set; }

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 
-using BRARERIX.Helper;
 
 namespace BRARERIX.Image
 {
@@ -227,9 +226,9 @@ namespace BRARERIX.Image
 
             if (bottomUp)
             {
-                return new ImageData(_buffer + Stride * (Height - 1), Width, Height, -Stride, Type, mode);
+                return new ImageData(_buffer + Stride * (Height - 1), Width, Height, -Stride, Type);
             }
-            return new ImageData(_buffer, Width, Height, Stride, Type, mode);
+            return new ImageData(_buffer, Width, Height, Stride, Type);
         }
 
         /// <summary>
@@ -286,7 +285,7 @@ namespace BRARERIX.Image
                 }
                 else
                 {
-                    using (var destData = new ImageData(lockData.Scan0, Width, Height, lockData.Stride, ImageType.RGB32, ImageLockMode.WriteOnly))
+                    using (var destData = new ImageData(lockData.Scan0, Width, Height, lockData.Stride, ImageType.RGB32))
                     using (var srcData = GetImageData(ImageLockMode.ReadOnly))
                     {
                         ColorConversion.Transform(destData, srcData);

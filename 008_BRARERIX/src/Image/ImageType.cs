@@ -94,10 +94,5 @@ namespace BRARERIX.Image
         YUV16planar = 12,
         /// <summary>Alias of YUV16planar.</summary>
         YUV16Planar = YUV16planar,
-
-        /// <summary>
-        /// 2 bytes per pixel, 5-6-5 bit RGB. A type of its own: it has no conversion here.
-        /// </summary>
-        R5G6B5_565 = 13,
     }
 }

@@ -114,12 +114,7 @@ namespace CameraInfo
         /// </summary>
         public static ICameraInformation Get(object deviceInterface)
         {
-            var cam = deviceInterface as BRARERIX.Imaging.SimCamera;
-            if (cam == null)
-            {
-                throw new ArgumentException("Not a camera interface.");
-            }
-            return cam.Information;
+            return ((BRARERIX.Imaging.SimCamera)deviceInterface).Information;
         }
     }
 }

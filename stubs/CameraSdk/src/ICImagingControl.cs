@@ -2,7 +2,6 @@
 // one of the simulated cameras, holds its format, frame rate, norm, input and properties, and in
 // live mode delivers the camera's test pattern from a timer thread through the sink's frame filters.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
@@ -83,8 +82,6 @@ namespace BRARERIX.Imaging
             {
                 SimulatedCameras.OpenControls.Add(this);
             }
-            OverlayBitmapPosition = PathPositions.Display;
-            LiveDisplay = true;
         }
 
         #region events
@@ -92,13 +89,6 @@ namespace BRARERIX.Imaging
         /// <summary>Arguments of DeviceLost.</summary>
         public class DeviceLostEventArgs : EventArgs
         {
-            internal DeviceLostEventArgs(string name)
-            {
-                DeviceName = name;
-            }
-
-            /// <summary>Name of the lost camera.</summary>
-            public string DeviceName { get; private set; }
         }
 
         /// <summary>The open camera was unplugged.</summary>
@@ -119,9 +109,8 @@ namespace BRARERIX.Imaging
             {
                 StopTimer();
                 _live = false;
-                string name = _cam.Name;
                 _cam = null;
-                DeviceLost?.Invoke(this, new DeviceLostEventArgs(name));
+                DeviceLost?.Invoke(this, new DeviceLostEventArgs());
             }
             DeviceListChanged?.Invoke(this, EventArgs.Empty);
         }

@@ -170,16 +170,16 @@ namespace BRARERIX.Imaging
         {
             var items = new List<VCDPropertyItem>
             {
-                RangeItem(VCDGUIDs.VCDID_Brightness, "Brightness", "Image", Brightness),
-                RangeItem(VCDGUIDs.VCDID_Contrast, "Contrast", "Image", Contrast),
-                RangeItem(VCDGUIDs.VCDID_Gamma, "Gamma", "Image", Gamma),
-                RangeItem(VCDGUIDs.VCDID_Sharpness, "Sharpness", "Image", Sharpness),
-                RangeItem(VCDGUIDs.VCDID_Denoise, "Denoise", "Image", Denoise),
-                new VCDPropertyItem(VCDGUIDs.VCDID_Gain, "Gain", "Exposure",
+                RangeItem(VCDGUIDs.VCDID_Brightness, "Image", Brightness),
+                RangeItem(VCDGUIDs.VCDID_Contrast, "Image", Contrast),
+                RangeItem(VCDGUIDs.VCDID_Gamma, "Image", Gamma),
+                RangeItem(VCDGUIDs.VCDID_Sharpness, "Image", Sharpness),
+                RangeItem(VCDGUIDs.VCDID_Denoise, "Image", Denoise),
+                new VCDPropertyItem(VCDGUIDs.VCDID_Gain, "Exposure",
                     new VCDPropertyElement(VCDGUIDs.VCDElement_Value, "Value",
                         new VCDRangeProperty(Gain), new VCDAbsoluteValueProperty(Gain, 0.1, "dB", AbsDimFunction.Linear)),
                     new VCDPropertyElement(VCDGUIDs.VCDElement_Auto, "Auto", GainAuto)),
-                new VCDPropertyItem(VCDGUIDs.VCDID_Exposure, "Exposure", "Exposure",
+                new VCDPropertyItem(VCDGUIDs.VCDID_Exposure, "Exposure",
                     new VCDPropertyElement(VCDGUIDs.VCDElement_Value, "Value",
                         new VCDRangeProperty(Exposure), new VCDAbsoluteValueProperty(Exposure, 0.000001, "s", AbsDimFunction.Log)),
                     new VCDPropertyElement(VCDGUIDs.VCDElement_Auto, "Auto", ExposureAuto),
@@ -187,9 +187,9 @@ namespace BRARERIX.Imaging
             };
             if (cam.IsColor)
             {
-                items.Add(RangeItem(VCDGUIDs.VCDID_Hue, "Hue", "Color", Hue));
-                items.Add(RangeItem(VCDGUIDs.VCDID_Saturation, "Saturation", "Color", Saturation));
-                items.Add(new VCDPropertyItem(VCDGUIDs.VCDID_WhiteBalance, "White Balance", "Color",
+                items.Add(RangeItem(VCDGUIDs.VCDID_Hue, "Color", Hue));
+                items.Add(RangeItem(VCDGUIDs.VCDID_Saturation, "Color", Saturation));
+                items.Add(new VCDPropertyItem(VCDGUIDs.VCDID_WhiteBalance, "Color",
                     new VCDPropertyElement(VCDGUIDs.VCDElement_Auto, "Auto", WbAuto),
                     new VCDPropertyElement(VCDGUIDs.VCDElement_Auto_Preset, "Auto Preset", new VCDMapStringsProperty(new[] { "Auto", "Daylight", "Tungsten", "Fluorescent" }, 0)),
                     new VCDPropertyElement(VCDGUIDs.VCDElement_OnePush, "One Push", new VCDButtonProperty(OnePushWhiteBalance)),
@@ -204,9 +204,9 @@ namespace BRARERIX.Imaging
             Items = new VCDPropertyItems(items);
         }
 
-        static VCDPropertyItem RangeItem(Guid guid, string name, string category, SimValue value)
+        static VCDPropertyItem RangeItem(Guid guid, string category, SimValue value)
         {
-            return new VCDPropertyItem(guid, name, category,
+            return new VCDPropertyItem(guid, category,
                 new VCDPropertyElement(VCDGUIDs.VCDElement_Value, "Value", new VCDRangeProperty(value)));
         }
 

@@ -7,12 +7,11 @@ namespace BRARERIX.Imaging
 {
     /// <summary>
     /// Threads the control's events run on. The simulated control always raises them on its
-    /// delivery thread; the setting is kept for callers that read it back.
+    /// delivery thread; the setting is only stored.
     /// </summary>
     public enum EventExecutionMode
     {
-        MultiThreaded,
-        GUIThread
+        MultiThreaded
     }
 
     /// <summary>
@@ -20,10 +19,7 @@ namespace BRARERIX.Imaging
     /// </summary>
     public enum PathPositions
     {
-        None,
-        Device,
-        Sink,
-        Display
+        None
     }
 
     /// <summary>
@@ -39,7 +35,6 @@ namespace BRARERIX.Imaging
             Stride = stride;
             Data = data;
             FrameNumber = number;
-            SampleTime = DateTime.Now;
         }
 
         /// <summary>Pixel format of the data.</summary>
@@ -59,9 +54,6 @@ namespace BRARERIX.Imaging
 
         /// <summary>Running number since live start.</summary>
         public long FrameNumber { get; private set; }
-
-        /// <summary>Time the frame was made.</summary>
-        public DateTime SampleTime { get; private set; }
     }
 
     /// <summary>

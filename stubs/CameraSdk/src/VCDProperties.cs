@@ -14,8 +14,7 @@ namespace BRARERIX.Imaging
     public enum AbsDimFunction
     {
         Linear,
-        Log,
-        Other
+        Log
     }
 
     /// <summary>
@@ -23,17 +22,12 @@ namespace BRARERIX.Imaging
     /// </summary>
     public class VCDPropertyItem
     {
-        internal VCDPropertyItem(Guid guid, string name, string category, params VCDPropertyElement[] elements)
+        internal VCDPropertyItem(Guid guid, string category, params VCDPropertyElement[] elements)
         {
             ItemGUID = guid;
             ItemID = guid.ToString("B");
-            Name = name;
             Category = category;
             Elements = elements;
-            foreach (var e in elements)
-            {
-                e.Parent = this;
-            }
         }
 
         /// <summary>Guid of the item.</summary>
@@ -41,9 +35,6 @@ namespace BRARERIX.Imaging
 
         /// <summary>The item's Guid as a braced string.</summary>
         public string ItemID { get; private set; }
-
-        /// <summary>Display name.</summary>
-        public string Name { get; private set; }
 
         internal string Category { get; private set; }
 
@@ -61,10 +52,6 @@ namespace BRARERIX.Imaging
             ElementGUID = guid;
             Name = name;
             Interfaces = interfaces;
-            foreach (var i in interfaces)
-            {
-                i.Parent = this;
-            }
         }
 
         /// <summary>Guid of the element.</summary>
@@ -72,9 +59,6 @@ namespace BRARERIX.Imaging
 
         /// <summary>Display name.</summary>
         public string Name { get; private set; }
-
-        /// <summary>The item this element belongs to.</summary>
-        public VCDPropertyItem Parent { get; internal set; }
 
         /// <summary>The element's interfaces.</summary>
         public IEnumerable<VCDPropertyInterface> Interfaces { get; private set; }
@@ -92,9 +76,6 @@ namespace BRARERIX.Imaging
 
         /// <summary>Guid of the interface kind (VCDGUIDs.VCDInterface_*).</summary>
         public Guid InterfaceGUID { get; private set; }
-
-        /// <summary>The element this interface belongs to.</summary>
-        public VCDPropertyElement Parent { get; internal set; }
 
         /// <summary>True while the camera is open.</summary>
         public bool Available { get { return Owner != null && Owner.DeviceValid; } }

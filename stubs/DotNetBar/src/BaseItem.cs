@@ -77,7 +77,7 @@ namespace DevComponents.DotNetBar
         }
 
         /// <summary>Whether the user may customize the item; stored only.</summary>
-        public bool CanCustomize { get; set; } = true;
+        public bool CanCustomize { get; set; }
 
         /// <summary>User data.</summary>
         public object Tag { get; set; }
@@ -251,12 +251,6 @@ namespace DevComponents.DotNetBar
             foreach (BaseItem item in items) List.Add(item);
         }
 
-        /// <summary>Inserts an item at index.</summary>
-        public void Insert(int index, BaseItem item)
-        {
-            List.Insert(index, item);
-        }
-
         /// <summary>Removes an item.</summary>
         public void Remove(BaseItem item)
         {
@@ -269,22 +263,10 @@ namespace DevComponents.DotNetBar
             RemoveAt(IndexOf(name));
         }
 
-        /// <summary>Whether the item is in the collection.</summary>
-        public bool Contains(BaseItem item)
-        {
-            return List.Contains(item);
-        }
-
         /// <summary>Whether an item with this name is in the collection.</summary>
         public bool Contains(string name)
         {
             return IndexOf(name) >= 0;
-        }
-
-        /// <summary>Index of the item, or -1.</summary>
-        public int IndexOf(BaseItem item)
-        {
-            return List.IndexOf(item);
         }
 
         /// <summary>Index of the item with this name, or -1.</summary>
@@ -295,11 +277,6 @@ namespace DevComponents.DotNetBar
                 if (this[i].Name == name) return i;
             }
             return -1;
-        }
-
-        protected override void OnValidate(object value)
-        {
-            if (!(value is BaseItem)) throw new ArgumentException("Only BaseItem objects can be added.");
         }
 
         protected override void OnInsertComplete(int index, object value)

@@ -7,21 +7,18 @@ namespace DevComponents.DotNetBar
     /// <summary>Corner shape of a style; stored only.</summary>
     public enum eCornerType
     {
-        Inherit,
         Square
     }
 
     /// <summary>Colour scheme of a control; stored only.</summary>
     public enum eDotNetBarStyle
     {
-        OfficeXP,
         StyleManagerControlled
     }
 
     /// <summary>Application-wide style of the StyleManager; stored only.</summary>
     public enum eStyle
     {
-        Office2007Blue,
         Metro
     }
 
@@ -58,7 +55,6 @@ namespace DevComponents.DotNetBar
     /// <summary>Menu visibility of a hosted control; stored only.</summary>
     public enum eMenuVisibility
     {
-        VisibleIfRecentlyUsed,
         VisibleAlways
     }
 
@@ -72,14 +68,12 @@ namespace DevComponents.DotNetBar
     /// <summary>Kind of a Bar; stored only.</summary>
     public enum eBarType
     {
-        Toolbar,
         StatusBar
     }
 
     /// <summary>Grab handle of a Bar; stored only.</summary>
     public enum eGrabHandleStyle
     {
-        None,
         ResizeHandle
     }
 }
@@ -89,14 +83,12 @@ namespace DevComponents.DotNetBar.Layout
     /// <summary>How a layout size is given; stored only.</summary>
     public enum eLayoutSizeType
     {
-        Absolute,
         Percent
     }
 
     /// <summary>Where a layout group shows its text; stored only.</summary>
     public enum eLayoutPosition
     {
-        Default,
         Top
     }
 }

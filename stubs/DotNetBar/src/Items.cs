@@ -373,13 +373,6 @@ namespace DevComponents.DotNetBar
             set { _combo.DropDownStyle = value; }
         }
 
-        /// <summary>Width of the combo box.</summary>
-        public int ComboWidth
-        {
-            get { return _combo.Width; }
-            set { _combo.Width = value; NotifyHost(); }
-        }
-
         /// <summary>Raised when the selection changes.</summary>
         public event EventHandler SelectedIndexChanged;
 

@@ -14,7 +14,7 @@ namespace DevComponents.DotNetBar
         public eCornerType CornerType { get; set; }
 
         /// <summary>Name of a predefined style class.</summary>
-        public string Class { get; set; } = "";
+        public string Class { get; set; }
     }
 
     /// <summary>Texts of the ribbon's own menus and dialogs; stored only.</summary>
@@ -68,21 +68,13 @@ namespace DevComponents.DotNetBar
 
 namespace DevComponents.DotNetBar.Metro.ColorTables
 {
-    /// <summary>The two colours a Metro colour table is made from; stored only.</summary>
+    /// <summary>The two colours a Metro colour table is made from; nothing reads them, so none is kept.</summary>
     public struct MetroColorGeneratorParameters
     {
-        /// <summary>Stores the canvas and base colour.</summary>
+        /// <summary>Takes the canvas and base colour.</summary>
         public MetroColorGeneratorParameters(Color canvasColor, Color baseColor)
         {
-            CanvasColor = canvasColor;
-            BaseColor = baseColor;
         }
-
-        /// <summary>Background colour.</summary>
-        public Color CanvasColor { get; set; }
-
-        /// <summary>Accent colour.</summary>
-        public Color BaseColor { get; set; }
     }
 }
 

@@ -28,9 +28,6 @@ namespace BRARERIX.Graphics
     /// </summary>
     public class Shader
     {
-        private Shader()
-        {
-        }
     }
 
     /// <summary>

@@ -15,7 +15,6 @@ namespace BRARERIX.Graphics
     using System.Windows.Forms;
     using Rendering;
     using GdiGraphics = System.Drawing.Graphics;
-    using GdiPixelFormat = System.Drawing.Imaging.PixelFormat;
 
     /// <summary>
     /// Draws into a window's back buffer or into a render-target texture. Positions pass through

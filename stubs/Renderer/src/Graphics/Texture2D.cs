@@ -113,7 +113,8 @@ namespace BRARERIX.Graphics
         }
 
         /// <summary>
-        /// Copies 32-bit BGRX pixels into the top-left size.Width x size.Height texels.
+        /// Copies 32-bit BGRX pixels into the top-left size.Width x size.Height texels. Without
+        /// alpha the X byte is set to opaque, since GDI+ reads it as alpha when drawing.
         /// </summary>
         public unsafe void UpdateContent(IntPtr data, Size size, int stride)
         {
@@ -121,7 +122,12 @@ namespace BRARERIX.Graphics
             int height = Math.Min(size.Height, Size.Height);
             for (int y = 0; y < height; y++)
             {
-                Buffer.MemoryCopy((byte*)data + (long)y * stride, (byte*)_scan0 + y * Stride, width * 4, width * 4);
+                uint* line = (uint*)((byte*)_scan0 + y * Stride);
+                Buffer.MemoryCopy((byte*)data + (long)y * stride, line, width * 4, width * 4);
+                for (int x = 0; !HasAlpha && x < width; x++)
+                {
+                    line[x] |= 0xFF000000u;
+                }
             }
         }
 
