@@ -6,7 +6,8 @@ namespace RenbeTo.Net
 {
     /// <summary>
     /// Brings a frame into the form the live view draws: RGB32 (B, G, R, X), first line at the
-    /// top. The devices deliver Y800 (also raw Bayer), Y16, RGB24, RGB32 and RGB64.
+    /// top. The devices deliver Y800 (also raw Bayer), Y16, RGB24, RGB32 and RGB64; filters may
+    /// also give YUV8planar and YUV16planar.
     /// </summary>
     public static class LiveViewImage
     {
@@ -25,6 +26,8 @@ namespace RenbeTo.Net
             using (var s = src.GetImageData(ImageLockMode.ReadOnly))
             using (var d = dest.GetImageData(ImageLockMode.WriteOnly))
             {
+                // The planar types hold their Y, U and V planes one after the other.
+                int plane = s.Stride * src.Height;
                 for (int y = 0; y < src.Height; y++)
                 {
                     byte* sp = s.BytePtr + y * s.Stride;
@@ -50,6 +53,13 @@ namespace RenbeTo.Net
                                 dp[1] = (byte)(p[1] >> 8);
                                 dp[2] = (byte)(p[2] >> 8);
                                 break;
+                            case ImageType.YUV8planar:
+                                StoreRGB(dp, Algorithm.conv_to_rgb(new ColorYUV(sp[x], sp[x + plane], sp[x + 2 * plane])), 0);
+                                break;
+                            case ImageType.YUV16planar:
+                                ushort* yuv = (ushort*)(sp + x * 2);
+                                StoreRGB(dp, Algorithm.conv_to_rgb64(new ColorYUV(yuv[0], yuv[plane / 2], yuv[plane])), 8);
+                                break;
                             default:
                                 throw new NotSupportedException("The live view cannot show " + src.Type + " images.");
                         }
@@ -59,6 +69,16 @@ namespace RenbeTo.Net
             }
             dest.ID = src.ID;
             return dest;
+        }
+
+        /// <summary>
+        /// Writes the colour's high bytes (its values shifted right by shift) as B, G, R.
+        /// </summary>
+        private static unsafe void StoreRGB(byte* dp, ColorRGB c, int shift)
+        {
+            dp[0] = (byte)(c.B >> shift);
+            dp[1] = (byte)(c.G >> shift);
+            dp[2] = (byte)(c.R >> shift);
         }
     }
 }

@@ -229,6 +229,33 @@ namespace Tests.DeviceJobs
         }
 
         [Fact]
+        public void GrayCamera_FilteredFramesAreShown()
+        {
+            using (var h = MainViewHarness.StartBehindCheck())
+            {
+                ChooseDevice(h, MonoCam);
+                Assert.True(WaitForImageSize(h, new Size(640, 480)));
+                Thread.Sleep(500);
+                var plugin = h.Invoke(() => LiveView(h).RenderPlugin);
+                plugin.GetTransformedImage();
+                Thread.Sleep(700);
+                int before = new Bitmap(plugin.GetTransformedImage()).GetPixel(100, 400).R;
+                h.Invoke(() =>
+                {
+                    // Brightness / Contrast turns the Y16 frames into YUV16planar ones.
+                    var list = h.GetField<CheckedListBox>("checkedListBox1");
+                    var filter = list.Items.Cast<IImageTransform>().First(f => f.GetType().Name == "BrightnessContrast");
+                    filter.GetType().GetProperty("Brightness").SetValue(filter, 1.0f);
+                    list.SetItemChecked(list.Items.IndexOf(filter), true);
+                });
+                using (var snap = Snapshot(h))
+                {
+                    Assert.True(snap.GetPixel(100, 400).R > before + 20, "the brightened frames are not shown: " + before + " " + snap.GetPixel(100, 400));
+                }
+            }
+        }
+
+        [Fact]
         public void DeviceMenus_AreRebuiltForEachDevice()
         {
             using (var h = MainViewHarness.StartBehindCheck())
