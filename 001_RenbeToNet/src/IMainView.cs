@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using BRARERIX.Image;
 using GraphicsGui;
 using ImageSource;
 using PluginInterface;
@@ -18,7 +17,7 @@ namespace RenbeTo.Net
         /// <summary>
         /// Shows the profiler overlay in the live view.
         /// </summary>
-        bool DebugOverlayEnabled { get; set; }
+        bool DebugOverlayEnabled { set; }
         /// <summary>
         /// Zoom, angle, flips and origin of the live view.
         /// </summary>
@@ -44,17 +43,9 @@ namespace RenbeTo.Net
         /// </summary>
         void ResetProfiler();
         /// <summary>
-        /// Shows the filter overlay text and profiler timings.
-        /// </summary>
-        void UpdateOverlayParams(ImageTransformParameters param);
-        /// <summary>
         /// Keeps the given text (the device pipeline's profile) for the overlay of the next frame.
         /// </summary>
         void UpdateOverlayParams(string text);
-        /// <summary>
-        /// Draws one frame.
-        /// </summary>
-        void UpdateImage(ImageDescriptor image);
         /// <summary>
         /// Runs the enabled filters on the frame of a device's ImageReady event and draws the
         /// result; frameTimeMicroseconds is the expected time between frames.
@@ -114,11 +105,11 @@ namespace RenbeTo.Net
         /// <summary>
         /// Whether the snap button can be used.
         /// </summary>
-        bool SnapButtonEnabled { get; set; }
+        bool SnapButtonEnabled { set; }
         /// <summary>
         /// Whether the device settings button can be used.
         /// </summary>
-        bool DeviceSettingsButtonEnabled { get; set; }
+        bool DeviceSettingsButtonEnabled { set; }
         #endregion
 
         #region Dialogs
@@ -151,18 +142,6 @@ namespace RenbeTo.Net
         /// </summary>
         void UpdateSnapFileName(string name);
         /// <summary>
-        /// Shows the property dialog.
-        /// </summary>
-        void ShowpropertyDialog();
-        /// <summary>
-        /// Refreshes all controls of the property dialog.
-        /// </summary>
-        void UpdatePropertyDialog();
-        /// <summary>
-        /// Refreshes the controls of one property.
-        /// </summary>
-        void UpdatePropertyDialog(PropertyID id);
-        /// <summary>
         /// Refreshes the controls of the interface's property.
         /// </summary>
         void UpdatePropertyDialog(PropertyInterface itf);
@@ -178,14 +157,6 @@ namespace RenbeTo.Net
         /// Lists the filters on the filter tab.
         /// </summary>
         void SetInstalledFilters(IEnumerable<IImageTransform> filters);
-        /// <summary>
-        /// Shows the parameter dialog of a filter.
-        /// </summary>
-        void ShowFilterDialog(IImageTransform filter);
-        /// <summary>
-        /// Closes the filter dialog.
-        /// </summary>
-        void CloseFilterDialog();
         #endregion
 
         #region Menus
@@ -206,10 +177,6 @@ namespace RenbeTo.Net
         /// </summary>
         void ClearMenu(string tabName, string groupName);
         /// <summary>
-        /// Finds or creates a panel in a menu group.
-        /// </summary>
-        Panel GetMenuPanel(string tabName, string groupName, string controlName);
-        /// <summary>
         /// Finds or creates a menu item of type T in a menu group.
         /// </summary>
         T GetMenuControl<T>(string tabName, string groupName, string controlName) where T : DevComponents.DotNetBar.BaseItem;
@@ -218,41 +185,13 @@ namespace RenbeTo.Net
         /// </summary>
         Panel AddMenuPanel(string tabName, string groupName, string controlName);
         /// <summary>
-        /// Finds or creates a text box in a menu group.
-        /// </summary>
-        IMenuTextBox AddMenuTextBox(string tabName, string groupName, string controlName);
-        /// <summary>
-        /// Finds or creates a label in a menu group.
-        /// </summary>
-        IMenuLabel AddMenuLabel(string tabName, string groupName, string controlName);
-        /// <summary>
         /// Finds or creates a list button in a menu group.
         /// </summary>
         IMenuListButton AddMenuButtonList(string tabName, string groupName, string controlName);
         /// <summary>
-        /// Finds or creates an absolute-value slider button in a menu group.
-        /// </summary>
-        MenuAbsoluteSliderButton AddMenuButtonAbsoluteSlider(string tabName, string groupName, string controlName);
-        /// <summary>
-        /// Finds or creates a slider button in a menu group.
-        /// </summary>
-        MenuSliderButton AddMenuButtonSlider(string tabName, string groupName, string controlName);
-        /// <summary>
         /// Finds or creates a button in a menu group.
         /// </summary>
         IMenuButton AddMenuButton(string tabName, string groupName, string controlName);
-        /// <summary>
-        /// Finds or creates a combo box in a menu group.
-        /// </summary>
-        IMenuComboBox AddMenuComboBox(string tabName, string groupName, string controlName);
-        /// <summary>
-        /// Finds or creates a container in a menu group.
-        /// </summary>
-        IMenuContainer AddMenuContainer(string tabName, string groupName, string controlName);
-        /// <summary>
-        /// Finds or creates a check box in a menu group.
-        /// </summary>
-        IMenuCheckBox AddMenuCheckBox(string tabName, string groupName, string controlName);
         #endregion
     }
 
@@ -261,11 +200,6 @@ namespace RenbeTo.Net
     /// </summary>
     public interface IMainViewController
     {
-        /// <summary>
-        /// The model the controller drives.
-        /// </summary>
-        MainViewModel Model { get; }
-
         /// <summary>
         /// Opens the named device (an entry of the device list).
         /// </summary>

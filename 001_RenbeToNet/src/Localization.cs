@@ -120,14 +120,6 @@ namespace RenbeTo.Net
         }
 
         /// <summary>
-        /// "Multi-Frame Output"
-        /// </summary>
-        public static string String_MultiFrameOutput
-        {
-            get { return ResourceManager.GetString("String_MultiFrameOutput"); }
-        }
-
-        /// <summary>
         /// "No device selected. Please select a device."
         /// </summary>
         public static string String_NoDevice

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -44,7 +43,6 @@ namespace RenbeTo.Net
         /// </summary>
         public IEnumerable<string> Items
         {
-            get { return comboBox1.Items.OfType<string>().ToList(); }
             set
             {
                 skip = true;

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using DevComponents.DotNetBar;
 using PluginInterface;
@@ -7,8 +6,8 @@ using PluginInterface;
 namespace RenbeTo.Net
 {
     /// <summary>
-    /// A ribbon button whose drop-down lists Items as checkable sub-items; in single-select mode
-    /// only the item matching SelectedItem is checked.
+    /// A ribbon button whose drop-down lists Items as checkable sub-items; only the item
+    /// matching SelectedItem is checked.
     /// </summary>
     public class MenuListButton : MenuButton, IMenuListButton
     {
@@ -20,7 +19,6 @@ namespace RenbeTo.Net
         public MenuListButton(string name)
             : base(name)
         {
-            MultiSelectEnabled = false;
             ShowSubItems = true;
             AutoExpandOnClick = true;
             // Every change of Items rebuilds the sub-items through UpdateCollection.
@@ -32,37 +30,14 @@ namespace RenbeTo.Net
         /// Raised when the selection moves to another item.
         /// </summary>
         public event EventHandler SelectedIndexChanged;
-        /// <summary>
-        /// Raised when an entry becomes checked.
-        /// </summary>
-        public event EventHandler ItemCheck;
-        /// <summary>
-        /// Raised for every click on an entry, with an IMenuListItem as sender.
-        /// </summary>
-        public event EventHandler ItemClick;
 
         private void OnSelectedIndexChanged()
         {
             SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
         }
-
-        private void OnItemCheck()
-        {
-            ItemCheck?.Invoke(this, EventArgs.Empty);
-        }
-
-        private void OnItemClick(IMenuListItem item)
-        {
-            ItemClick?.Invoke(item, EventArgs.Empty);
-        }
         #endregion
 
         #region Properties
-        /// <summary>
-        /// True when several entries may be checked.
-        /// </summary>
-        public bool MultiSelectEnabled { get; set; }
-
         /// <summary>
         /// The listed objects.
         /// </summary>
@@ -85,49 +60,17 @@ namespace RenbeTo.Net
                 }
             }
         }
-
-        /// <summary>
-        /// Index of the selected object (matched by text), -1 with no selection.
-        /// </summary>
-        public int SelectedIndex
-        {
-            get { return Items.OfType<object>().ToList().FindIndex(obj => _selectedItem != null && obj.ToString() == _selectedItem.ToString()); }
-            set { SelectedItem = Items[value]; }
-        }
-
-        /// <summary>
-        /// Snapshot of the drop-down entries.
-        /// </summary>
-        public IEnumerable<IMenuListItem> MenuListItems
-        {
-            get { return SubItems.OfType<ButtonItem>().Select(item => (IMenuListItem)new Test.MenuListItem { Object = item.Tag, Checked = item.Checked }).ToList(); }
-        }
         #endregion
 
         #region Methods
         /// <summary>
-        /// Sets the check of the entry at index; an index out of range changes nothing.
-        /// </summary>
-        public void SetItemChecked(int index, bool _checked)
-        {
-            var item = SubItems.OfType<ButtonItem>().ElementAtOrDefault(index);
-            if (item != null)
-            {
-                item.Checked = _checked;
-            }
-        }
-
-        /// <summary>
-        /// In single-select mode checks only the entry of the selected object.
+        /// Checks only the entry of the selected object.
         /// </summary>
         private void UpdateChecks()
         {
-            if (!MultiSelectEnabled)
+            foreach (var item in SubItems.OfType<ButtonItem>())
             {
-                foreach (var item in SubItems.OfType<ButtonItem>())
-                {
-                    item.Checked = _selectedItem != null && item.Text == _selectedItem.ToString();
-                }
+                item.Checked = _selectedItem != null && item.Text == _selectedItem.ToString();
             }
         }
 
@@ -141,30 +84,15 @@ namespace RenbeTo.Net
             {
                 var subItem = new ButtonItem(obj.ToString(), obj.ToString());
                 subItem.Tag = obj;
-                subItem.Checked = !MultiSelectEnabled && _selectedItem != null && _selectedItem.ToString() == obj.ToString();
-                // Single-select: only this entry ends checked and ItemCheck is raised when it was
-                // not checked before. Multi-select: the entry toggles and ItemCheck is raised when
-                // it becomes checked. The selection then moves to the entry's object.
+                subItem.Checked = _selectedItem != null && _selectedItem.ToString() == obj.ToString();
+                // Only this entry ends checked; the selection then moves to the entry's object.
                 subItem.Click += (s, e) =>
                 {
-                    bool wasChecked = subItem.Checked;
-                    if (!MultiSelectEnabled)
+                    foreach (var item in SubItems.OfType<ButtonItem>())
                     {
-                        foreach (var item in SubItems.OfType<ButtonItem>())
-                        {
-                            item.Checked = false;
-                        }
-                        subItem.Checked = true;
+                        item.Checked = false;
                     }
-                    else
-                    {
-                        subItem.Checked = !subItem.Checked;
-                    }
-                    OnItemClick(new Test.MenuListItem { Object = subItem.Tag, Checked = subItem.Checked });
-                    if (subItem.Checked && !wasChecked)
-                    {
-                        OnItemCheck();
-                    }
+                    subItem.Checked = true;
                     SelectedItem = subItem.Tag;
                 };
                 SubItems.Add(subItem);

@@ -1,4 +1,3 @@
-using System.Drawing;
 using DevComponents.DotNetBar;
 using PluginInterface;
 
@@ -15,15 +14,6 @@ namespace RenbeTo.Net
         public MenuTextBox(string name)
         {
             Name = name;
-        }
-
-        /// <summary>
-        /// Size of the input field; only the width can be changed, the height follows the font.
-        /// </summary>
-        public Size Size
-        {
-            get { return new Size(TextBoxWidth, 20); }
-            set { TextBoxWidth = value.Width; }
         }
     }
 }

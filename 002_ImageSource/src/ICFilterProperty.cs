@@ -196,20 +196,4 @@ namespace ImageSource
             }
         }
     }
-
-    /// <summary>
-    /// A property mirroring named parameters of an image filter of the device's pipeline.
-    /// </summary>
-    public class GenericFilterProperty : PropertyBase
-    {
-        /// <summary>
-        /// Binds the filter's parameters (by name) to elements. The binding to the program's CPU
-        /// filters belongs to the filter work (issue 9).
-        /// </summary>
-        public GenericFilterProperty(VideoCaptureDevice device, PropertyID id, string category, string filterName, Dictionary<string, PropertyElementID> parameters)
-            : base(id, ICPropertyFactory.PropertyGuid(id), category)
-        {
-            throw new NotImplementedException("issue 9");
-        }
-    }
 }

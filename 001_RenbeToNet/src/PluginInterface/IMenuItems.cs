@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -43,10 +42,6 @@ namespace PluginInterface
         /// </summary>
         Image Image { get; set; }
         /// <summary>
-        /// Where the image sits relative to the text.
-        /// </summary>
-        ImagePosition ButtonImagePosition { get; set; }
-        /// <summary>
         /// True when a click toggles Checked.
         /// </summary>
         bool AutoCheckOnClick { get; set; }
@@ -80,14 +75,6 @@ namespace PluginInterface
     /// </summary>
     public interface IMenuListItem
     {
-        /// <summary>
-        /// The listed object.
-        /// </summary>
-        object Object { get; set; }
-        /// <summary>
-        /// Check state of the entry.
-        /// </summary>
-        bool Checked { get; set; }
     }
 
     /// <summary>
@@ -104,33 +91,9 @@ namespace PluginInterface
         /// </summary>
         object SelectedItem { get; set; }
         /// <summary>
-        /// Index of SelectedItem in Items, -1 for none.
-        /// </summary>
-        int SelectedIndex { get; set; }
-        /// <summary>
-        /// True when several entries may be checked.
-        /// </summary>
-        bool MultiSelectEnabled { get; set; }
-        /// <summary>
-        /// Snapshot of the drop-down entries.
-        /// </summary>
-        IEnumerable<IMenuListItem> MenuListItems { get; }
-        /// <summary>
         /// Raised when the selection moves to another item.
         /// </summary>
         event EventHandler SelectedIndexChanged;
-        /// <summary>
-        /// Raised when an entry becomes checked.
-        /// </summary>
-        event EventHandler ItemCheck;
-        /// <summary>
-        /// Raised for every click on an entry, with an IMenuListItem as sender.
-        /// </summary>
-        event EventHandler ItemClick;
-        /// <summary>
-        /// Sets the check of the entry at index.
-        /// </summary>
-        void SetItemChecked(int index, bool _checked);
         /// <summary>
         /// Rebuilds the drop-down from Items.
         /// </summary>
@@ -146,14 +109,6 @@ namespace PluginInterface
         /// Check state.
         /// </summary>
         bool Checked { get; set; }
-        /// <summary>
-        /// Caption.
-        /// </summary>
-        string Text { get; set; }
-        /// <summary>
-        /// Raised when Checked changes.
-        /// </summary>
-        event EventHandler CheckedChanged;
     }
 
     /// <summary>
@@ -188,30 +143,6 @@ namespace PluginInterface
     /// </summary>
     public interface IMenuContainer : IMenuBaseItem
     {
-        /// <summary>
-        /// Whether the held items are centred.
-        /// </summary>
-        bool CenterAlignmentEnabled { get; set; }
-        /// <summary>
-        /// Whether the held items are stacked vertically.
-        /// </summary>
-        bool VerticalLayout { get; set; }
-        /// <summary>
-        /// Adds one item.
-        /// </summary>
-        void AddItem(IMenuBaseItem item);
-        /// <summary>
-        /// Adds several items.
-        /// </summary>
-        void AddItems(IMenuBaseItem[] items);
-        /// <summary>
-        /// Removes one item.
-        /// </summary>
-        void RemoveItem(IMenuBaseItem item);
-        /// <summary>
-        /// Removes all items.
-        /// </summary>
-        void ClearItems();
     }
 
     /// <summary>
@@ -219,10 +150,6 @@ namespace PluginInterface
     /// </summary>
     public interface IMenuLabel : IMenuBaseItem
     {
-        /// <summary>
-        /// The shown text.
-        /// </summary>
-        string Text { get; set; }
     }
 
     /// <summary>
@@ -230,14 +157,6 @@ namespace PluginInterface
     /// </summary>
     public interface IMenuTextBox : IMenuBaseItem
     {
-        /// <summary>
-        /// The entered text.
-        /// </summary>
-        string Text { get; set; }
-        /// <summary>
-        /// Size of the input field.
-        /// </summary>
-        Size Size { get; set; }
         /// <summary>
         /// Raised when the text changes.
         /// </summary>
@@ -249,34 +168,6 @@ namespace PluginInterface
     /// </summary>
     public interface IMenuAbsSliderButton : IMenuButton
     {
-        /// <summary>
-        /// Lower bound.
-        /// </summary>
-        double Minimum { get; set; }
-        /// <summary>
-        /// Upper bound.
-        /// </summary>
-        double Maximum { get; set; }
-        /// <summary>
-        /// Current value.
-        /// </summary>
-        double Value { get; set; }
-        /// <summary>
-        /// Whether the Auto check is shown.
-        /// </summary>
-        bool HasAuto { get; set; }
-        /// <summary>
-        /// State of the Auto check.
-        /// </summary>
-        bool AutoValue { get; set; }
-        /// <summary>
-        /// Raised when the user moves the value.
-        /// </summary>
-        event EventHandler ValueChanged;
-        /// <summary>
-        /// Raised when the user toggles Auto.
-        /// </summary>
-        event EventHandler AutoChanged;
     }
 
     /// <summary>
@@ -284,17 +175,5 @@ namespace PluginInterface
     /// </summary>
     public interface IMenuPropertyPageButton : IMenuButton
     {
-        /// <summary>
-        /// The panel the page's controls go into.
-        /// </summary>
-        Control PanelContainer { get; }
-        /// <summary>
-        /// Sets the size of the dropped-down page.
-        /// </summary>
-        void Resize(Size s);
-        /// <summary>
-        /// Raised before the page drops down, so it can be refilled.
-        /// </summary>
-        event EventHandler UpdateItems;
     }
 }

@@ -5,18 +5,17 @@ using RenbeTo.Net;
 namespace PluginInterface
 {
     /// <summary>
-    /// What a plug-in gets from the host: the main view, the model, and the view's events,
-    /// which the controller forwards here.
+    /// What a plug-in gets from the host: the main view and the view's events, which the
+    /// controller forwards here.
     /// </summary>
     public class PluginContext
     {
         /// <summary>
-        /// Creates the context for the given view and model.
+        /// Creates the context for the given view (the model is not kept: nothing reads it).
         /// </summary>
         public PluginContext(IMainView view, MainViewModel model)
         {
             View = view;
-            Model = model;
         }
 
         #region Properties
@@ -24,26 +23,13 @@ namespace PluginInterface
         /// The main view: menus, live view and coordinate mapping.
         /// </summary>
         public IMainView View { get; private set; }
-
-        /// <summary>
-        /// The model: device and settings.
-        /// </summary>
-        public MainViewModel Model { get; private set; }
         #endregion
 
         #region Events
         /// <summary>
-        /// The live view was zoomed, panned, rotated or flipped (see View.Transform).
-        /// </summary>
-        public event EventHandler TransformChanged;
-        /// <summary>
         /// Mouse moved over the live view (window coordinates).
         /// </summary>
         public event EventHandler<MouseEventArgs> MouseMove;
-        /// <summary>
-        /// Mouse clicked in the live view.
-        /// </summary>
-        public event EventHandler<MouseEventArgs> MouseClick;
         /// <summary>
         /// Mouse double-clicked in the live view.
         /// </summary>
@@ -61,30 +47,17 @@ namespace PluginInterface
         /// </summary>
         public event EventHandler<KeyEventArgs> KeyDown;
         /// <summary>
-        /// Key released in the live view.
-        /// </summary>
-        public event EventHandler<KeyEventArgs> KeyUp;
-        /// <summary>
         /// The live view draws its overlay; raised on the render thread.
         /// </summary>
         public event EventHandler<RenderOverlayEventArgs> RenderOverlay;
-        /// <summary>
-        /// The device is about to change.
-        /// </summary>
-        public event EventHandler DeviceChange;
-        /// <summary>
-        /// The device has changed (Model.Device is the new one).
-        /// </summary>
-        public event EventHandler DeviceChanged;
         #endregion
 
         #region Methods
         /// <summary>
-        /// Raises TransformChanged.
+        /// No plug-in listens for the live view's transform: nothing to raise.
         /// </summary>
         public void OnTransformChanged()
         {
-            TransformChanged?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -96,11 +69,10 @@ namespace PluginInterface
         }
 
         /// <summary>
-        /// Raises MouseClick.
+        /// No plug-in listens for clicks: nothing to raise.
         /// </summary>
         public void OnMouseClick(MouseEventArgs e)
         {
-            MouseClick?.Invoke(this, e);
         }
 
         /// <summary>
@@ -136,11 +108,10 @@ namespace PluginInterface
         }
 
         /// <summary>
-        /// Raises KeyUp.
+        /// No plug-in listens for released keys: nothing to raise.
         /// </summary>
         public void OnKeyUp(KeyEventArgs e)
         {
-            KeyUp?.Invoke(this, e);
         }
 
         /// <summary>
@@ -152,19 +123,17 @@ namespace PluginInterface
         }
 
         /// <summary>
-        /// Raises DeviceChange.
+        /// No plug-in listens for the coming device change: nothing to raise.
         /// </summary>
         public void OnDeviceChange()
         {
-            DeviceChange?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
-        /// Raises DeviceChanged.
+        /// No plug-in listens for the device change: nothing to raise.
         /// </summary>
         public void OnDeviceChanged()
         {
-            DeviceChanged?.Invoke(this, EventArgs.Empty);
         }
         #endregion
     }

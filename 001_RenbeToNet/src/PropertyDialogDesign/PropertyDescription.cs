@@ -113,14 +113,6 @@ namespace PropertyDialogDesign.PropertyDescriptionNamespace
     class Property
     {
         /// <summary>
-        /// Creates a description without elements.
-        /// </summary>
-        public Property()
-        {
-            Elements = new List<Element>();
-        }
-
-        /// <summary>
         /// The property's GUID, "{...}".
         /// </summary>
         public string ID { get; set; }

@@ -65,14 +65,6 @@ namespace PropertyDialogDesign
     class SearchEventArgs : EventArgs
     {
         /// <summary>
-        /// Creates the arguments.
-        /// </summary>
-        public SearchEventArgs(string text)
-        {
-            Text = text;
-        }
-
-        /// <summary>
         /// The text the user typed.
         /// </summary>
         public string Text { get; private set; }

@@ -115,11 +115,11 @@ namespace PluginMeasurement
         #endregion
 
         /// <summary>
-        /// Creates an object with a value label in the plug-in's label layer.
+        /// Creates an object with a value label in the plug-in's label layer (the name is not
+        /// kept: nothing reads it).
         /// </summary>
         protected BaseMeasurementObject(string name)
         {
-            Name = name;
             LineWidth = 2.0f;
             LineColor = Color.Lime;
             SelectedLineColor = Color.Orange;
@@ -141,11 +141,6 @@ namespace PluginMeasurement
         }
 
         #region Properties
-        /// <summary>
-        /// Kind of object ("Line", "Polygon", ...).
-        /// </summary>
-        public string Name { get; private set; }
-
         /// <summary>
         /// The label showing the object's values.
         /// </summary>

@@ -1,4 +1,3 @@
-using System.Drawing;
 
 namespace PluginMeasurement
 {
@@ -65,15 +64,6 @@ namespace PluginMeasurement
     /// </summary>
     public interface ICircle
     {
-        /// <summary>
-        /// Centre in data coordinates.
-        /// </summary>
-        PointF Center { get; }
-
-        /// <summary>
-        /// Radius in data pixels.
-        /// </summary>
-        float PixelRadius { get; }
     }
 
     /// <summary>
@@ -103,10 +93,6 @@ namespace PluginMeasurement
     /// </summary>
     public interface IHardnessMeasurandX
     {
-        /// <summary>
-        /// Length of the X side in units.
-        /// </summary>
-        float X { get; }
     }
 
     /// <summary>
@@ -114,10 +100,6 @@ namespace PluginMeasurement
     /// </summary>
     public interface IHardnessMeasurandY
     {
-        /// <summary>
-        /// Length of the Y side in units.
-        /// </summary>
-        float Y { get; }
     }
 
     /// <summary>

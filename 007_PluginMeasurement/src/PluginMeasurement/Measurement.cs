@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using GraphicsGui;
-using PluginInterface;
 using RenbeTo.Net;
 
 namespace PluginMeasurement

@@ -210,14 +210,6 @@ namespace PluginMeasurement
         }
 
         /// <summary>
-        /// The calibration line drawn with the Calib tool, or null.
-        /// </summary>
-        public CalibObject CalibObject
-        {
-            get { return _calibObject; }
-        }
-
-        /// <summary>
         /// Makes or changes the configuration called name and selects it: its unit, its
         /// magnifications (when given) and, when a calibration line is drawn, its scale, the line
         /// being length units long at the selected magnification. A new configuration without a

@@ -34,20 +34,6 @@ namespace PluginMeasurement
         {
         }
 
-        /// <summary>
-        /// A copy of the points.
-        /// </summary>
-        public List<PointF> Vertices
-        {
-            get
-            {
-                lock (lockObj)
-                {
-                    return _vertices.ToList();
-                }
-            }
-        }
-
         #region Object state for undo and redo
         /// <summary>
         /// The points and the label place, to come back to with Restore.
