@@ -40,12 +40,18 @@ namespace RenbeTo.Net
 
         /// <summary>
         /// Shows DisplayText, never the formatted Value. The write is no user edit, although Mono
-        /// flags it as one.
+        /// flags it as one. A pending user edit (the box losing focus calls this) is committed
+        /// first.
         /// </summary>
         protected override void UpdateEditText()
         {
             if (_updatingText)
                 return;
+            if (UserEdit)
+            {
+                ValidateEditText();
+                return;
+            }
             _updatingText = true;
             try
             {
@@ -56,6 +62,15 @@ namespace RenbeTo.Net
             {
                 _updatingText = false;
             }
+        }
+
+        /// <summary>
+        /// Lets every key through as a user edit: the typed text is the owner's to parse ("1/250"
+        /// needs the slash, which NumericUpDown would drop).
+        /// </summary>
+        protected override void OnTextBoxKeyPress(object source, KeyPressEventArgs e)
+        {
+            UserEdit = true;
         }
 
         /// <summary>

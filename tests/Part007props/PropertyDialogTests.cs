@@ -165,19 +165,25 @@ namespace Tests.Part007props
         }
 
         [Fact]
-        public void ExposureMenuControl_Typed1By250_Sets4Milliseconds()
+        public void ExposureControl_Typed1By250_Sets4Milliseconds()
         {
             using (var v = new OpenCamera())
             {
                 string shown = v.H.Invoke(() =>
                 {
-                    // The dialog shows the exposure's range interface; the ribbon menu of the
-                    // "Exposure" category shows its absolute value in seconds.
-                    var row = OpenCamera.ControlOf<Control>(v.PropertyMenu("Exposure"), PropertyID.Exposure, PropertyElementID.Value);
-                    var box = OpenCamera.All(row).OfType<CustomNumericUpDown>().Single();
-                    // The text goes into the box's text field; leaving the field commits it.
-                    box.Controls.OfType<TextBox>().Single().Text = "1/250";
-                    typeof(UpDownBase).GetMethod("ValidateEditText", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, null);
+                    var ctrl = OpenCamera.ControlOf<AbsoluteValueControl>(v.OpenPropertyDialog(), PropertyID.Exposure, PropertyElementID.Value);
+                    var box = OpenCamera.All(ctrl).OfType<CustomNumericUpDown>().Single();
+                    // Typed key by key through the box's key filter; leaving the box commits it.
+                    var text = box.Controls.OfType<TextBox>().Single();
+                    text.Text = "";
+                    foreach (char c in "1/250")
+                    {
+                        var press = new KeyPressEventArgs(c);
+                        typeof(UpDownBase).GetMethod("OnTextBoxKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { text, press });
+                        if (!press.Handled)
+                            text.Text += c;
+                    }
+                    typeof(Control).GetMethod("OnLostFocus", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { EventArgs.Empty });
                     return box.DisplayText;
                 });
                 Assert.Equal(0.004, v.Device.FindInterface<AbsoluetValueInterface>(PropertyID.Exposure, PropertyElementID.Value).Value, 6);

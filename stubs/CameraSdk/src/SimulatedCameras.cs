@@ -179,9 +179,11 @@ namespace BRARERIX.Imaging
                     new VCDPropertyElement(VCDGUIDs.VCDElement_Value, "Value",
                         new VCDRangeProperty(Gain), new VCDAbsoluteValueProperty(Gain, 0.1, "dB", AbsDimFunction.Linear)),
                     new VCDPropertyElement(VCDGUIDs.VCDElement_Auto, "Auto", GainAuto)),
+                // The exposure lists its absolute value (seconds) first: the program's dialog shows an
+                // element's first interface and has an exposure control for absolute values.
                 new VCDPropertyItem(VCDGUIDs.VCDID_Exposure, "Exposure",
                     new VCDPropertyElement(VCDGUIDs.VCDElement_Value, "Value",
-                        new VCDRangeProperty(Exposure), new VCDAbsoluteValueProperty(Exposure, 0.000001, "s", AbsDimFunction.Log)),
+                        new VCDAbsoluteValueProperty(Exposure, 0.000001, "s", AbsDimFunction.Log), new VCDRangeProperty(Exposure)),
                     new VCDPropertyElement(VCDGUIDs.VCDElement_Auto, "Auto", ExposureAuto),
                     new VCDPropertyElement(VCDGUIDs.VCDElement_AutoReference, "Auto Reference", new VCDRangeProperty(ExposureReference))),
             };
