@@ -576,6 +576,8 @@ namespace RenbeTo.Net
             _mouseX = (int)pLive.X;
             _mouseY = (int)pLive.Y;
             lblPosition.Text = String.Format("X, Y = {0}, {1}", _mouseX, _mouseY);
+            Color pixel = _controller.GetLastPixel(_mouseX, _mouseY);
+            lblColor.Text = String.Format("RGB = ({0}, {1}, {2})", pixel.R, pixel.G, pixel.B);
             _controller.OnMouseMove(e);
         }
 

@@ -128,6 +128,14 @@ namespace Tests.DeviceJobs
                 Assert.True(WaitForImageSize(h, new Size(200, 100)), "the file's image is not shown");
                 Assert.Equal(file, StatusText(h, "lblDevice"));
                 Assert.Equal("200x100", StatusText(h, "lblVideoformat"));
+                // The mouse over the blue quarter: the status bar reads the pixel there.
+                h.Invoke(() =>
+                {
+                    var at = h.View.WindowPointFromDataPoint(new PointF(150, 20));
+                    typeof(ZalnevikMainView).GetMethod("scrollZoomWindow1_Move", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(h.View, new object[] { LiveView(h), new MouseEventArgs(MouseButtons.None, 0, (int)at.X, (int)at.Y, 0) });
+                });
+                Assert.Equal("RGB = (0, 0, 255)", StatusText(h, "lblColor"));
 
                 using (var snap = Snapshot(h))
                 {
