@@ -86,6 +86,34 @@ namespace Tests.Part002
         }
 
         [Fact]
+        public unsafe void ImportedSequence_IsStackedInItsOwnColours()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "part002_" + Guid.NewGuid() + ".bmp");
+            using (var bmp = new Bitmap(8, 8, PixelFormat.Format24bppRgb))
+            {
+                using (var g = Graphics.FromImage(bmp)) g.Clear(Color.Red);
+                bmp.Save(file, ImageFormat.Bmp);
+            }
+            try
+            {
+                // The stacking the "Import Sequence..." entry runs on the files chosen in its dialog.
+                var stack = typeof(C_SequenceImageSourceFactory).GetMethod("StackImages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                var img = (ImageDescriptor)stack.Invoke(new C_SequenceImageSourceFactory(), new object[] { new[] { ImageImport.CreateImageDescriptor(file) }, null });
+                using (var d = img.GetImageData(ImageLockMode.ReadOnly))
+                {
+                    // B G R A in memory, as the program reads RGB64.
+                    ushort* p = (ushort*)d.BytePtr;
+                    Assert.Equal(0, p[0]);
+                    Assert.True(p[2] > 0x8000, "red is kept");
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void SixteenBitTiff_KeepsItsDepth()
         {
             // A 3x2 uncompressed 16-bit gray TIFF, little endian, samples 1000 * (index + 1).

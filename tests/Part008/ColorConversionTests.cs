@@ -68,7 +68,7 @@ namespace Tests.Part008
         }
 
         [Fact]
-        public void Rgb32ToRgb64_SwapsRedAndBlue_KeepsLineOrder()
+        public void Rgb32ToRgb64_KeepsTheColoursAndTheLineOrder()
         {
             var src = ImageDescriptor.Create(1, 1, ImageType.RGB32);
             using (var d = src.GetImageData(ImageLockMode.WriteOnly))
@@ -76,15 +76,15 @@ namespace Tests.Part008
                 d.BytePtr[0] = 1; d.BytePtr[1] = 2; d.BytePtr[2] = 3; d.BytePtr[3] = 4;
             }
             var dest = Convert(src, ImageType.RGB64);
-            Assert.Equal(new byte[] { 0, 3, 0, 2, 0, 1, 0, 4 }, Pixel(dest, 0, 8));
+            Assert.Equal(new byte[] { 0, 1, 0, 2, 0, 3, 0, 4 }, Pixel(dest, 0, 8));
         }
 
         [Fact]
         public void Rgb24ToRgb64_FlipsLines()
         {
             var dest = Convert(Source(ImageType.RGB24), ImageType.RGB64);
-            // Source blue 200 of line 1 lands in the red channel of line 0.
-            Assert.Equal(new byte[] { 0, 0, 0, 0, 0, 200 }, Pixel(dest, 0, 6));
+            // Source blue 200 of line 1 stays blue, in line 0.
+            Assert.Equal(new byte[] { 0, 200, 0, 0, 0, 0 }, Pixel(dest, 0, 6));
         }
 
         [Fact]

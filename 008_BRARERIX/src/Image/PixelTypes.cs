@@ -59,18 +59,16 @@ namespace BRARERIX.Image
     }
 
     /// <summary>
-    /// One RGB64 pixel as it lies in memory, 16 bits per channel.
+    /// One RGB64 pixel, 16 bits per channel, its fields named in the type's R G B A order. The
+    /// image's memory order is B G R A, as for RGB32: the RGB32/RGB24 to RGB64 conversions write
+    /// the source red into B and the source blue into R for that reason.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 2)]
     public struct RGB64
     {
-        /// <summary>Blue.</summary>
-        public ushort B;
-        /// <summary>Green.</summary>
-        public ushort G;
-        /// <summary>Red.</summary>
         public ushort R;
-        /// <summary>Alpha.</summary>
+        public ushort G;
+        public ushort B;
         public ushort A;
     }
 
