@@ -214,8 +214,12 @@ namespace Tests.Part007props
             {
                 v.H.Invoke(() =>
                 {
+                    var menu = v.PropertyMenu("Color");
+                    // The pop-up's accordion is as tall as its pages, so no row is hidden.
+                    var accordion = OpenCamera.All(menu).OfType<BRARERIX.Ui.AccordionControl>().Single();
+                    Assert.Equal(accordion.Pages.Sum(p => p.Height), accordion.Height);
                     // The row view holds the interface, the slider is inside it.
-                    var row = OpenCamera.ControlOf<Control>(v.PropertyMenu("Color"), PropertyID.WhiteBalance, PropertyElementID.WhiteBalanceRed);
+                    var row = OpenCamera.ControlOf<Control>(menu, PropertyID.WhiteBalance, PropertyElementID.WhiteBalanceRed);
                     OpenCamera.All(row).OfType<RangeControl>().Single().Controls.OfType<TrackBar>().Single().Value = 120;
                 });
                 Assert.Equal(120, v.Device.FindInterface<RangeInterface>(PropertyID.WhiteBalance, PropertyElementID.WhiteBalanceRed).Value);

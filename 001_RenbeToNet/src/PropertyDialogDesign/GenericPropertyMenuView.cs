@@ -167,9 +167,10 @@ namespace PropertyDialogDesign
             var table = (TableLayoutPanel)page.Content.Controls[0];
             table.PerformLayout();
             int width = Math.Max(table.PreferredSize.Width, accordion.Pages.Max(p => p.Content.PreferredSize.Width));
-            accordion.Width = width;
+            int height = accordion.Pages.Sum(p => p.PreferredHeight);
+            accordion.Size = new Size(width, height);
             accordion.UpdateLayout();
-            button.Resize(new Size(width, accordion.Pages.Sum(p => p.Height) + 2));
+            button.Resize(new Size(width, height + 2));
         }
 
         public void AddAbsValueCtrl(string category, string page, string name, AbsoluetValueInterface itf, bool enabled, bool visible)
