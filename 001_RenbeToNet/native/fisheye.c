@@ -47,7 +47,7 @@ NFI_API void fisheye_prepare_rgb32_c(int width, int height, float strength, floa
     factors* fac = (factors*)factor_table;
     float w2 = (float)(width / 2) + x_offset * width;
     float h2 = (float)(height / 2) + y_offset * height;
-    float referenceDistance = ((float)sqrt((double)(width * width + height * height)) / 2) * (100.0f / 100);
+    float referenceDistance = ((float)sqrt((double)(width * width + height * height)) / 2);
     float sRadius2 = referenceDistance * referenceDistance;
     float inv_refDistance;
     int x, y;

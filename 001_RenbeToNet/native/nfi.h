@@ -37,20 +37,12 @@ typedef struct
      ((unsigned int)(unsigned char)(c) << 16) | ((unsigned int)(unsigned char)(d) << 24))
 
 /* ColorInfo.ConvertToFourCC */
-#define FOURCC_RGB24        NFI_FOURCC('R', 'G', 'B', '3')
-#define FOURCC_RGB32        NFI_FOURCC('R', 'G', 'B', '4')
 #define FOURCC_RGB64        NFI_FOURCC('R', 'G', 'B', '5')
-#define FOURCC_Y16          NFI_FOURCC('Y', '1', '6', ' ')
-#define FOURCC_Y800         NFI_FOURCC('Y', '8', '0', '0')
-#define FOURCC_YUV8PLANAR   NFI_FOURCC('Y', 'U', '8', 'p')
-#define FOURCC_YUV16PLANAR  NFI_FOURCC('Y', 'U', 'G', 'p')
 
-/* BRARERIX.Image.FourCC (the names do not always match the codes: BGGR8 is 'BA81', GRBG16 'BA16') */
-#define FOURCC_BGGR8   NFI_FOURCC('B', 'A', '8', '1')
+/* BRARERIX.Image.FourCC (the names do not always match the codes: GRBG16 is 'BA16'); BGGR is every other code */
 #define FOURCC_GBRG8   NFI_FOURCC('G', 'B', 'R', 'G')
 #define FOURCC_GRBG8   NFI_FOURCC('G', 'R', 'B', 'G')
 #define FOURCC_RGGB8   NFI_FOURCC('R', 'G', 'G', 'B')
-#define FOURCC_BGGR16  NFI_FOURCC('B', 'G', '1', '6')
 #define FOURCC_GBRG16  NFI_FOURCC('G', 'B', '1', '6')
 #define FOURCC_GRBG16  NFI_FOURCC('B', 'A', '1', '6')
 #define FOURCC_RGGB16  NFI_FOURCC('R', 'G', '1', '6')

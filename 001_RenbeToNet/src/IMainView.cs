@@ -204,5 +204,10 @@ namespace RenbeTo.Net
         /// Opens the named device (an entry of the device list).
         /// </summary>
         void OnDeviceChange(string name);
+
+        /// <summary>
+        /// The image the histogram is computed from; null without a device.
+        /// </summary>
+        BRARERIX.Image.ImageDescriptor HistogramImage { get; }
     }
 }

@@ -12,12 +12,6 @@ namespace RenbeTo.Net
     public class MainViewUtil
     {
         /// <summary>
-        /// Range of the zoom sliders: slider value = zoom in percent.
-        /// </summary>
-        private const int ZOOM_SLIDER_MINIMUM = 1;
-        private const int ZOOM_SLIDER_MAXIMUM = 250;
-
-        /// <summary>
         /// Length of the snap animation in milliseconds.
         /// </summary>
         private const long SNAP_ANIMATION_MILLISECS = 1000;
@@ -335,7 +329,7 @@ namespace RenbeTo.Net
         {
             if (_histogramDialog == null || _histogramDialog.IsDisposed)
             {
-                _histogramDialog = new HistogramDialog(() => ((MainViewController)_controller).HistogramImage);
+                _histogramDialog = new HistogramDialog(() => _controller.HistogramImage);
                 _histogramDialog.Show((Form)_view);
             }
             _histogramDialog.Activate();
@@ -398,11 +392,11 @@ namespace RenbeTo.Net
         }
 
         /// <summary>
-        /// Zoom slider value (percent) for a zoom factor, kept within the slider's range.
+        /// Zoom slider value (percent) for a zoom factor; the slider keeps it within its range.
         /// </summary>
         public int zoomToSlider(float zoom)
         {
-            return Math.Max(ZOOM_SLIDER_MINIMUM, Math.Min(ZOOM_SLIDER_MAXIMUM, (int)(zoom * 100)));
+            return (int)(zoom * 100);
         }
         #endregion
     }

@@ -8,13 +8,12 @@ namespace RenbeTo.Net
 {
     /// <summary>
     /// Label and drop-down list for a value chosen from a list of strings. A change of the
-    /// selection, by the user or through Value, raises SelectedItemChanged; filling Items does not.
+    /// selection, by the user or through Value, raises SelectedItemChanged.
     /// </summary>
     public class MapStringsControl : UserControl, IPropertyControl
     {
         private ComboBox comboBox1;
         private Label label1;
-        private bool skip;
 
         /// <summary>
         /// Raised when the selected string changes.
@@ -32,8 +31,6 @@ namespace RenbeTo.Net
 
         private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (skip)
-                return;
             if (SelectedItemChanged != null)
                 SelectedItemChanged(this, EventArgs.Empty);
         }
@@ -45,10 +42,8 @@ namespace RenbeTo.Net
         {
             set
             {
-                skip = true;
                 comboBox1.Items.Clear();
                 comboBox1.Items.AddRange(value.ToArray());
-                skip = false;
             }
         }
 

@@ -16,8 +16,6 @@ namespace RenbeTo.Net
             : base(name)
         {
             Text = name;
-            Checked = false;
-            AutoCheckOnClick = false;
             ButtonStyle = eButtonStyle.ImageAndText;
             ImagePosition = eImagePosition.Top;
         }

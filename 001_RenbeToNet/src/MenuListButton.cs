@@ -84,19 +84,10 @@ namespace RenbeTo.Net
             {
                 var subItem = new ButtonItem(obj.ToString(), obj.ToString());
                 subItem.Tag = obj;
-                subItem.Checked = _selectedItem != null && _selectedItem.ToString() == obj.ToString();
-                // Only this entry ends checked; the selection then moves to the entry's object.
-                subItem.Click += (s, e) =>
-                {
-                    foreach (var item in SubItems.OfType<ButtonItem>())
-                    {
-                        item.Checked = false;
-                    }
-                    subItem.Checked = true;
-                    SelectedItem = subItem.Tag;
-                };
+                subItem.Click += (s, e) => SelectedItem = subItem.Tag;
                 SubItems.Add(subItem);
             }
+            UpdateChecks();
         }
         #endregion
     }

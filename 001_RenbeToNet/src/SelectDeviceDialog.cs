@@ -55,7 +55,6 @@ namespace RenbeTo.Net
         public string SelectedDevice
         {
             get { return lstDevices.SelectedItem as string; }
-            set { lstDevices.SelectedItem = value; }
         }
     }
 }

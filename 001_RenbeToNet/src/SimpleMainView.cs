@@ -397,9 +397,9 @@ namespace RenbeTo.Net
 
         /// <summary>
         /// The device's SmoothMotion switch; the live view draws every frame as it comes either
-        /// way, so it is only kept.
+        /// way.
         /// </summary>
-        public bool SmoothMotionEnabled { private get; set; }
+        public bool SmoothMotionEnabled { set { } }
 
         public PointF WindowPointFromDataPoint(PointF p)
         {

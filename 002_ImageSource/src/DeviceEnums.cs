@@ -11,15 +11,9 @@ namespace ImageSource
         GRBG = 3,
         RGGB = 4,
         /// <summary>
-        /// Other spellings used across the program; each means the member it is set to.
+        /// Another spelling used across the program; it means MONO.
         /// </summary>
-        None = MONO,
-        Mono = MONO,
-        GRAY = MONO,
-        BG = BGGR,
-        GB = GBRG,
-        GR = GRBG,
-        RG = RGGB
+        GRAY = MONO
     }
 
     /// <summary>

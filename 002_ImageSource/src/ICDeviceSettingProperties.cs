@@ -246,8 +246,8 @@ namespace ImageSource
                 PixelFormat = type
             };
             Formats = new List<VideoFormat> { format };
-            var element = new FixedElement(this, PropertyElementID.Value);
-            element.Add(new FixedListInterface(element, format.Name));
+            var element = new ICPropertyElement(this, PropertyElementID.Value);
+            element.AddInterface(new FixedListInterface(element, format.Name));
             Elements = new List<PropertyElement> { element };
         }
 
@@ -280,24 +280,9 @@ namespace ImageSource
         public VirtualFramerateProperty(int fps)
             : base(PropertyID.Framerate, Guid.Parse("{EEF737AF-D7ED-46E2-AD34-7790FB095458}"), "Virtual")
         {
-            var element = new FixedElement(this, PropertyElementID.Value);
-            element.Add(new FixedListInterface(element, fps.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+            var element = new ICPropertyElement(this, PropertyElementID.Value);
+            element.AddInterface(new FixedListInterface(element, fps.ToString(System.Globalization.CultureInfo.InvariantCulture)));
             Elements = new List<PropertyElement> { element };
-        }
-    }
-
-    /// <summary>
-    /// Element of a virtual property.
-    /// </summary>
-    internal class FixedElement : PropertyElementBase
-    {
-        public FixedElement(Property property, PropertyElementID id) : base(property, id, ICPropertyFactory.ElementGuid(id))
-        {
-        }
-
-        public void Add(PropertyInterface itf)
-        {
-            Interfaces = Interfaces.Concat(new[] { itf }).ToList();
         }
     }
 

@@ -13,7 +13,6 @@ namespace ImageSource
         static readonly Dictionary<string, string> _strings = new Dictionary<string, string>
         {
             { "Import_Image", "Import Image" },
-            { "Import_Sequence", "Import Sequence..." },
 
             { "PropertyIDStr_BinningSkipping", "Binning" },
             { "PropertyIDStr_VideoFormat", "Video Format" },

@@ -354,9 +354,7 @@ namespace ImageSource
 		/// Other spellings used across the program; each means the member it is set to.
 		/// </summary>
 		ListValue = MapStrings,
-		List = MapStrings,
-		AbsoluetValue = AbsoluteValue,
-		Absolute = AbsoluteValue
+		AbsoluetValue = AbsoluteValue
 	}
 
 	/// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -214,37 +213,9 @@ namespace ImageSource
         {
         }
 
-        /// <summary>
-        /// Sets the value from text as Save would write it: an integer for ranges, a number with a
-        /// dot for absolute values, True/False for switches, one of the strings for lists. Returns
-        /// false when the text does not fit the interface.
-        /// </summary>
+        /// <summary>Values are not loaded from text: always returns false.</summary>
         public virtual bool Load(string value)
         {
-            int i;
-            double d;
-            bool b;
-            if (this is RangeInterface && int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out i))
-            {
-                ((RangeInterface)this).Value = i;
-                return true;
-            }
-            if (this is AbsoluetValueInterface && double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
-            {
-                ((AbsoluetValueInterface)this).Value = d;
-                return true;
-            }
-            if (this is SwitchInterface && bool.TryParse(value, out b))
-            {
-                ((SwitchInterface)this).Switch = b;
-                return true;
-            }
-            var list = this as ListValueInterface;
-            if (list != null && list.Values != null && list.Values.Contains(value))
-            {
-                list.Value = value;
-                return true;
-            }
             return false;
         }
 

@@ -581,13 +581,12 @@ namespace ImageSource
             }
         }
 
-        /// <summary>Gives back a buffer lent by the image path and frees it.</summary>
+        /// <summary>
+        /// Gives back a buffer lent by the image path. A buffer holds nothing, so there is nothing
+        /// to free.
+        /// </summary>
         public void ReleaseBuffer(FilterLibNet.Buffer buffer)
         {
-            if (buffer != null)
-            {
-                buffer.Dispose();
-            }
         }
 
         /// <summary>Measured delivery: images so far and frame rate over the last images.</summary>

@@ -65,7 +65,6 @@ namespace ScrollZoomWindow
 
         ViewState _state = ViewState.None;
         ManualResetEventSlim _waitHandle = new ManualResetEventSlim();
-        ManualResetEventSlim _renderPluginWaitHandle = new ManualResetEventSlim();
 
         ScrollZoomController _controller;
 
@@ -219,16 +218,14 @@ namespace ScrollZoomWindow
             }
             set
             {
-                // Both handles are reset before taking _lock, so the render thread stops at the
+                // _waitHandle is reset before taking _lock, so the render thread stops at the
                 // top of OnRender until the new plugin is queued.
-                _renderPluginWaitHandle.Reset();
-
                 _waitHandle.Reset();
 
                 lock (_lock)
                 {
                     // Setting the plugin that is already current or already queued changes
-                    // nothing, but it still triggers a redraw and waits for a render pass.
+                    // nothing, but it still triggers a redraw.
                     if (_nextRenderPlugin != value && _currentRenderPlugin != value)
                     {
                         lock (_bufferLock)
@@ -506,9 +503,6 @@ namespace ScrollZoomWindow
                             _updateTexture = true;
                         }
                     }
-                    // Set after every pass, whether or not a plugin was swapped; the RenderPlugin
-                    // setter no longer waits for it.
-                    _renderPluginWaitHandle.Set();
                 }
             }
             catch (Exception err)

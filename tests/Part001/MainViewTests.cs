@@ -51,7 +51,7 @@ namespace Tests.Part001
                     Assert.Contains("View", tabs);
                     Assert.Contains("Filter", tabs);
                     // The selected tab shows its panel with its bars and buttons.
-                    var selected = ribbon.SelectedRibbonTabItem;
+                    var selected = ribbon.Items.OfType<RibbonTabItem>().FirstOrDefault(t => t.Checked);
                     Assert.NotNull(selected);
                     Assert.True(selected.Panel.Visible);
                     Assert.NotNull(h.GetField<ButtonItem>("cmdZoomIn").Image);

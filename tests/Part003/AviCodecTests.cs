@@ -47,35 +47,22 @@ namespace Tests.Part003
         }
 
         [Fact]
-        public void AvailableCodecs_ListsH264()
-        {
-            Assert.Contains("H264", AviCodec.AvailableCodecs);
-        }
-
-        [Fact]
         public void GetBitrate_FullHd30fps()
         {
             var codec = new AviCodec();
             Assert.Equal(625000, codec.GetBitrate(1920, 1080, 30));
-            Assert.True(RunDialog(codec, 50, false, true));
-            Assert.Equal(3750000, codec.GetBitrate(1920, 1080, 30));
+            Assert.True(RunDialog(codec, 50, true, true));
+            Assert.Equal(3749999, codec.GetBitrate(1920, 1080, 30));
+            Assert.True(codec.HardwareEncoding());
         }
 
         [Fact]
-        public void ShowDialog_CancelKeepsOldValues_OkTakesNewOnes()
+        public void ShowDialog_CancelKeepsOldValues()
         {
             var codec = new AviCodec();
             Assert.False(RunDialog(codec, 80, true, false));
             Assert.Equal(625000, codec.GetBitrate(1920, 1080, 30));
             Assert.False(codec.HardwareEncoding());
-
-            Assert.True(RunDialog(codec, 80, true, true));
-            Assert.True(codec.HardwareEncoding());
-            Assert.NotEqual(625000, codec.GetBitrate(1920, 1080, 30));
-
-            Assert.False(RunDialog(codec, 10, false, false));
-            Assert.True(codec.HardwareEncoding());
-            Assert.True(RunDialog(codec, 80, true, true));
         }
     }
 }

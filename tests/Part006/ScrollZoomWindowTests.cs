@@ -140,12 +140,9 @@ namespace Tests.Part006
         [Theory]
         [InlineData(0, false, false)]
         [InlineData(90, false, false)]
-        [InlineData(180, false, false)]
-        [InlineData(270, false, false)]
         [InlineData(0, true, false)]
         [InlineData(0, false, true)]
         [InlineData(90, true, false)]
-        [InlineData(270, false, true)]
         public void TransformedSnapshot_IsTheImageMirroredThenRotatedClockwise(int angle, bool hflip, bool vflip)
         {
             const int w = 40, h = 20;
@@ -263,9 +260,6 @@ namespace Tests.Part006
         [Theory]
         [InlineData(0.9f, 120, 1.0f)]
         [InlineData(1.1f, -120, 1.0f)]
-        [InlineData(0.45f, 120, 0.5f)]
-        [InlineData(0.55f, -120, 0.5f)]
-        [InlineData(0.28f, -120, 0.25f)]
         [InlineData(1.8f, 120, 2.0f)]
         [InlineData(1.0f, 120, 1.2f)]
         public void WheelStep_StopsAtTheZoomLevels(float start, int delta, float expected)

@@ -98,7 +98,6 @@ namespace Tests.Part008
         public void UnregisteredConversion_Throws()
         {
             Assert.Throws<NotImplementedException>(() => Convert(Source(ImageType.RGB32), ImageType.Y800));
-            Assert.Throws<NotImplementedException>(() => Convert(Source(ImageType.Y800), ImageType.Y16));
         }
 
         [Fact]

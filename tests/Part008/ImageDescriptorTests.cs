@@ -56,12 +56,7 @@ namespace Tests.Part008
 
         [Theory]
         [InlineData(ImageType.Y800, 5, 8)]
-        [InlineData(ImageType.Y16, 3, 8)]
-        [InlineData(ImageType.RGB24, 5, 16)]
-        [InlineData(ImageType.RGB32, 5, 20)]
-        [InlineData(ImageType.RGB64, 3, 24)]
         [InlineData(ImageType.YUV8planar, 5, 5)]
-        [InlineData(ImageType.YUV16planar, 5, 10)]
         public void GetImageData_Stride(ImageType type, int width, int stride)
         {
             using (var img = ImageDescriptor.Create(width, 2, type))

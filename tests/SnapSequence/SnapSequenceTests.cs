@@ -175,7 +175,7 @@ namespace Tests.SnapSequence
             // The timer dialog's Start button starts the timed snapping.
             _h.Invoke(() => Controller("ShowSequenceTimerDialog"));
             var dialog = _h.Invoke(() => Application.OpenForms.OfType<SequenceTimerDialog>().Single());
-            _h.Invoke(() => All(dialog).OfType<Button>().Single(b => b.Text == "Start").PerformClick());
+            _h.Invoke(() => Tests.Part007props.OpenCamera.All(dialog).OfType<Button>().Single(b => b.Text == "Start").PerformClick());
             Assert.True(MainViewHarness.WaitFor(() => Model.ImageSequenceProces.IsRunning, 5000), "not started");
             Assert.True(MainViewHarness.WaitFor(() => !Model.ImageSequenceProces.IsRunning, 10000), "not ended");
             System.Threading.Thread.Sleep(1500);
@@ -226,16 +226,6 @@ namespace Tests.SnapSequence
             Assert.Equal(W * H / 2, histogram[2][0]);
             // Green is y * 8: one line of W pixels per value.
             Assert.Equal(W, histogram[1][8]);
-        }
-
-        private static System.Collections.Generic.IEnumerable<Control> All(Control root)
-        {
-            foreach (Control c in root.Controls)
-            {
-                yield return c;
-                foreach (var child in All(c))
-                    yield return child;
-            }
         }
     }
 }

@@ -5,19 +5,17 @@ using System.Windows.Forms;
 namespace BRARERIX.Ui
 {
     /// <summary>
-    /// One page of an accordion: a title bar and the Content panel below it. A click on the title
-    /// folds the content in or out while Expandable is set.
+    /// One page of an accordion: a title bar and the Content panel below it.
     /// </summary>
     public class AccordionPage : UserControl
     {
         private Label _title = new Label();
 
         /// <summary>
-        /// Creates an empty, unfolded page.
+        /// Creates an empty page.
         /// </summary>
         public AccordionPage()
         {
-            Expandable = true;
             Content = new Panel();
             Content.AutoSize = true;
             Content.AutoSizeMode = AutoSizeMode.GrowAndShrink;
@@ -29,15 +27,6 @@ namespace BRARERIX.Ui
             _title.ForeColor = SystemColors.ControlLightLight;
             _title.TextAlign = ContentAlignment.MiddleLeft;
             _title.Parent = this;
-            _title.Click += (s, e) =>
-            {
-                if (Expandable)
-                {
-                    Content.Visible = !Content.Visible;
-                    Height = PreferredHeight;
-                }
-            };
-            AutoScroll = false;
         }
 
         /// <summary>
@@ -46,7 +35,7 @@ namespace BRARERIX.Ui
         public Panel Content { get; private set; }
 
         /// <summary>
-        /// Whether a click on the title folds the page.
+        /// Whether the page may be folded; the pages here are never folded.
         /// </summary>
         public bool Expandable { get; set; }
 
@@ -60,11 +49,11 @@ namespace BRARERIX.Ui
         }
 
         /// <summary>
-        /// Title height plus the content's height while it is shown.
+        /// Title height plus the content's height.
         /// </summary>
         public int PreferredHeight
         {
-            get { return _title.Height + (Content.Visible ? Content.PreferredSize.Height : 0); }
+            get { return _title.Height + Content.PreferredSize.Height; }
         }
     }
 
@@ -134,8 +123,8 @@ namespace BRARERIX.Ui
         public AccordionControl AccordionControl { get; private set; }
 
         /// <summary>
-        /// The object edited. Setting it replaces the pages with one page, titled with the object's
-        /// type name, holding a property grid for it.
+        /// The object edited. Setting it adds a page, titled with the object's type name, holding a
+        /// property grid for it.
         /// </summary>
         public object SelectedObject
         {
@@ -143,15 +132,6 @@ namespace BRARERIX.Ui
             set
             {
                 _selectedObject = value;
-                foreach (var old in AccordionControl.Pages)
-                {
-                    old.Dispose();
-                }
-                AccordionControl.Pages.Clear();
-                if (value == null)
-                {
-                    return;
-                }
                 var page = new AccordionPage();
                 page.Text = value.GetType().Name;
                 var grid = new PropertyGrid();

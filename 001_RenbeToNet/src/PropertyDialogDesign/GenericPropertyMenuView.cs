@@ -25,7 +25,6 @@ namespace PropertyDialogDesign
         private readonly Dictionary<MenuPropertyPageButton, AccordionControl> _accordions = new Dictionary<MenuPropertyPageButton, AccordionControl>();
         private readonly Dictionary<AccordionPage, MenuPropertyPageButton> _pageButtons = new Dictionary<AccordionPage, MenuPropertyPageButton>();
         private readonly List<PropertyElementRow> _rows = new List<PropertyElementRow>();
-        private readonly Dictionary<PropertyElementRow, string> _rowCategories = new Dictionary<PropertyElementRow, string>();
 
         #endregion
 
@@ -46,8 +45,8 @@ namespace PropertyDialogDesign
         {
             _getButton = name => controller.View.GetMenuControl<MenuPropertyPageButton>(tab, ribbonGroup, name);
             _getItems = () => device.Properties.Where(p => propertyIDs.Contains(p.ID)).ToList();
-            _ignore = elementIDs == null ? null : elementIDs.ToList();
-            _customGroups = customGroups ?? new Dictionary<PropertyID, string>();
+            _ignore = elementIDs.ToList();
+            _customGroups = customGroups;
         }
 
         /// <summary>
@@ -114,19 +113,10 @@ namespace PropertyDialogDesign
         }
 
         /// <summary>
-        /// Empties the buttons' pages and loads the rows again.
+        /// Loads the rows into the buttons' pages.
         /// </summary>
         public void Reset()
         {
-            foreach (var accordion in _accordions.Values)
-            {
-                accordion.Dispose();
-            }
-            _accordions.Clear();
-            _pageButtons.Clear();
-            _rows.Clear();
-            _rowCategories.Clear();
-
             if (LoadItems != null)
                 LoadItems(this, new LoadEventArgs(_getItems(), _ignore));
         }
@@ -143,18 +133,10 @@ namespace PropertyDialogDesign
         }
 
         /// <summary>
-        /// Removes the rows of a category from the pages.
+        /// The menu has no search, so no category is removed.
         /// </summary>
         public void RemoveCategory(string category)
         {
-            foreach (var row in _rows.Where(r => _rowCategories[r] == category).ToList())
-            {
-                row.Label.Dispose();
-                row.View.Dispose();
-                _rows.Remove(row);
-                _rowCategories.Remove(row);
-            }
-            Updatelayout(null);
         }
 
         /// <summary>
@@ -203,8 +185,8 @@ namespace PropertyDialogDesign
         #region Helpers
 
         /// <summary>
-        /// Appends a row to the page's table; the controller reads the value in afterwards
-        /// (UpdateClicked), so the row starts from the device's state.
+        /// Appends a row to the page's table and has the controller read its value in, so the row
+        /// starts from the device's state.
         /// </summary>
         private void AddRow(string category, string pageName, string name, PropertyInterfaceView view, PropertyInterface itf, bool enabled, bool visible)
         {
@@ -232,7 +214,6 @@ namespace PropertyDialogDesign
 
             var row = new PropertyElementRow(view, label, page, rowIndex);
             _rows.Add(row);
-            _rowCategories.Add(row, category);
 
             view.ValueChanged += (s, e) =>
             {

@@ -42,13 +42,10 @@ namespace PropertyDialogDesign
     }
 
     /// <summary>
-    /// Caption of a row. Visible2 keeps the wanted visibility, which Visible does not report while
-    /// the page is hidden.
+    /// Caption of a row.
     /// </summary>
     class PropertyLabel : Label
     {
-        private bool _visible2 = true;
-
         /// <summary>
         /// Creates a caption sized to its text.
         /// </summary>
@@ -59,16 +56,11 @@ namespace PropertyDialogDesign
         }
 
         /// <summary>
-        /// Shows or hides the caption and remembers the choice.
+        /// Shows or hides the caption.
         /// </summary>
         public bool Visible2
         {
-            get { return _visible2; }
-            set
-            {
-                _visible2 = value;
-                Visible = value;
-            }
+            set { Visible = value; }
         }
     }
 }

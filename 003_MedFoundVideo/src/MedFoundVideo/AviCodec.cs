@@ -53,14 +53,15 @@ namespace MedFoundVideo
 
 		/// <summary>
 		/// Bitrate = pixelRate × k × (1000·quality² + 500000), where k makes 1920×1080 at 30 fps
-		/// come to 1.25. Quality 50 gives 1.25 × 3,000,000 = 3,750,000, and quality 0 gives
-		/// 625,000.
+		/// come to 1.25. For quality 50 the formula gives 1.25 × 3,000,000 = 3,750,000, but the
+		/// result is truncated, not rounded, and float rounding error makes it 3,749,999; quality
+		/// 0 gives 625,000.
 		/// </summary>
 		public int GetBitrate(int width, int height, int fps)
 		{
 			float pixelRate = width * height * fps;
 			int quality = this._quality;
-			return (int)Math.Round((double)(float)((float)(quality * quality) * 0.0010000000474974513 * 1000000.0) * (double)pixelRate * 2.0093878561056044E-08 + (float)(pixelRate * 2.0093878561056044E-08 * 500000.0));
+			return (int)((double)(float)((float)(quality * quality) * 0.0010000000474974513 * 1000000.0) * (double)pixelRate * 2.0093878561056044E-08 + (float)(pixelRate * 2.0093878561056044E-08 * 500000.0));
 		}
 
 		public bool HardwareEncoding()

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using Rendering;
 
@@ -37,11 +36,6 @@ namespace PluginMeasurement
                     d = 360 - d;
                 return Measurement.Round((float)d);
             }
-        }
-
-        public override List<PointF> GetLinePoints()
-        {
-            return new List<PointF>() { P0, P1, P2 };
         }
 
         public override void RenderOverlay(IRenderer renderer)

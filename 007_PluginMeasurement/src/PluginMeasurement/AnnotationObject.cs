@@ -4,7 +4,7 @@ using Rendering;
 namespace PluginMeasurement
 {
     /// <summary>
-    /// A text note at one point: a marker there and the label beside it showing Text.
+    /// A text note at one point: a marker there and the label beside it showing "Annotation".
     /// </summary>
     public class AnnotationObject : VerexListObject
     {
@@ -14,13 +14,7 @@ namespace PluginMeasurement
         public AnnotationObject(params PointF[] points)
             : base("Annotation", points)
         {
-            Text = "Annotation";
         }
-
-        /// <summary>
-        /// The note's text.
-        /// </summary>
-        public string Text { get; set; }
 
         public override void RenderOverlay(IRenderer renderer)
         {
@@ -33,7 +27,7 @@ namespace PluginMeasurement
 
         public override string ToString()
         {
-            return Text;
+            return "Annotation";
         }
     }
 }

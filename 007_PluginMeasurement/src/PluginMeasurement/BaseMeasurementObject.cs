@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
@@ -14,7 +13,7 @@ namespace PluginMeasurement
     /// picked and dragged, and a value label (Annotation) in window coordinates that keeps its
     /// place relative to the object.
     /// </summary>
-    public abstract class BaseMeasurementObject : INotifyPropertyChanged
+    public abstract class BaseMeasurementObject
     {
         #region Constants and helpers
         /// <summary>
@@ -121,8 +120,6 @@ namespace PluginMeasurement
         protected BaseMeasurementObject(string name)
         {
             LineWidth = 2.0f;
-            LineColor = Color.Lime;
-            SelectedLineColor = Color.Orange;
             EdgeColor = Color.White;
             EdgeOverColor = Color.Red;
             Annotation = new MyLabel(string.Empty);
@@ -162,23 +159,14 @@ namespace PluginMeasurement
         public float LineWidth { get; set; }
 
         /// <summary>
-        /// Line colour of an unselected object.
-        /// </summary>
-        public Color LineColor { get; set; }
-
-        /// <summary>
-        /// Line colour of a selected or picked object.
-        /// </summary>
-        public Color SelectedLineColor { get; set; }
-
-        /// <summary>
-        /// The line colour to draw with now.
+        /// The line colour to draw with now: orange when the object is selected or picked, lime
+        /// otherwise.
         /// </summary>
         public Color CurrentLineColor
         {
             get
             {
-                return (Measurement.PickedObject == this || Measurement.SelectedObjects.Contains(this)) ? SelectedLineColor : LineColor;
+                return (Measurement.PickedObject == this || Measurement.SelectedObjects.Contains(this)) ? Color.Orange : Color.Lime;
             }
         }
 
@@ -200,11 +188,6 @@ namespace PluginMeasurement
             get { return _pickedIndex; }
         }
         #endregion
-
-        /// <summary>
-        /// Raised when a value changes.
-        /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged;
 
         #region Virtual members
         /// <summary>
@@ -310,12 +293,11 @@ namespace PluginMeasurement
         }
 
         /// <summary>
-        /// Updates the label and raises PropertyChanged.
+        /// Updates the label after a value changed (the property name is not used).
         /// </summary>
         protected void OnPropertyChanged(string propertyName)
         {
             UpdateAnnotationText();
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         /// <summary>

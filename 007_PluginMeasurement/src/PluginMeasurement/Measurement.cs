@@ -15,8 +15,6 @@ namespace PluginMeasurement
     public static class Measurement
     {
         #region Fields
-        private static IMainView _view;
-        private static MeasurementConfig _config = MeasurementConfig.CreateDefault();
         private static readonly List<BaseMeasurementObject> _objects = new List<BaseMeasurementObject>();
         private static readonly List<BaseMeasurementObject> _selectedObjects = new List<BaseMeasurementObject>();
         #endregion
@@ -28,23 +26,14 @@ namespace PluginMeasurement
 
         #region Properties
         /// <summary>
-        /// The host view whose live view the objects lie on; without one, data, window and render
-        /// points are the same.
+        /// The host view whose live view the objects lie on (set when the plug-in is loaded).
         /// </summary>
-        public static IMainView View
-        {
-            get { return _view; }
-            set { _view = value; }
-        }
+        public static IMainView View { get; set; }
 
         /// <summary>
         /// The configurations and the selected one.
         /// </summary>
-        public static MeasurementConfig Config
-        {
-            get { return _config; }
-            set { _config = value; }
-        }
+        public static MeasurementConfig Config { get; set; } = MeasurementConfig.CreateDefault();
 
         /// <summary>
         /// The overlay layer the value labels are drawn in (null until the plug-in is loaded).
@@ -92,7 +81,7 @@ namespace PluginMeasurement
         {
             get
             {
-                var szw = _view != null ? _view.LiveView as ScrollZoomWindow.ScrollZoomWindow : null;
+                var szw = View.LiveView as ScrollZoomWindow.ScrollZoomWindow;
                 if (szw == null)
                     return RectangleF.Empty;
                 return new RectangleF(PointF.Empty, szw.DataSize);
@@ -130,7 +119,7 @@ namespace PluginMeasurement
         /// </summary>
         public static PointF MousePointFromDataPoint(PointF p)
         {
-            return _view != null ? _view.WindowPointFromDataPoint(p) : p;
+            return View.WindowPointFromDataPoint(p);
         }
 
         /// <summary>
@@ -138,7 +127,7 @@ namespace PluginMeasurement
         /// </summary>
         public static PointF RenderPointFromDataPoint(PointF p)
         {
-            return _view != null ? _view.WindowPointFromDataPoint(p) : p;
+            return View.WindowPointFromDataPoint(p);
         }
 
         /// <summary>
@@ -146,7 +135,7 @@ namespace PluginMeasurement
         /// </summary>
         public static PointF DataPointFromWindowPoint(PointF p)
         {
-            return _view != null ? _view.DataPointFromWindowPoint(p) : p;
+            return View.DataPointFromWindowPoint(p);
         }
 
         /// <summary>

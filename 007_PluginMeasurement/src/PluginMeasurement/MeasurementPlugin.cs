@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using System.Xml.Serialization;
 using PluginInterface;
 using Rendering;
 
@@ -183,7 +182,7 @@ namespace PluginMeasurement
             get { return Measurement.Config.SelectedConfiguration.Name; }
             set
             {
-                if (value == SelectedConfiguration || !Configurations.Contains(value))
+                if (value == SelectedConfiguration)
                     return;
                 Measurement.Config.Selected = value;
                 SaveConfig();
@@ -201,7 +200,7 @@ namespace PluginMeasurement
             get { return Measurement.Config.SelectedConfiguration.SelectedZoomFactor; }
             set
             {
-                if (value == SelectedZoomFactor || !ConfigZoomFactors.Contains(value))
+                if (value == SelectedZoomFactor)
                     return;
                 Measurement.Config.SelectedConfiguration.SelectedZoomFactor = value;
                 SaveConfig();
@@ -269,11 +268,11 @@ namespace PluginMeasurement
         /// <summary>
         /// The file the configurations are kept in between runs.
         /// </summary>
-        public static string ConfigFile
+        private static string ConfigFile
         {
             get
             {
-                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RenbeTo.Net", "MeasurementConfigurations.xml");
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), RenbeTo.Net.MainViewModel.ApplicationName, "MeasurementConfigurations.xml");
             }
         }
 
@@ -284,12 +283,9 @@ namespace PluginMeasurement
             {
                 if (File.Exists(ConfigFile))
                 {
-                    using (var s = File.OpenRead(ConfigFile))
-                    {
-                        var c = (MeasurementConfig)new XmlSerializer(typeof(MeasurementConfig)).Deserialize(s);
-                        if (c != null && c.Configurations != null && c.Configurations.Count > 0)
-                            Measurement.Config = c;
-                    }
+                    var c = (MeasurementConfig)Util.Serialization.DeserializeFromXML(typeof(MeasurementConfig), ConfigFile);
+                    if (c != null && c.Configurations != null && c.Configurations.Count > 0)
+                        Measurement.Config = c;
                 }
             }
             catch (Exception ex)
@@ -303,10 +299,7 @@ namespace PluginMeasurement
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(ConfigFile));
-                using (var s = File.Create(ConfigFile))
-                {
-                    new XmlSerializer(typeof(MeasurementConfig)).Serialize(s, Measurement.Config);
-                }
+                Util.Serialization.SerializeToXML(typeof(MeasurementConfig), Measurement.Config, ConfigFile);
             }
             catch (Exception ex)
             {
@@ -715,7 +708,7 @@ namespace PluginMeasurement
                 Measurement.SelectedObjects.Clear();
                 _points.Clear();
                 _dragging = false;
-                var size = Measurement.View != null ? Measurement.View.LiveViewSize : new Size(int.MaxValue, int.MaxValue);
+                var size = Measurement.View.LiveViewSize;
                 foreach (var s in state)
                 {
                     s.Item1.RestoreState(s.Item2);

@@ -240,7 +240,7 @@ namespace BRARERIX.Imaging
             }
         }
 
-        /// <summary>True when the camera has more than one input.</summary>
+        /// <summary>True when the camera has input channels.</summary>
         public bool InputChannelAvailable { get { return Cam.Inputs.Length > 0; } }
 
         /// <summary>The camera's inputs.</summary>
@@ -377,7 +377,7 @@ namespace BRARERIX.Imaging
                 var sink = Sink;
                 var cam = _cam;
                 var props = _props;
-                if (!_live || _pause || cam == null || props == null || sink == null || sink.IsDisposed)
+                if (!_live || _pause || cam == null || props == null || sink == null)
                 {
                     return;
                 }

@@ -348,14 +348,6 @@ namespace BRARERIX.Imaging
             {
                 ((ushort*)row)[x] = (ushort)(((r * 77 + g * 150 + b * 29) >> 8) * 257);
             }
-            else if (bpp == 8)
-            {
-                ushort* p = (ushort*)row + x * 4;
-                p[0] = (ushort)(b * 257);
-                p[1] = (ushort)(g * 257);
-                p[2] = (ushort)(r * 257);
-                p[3] = 0xFFFF;
-            }
             else
             {
                 byte* p = row + x * bpp;
@@ -370,7 +362,8 @@ namespace BRARERIX.Imaging
         }
 
         /// <summary>
-        /// Reads one pixel as 16-bit R, G, B. BY8 is demosaiced from the pixel's 2x2 RGGB cell.
+        /// Reads one pixel of a colour camera format (RGB24, RGB32 or BY8) as 16-bit R, G, B. BY8
+        /// is demosaiced from the pixel's 2x2 RGGB cell.
         /// </summary>
         static void Read(Guid subtype, byte[] buf, int stride, int w, int h, int x, int y, out int r, out int g, out int b)
         {
@@ -385,29 +378,15 @@ namespace BRARERIX.Imaging
                 return;
             }
             int q = y * stride + x * bpp;
-            switch (bpp)
-            {
-                case 1:
-                    r = g = b = buf[q] * 257;
-                    break;
-                case 2:
-                    r = g = b = buf[q] | (buf[q + 1] << 8);
-                    break;
-                case 8:
-                    b = buf[q] | (buf[q + 1] << 8);
-                    g = buf[q + 2] | (buf[q + 3] << 8);
-                    r = buf[q + 4] | (buf[q + 5] << 8);
-                    break;
-                default:
-                    b = buf[q] * 257;
-                    g = buf[q + 1] * 257;
-                    r = buf[q + 2] * 257;
-                    break;
-            }
+            b = buf[q] * 257;
+            g = buf[q + 1] * 257;
+            r = buf[q + 2] * 257;
         }
 
         /// <summary>
-        /// Converts a camera-format buffer to the sink's format (gray targets take the luma).
+        /// Converts a camera-format buffer to the sink's format. Only RGB24 and BY8 cameras get a
+        /// sink of another type, and that sink is RGB32: Y800 and Y16 cameras get a sink of their
+        /// own type (see CreateSink in the ImageSource part).
         /// </summary>
         public static void Convert(Guid src, byte[] srcBuf, int srcStride, Guid dst, byte[] dstBuf, int dstStride, int w, int h)
         {
@@ -419,32 +398,10 @@ namespace BRARERIX.Imaging
                     int r, g, b;
                     Read(src, srcBuf, srcStride, w, h, x, y, out r, out g, out b);
                     int p = y * dstStride + x * bpp;
-                    int l = (r * 77 + g * 150 + b * 29) >> 8;
-                    switch (bpp)
-                    {
-                        case 1:
-                            dstBuf[p] = (byte)(l >> 8);
-                            break;
-                        case 2:
-                            dstBuf[p] = (byte)l;
-                            dstBuf[p + 1] = (byte)(l >> 8);
-                            break;
-                        case 8:
-                            dstBuf[p] = (byte)b; dstBuf[p + 1] = (byte)(b >> 8);
-                            dstBuf[p + 2] = (byte)g; dstBuf[p + 3] = (byte)(g >> 8);
-                            dstBuf[p + 4] = (byte)r; dstBuf[p + 5] = (byte)(r >> 8);
-                            dstBuf[p + 6] = 255; dstBuf[p + 7] = 255;
-                            break;
-                        default:
-                            dstBuf[p] = (byte)(b >> 8);
-                            dstBuf[p + 1] = (byte)(g >> 8);
-                            dstBuf[p + 2] = (byte)(r >> 8);
-                            if (bpp == 4)
-                            {
-                                dstBuf[p + 3] = 255;
-                            }
-                            break;
-                    }
+                    dstBuf[p] = (byte)(b >> 8);
+                    dstBuf[p + 1] = (byte)(g >> 8);
+                    dstBuf[p + 2] = (byte)(r >> 8);
+                    dstBuf[p + 3] = 255;
                 }
             }
         }

@@ -99,13 +99,12 @@ namespace BRARERIX.Imaging
         /// <summary>Filters that receive each frame, in order.</summary>
         public List<FrameFilter> FrameFilters { get; private set; }
 
-        /// <summary>True after Dispose.</summary>
-        public bool IsDisposed { get; private set; }
-
-        /// <summary>Stops delivery to this sink.</summary>
+        /// <summary>
+        /// Nothing to release. The control delivers to whatever sink it holds, so callers detach
+        /// the sink from the control to stop delivery.
+        /// </summary>
         public void Dispose()
         {
-            IsDisposed = true;
         }
     }
 }

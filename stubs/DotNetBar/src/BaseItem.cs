@@ -23,7 +23,6 @@ namespace DevComponents.DotNetBar
     /// <summary>
     /// Base of all ribbon items: name, text, visibility, enabled state, sub-items and Click.
     /// </summary>
-    [ToolboxItem(false), DesignTimeVisible(false)]
     public class BaseItem : Component
     {
         private string _text = "";
@@ -199,7 +198,7 @@ namespace DevComponents.DotNetBar
         /// <summary>Disposes the view with the item.</summary>
         protected override void Dispose(bool disposing)
         {
-            if (disposing && _view != null && !(this is ControlContainerItem))
+            if (disposing && _view != null)
             {
                 _view.Dispose();
             }
@@ -270,7 +269,7 @@ namespace DevComponents.DotNetBar
         }
 
         /// <summary>Index of the item with this name, or -1.</summary>
-        public int IndexOf(string name)
+        private int IndexOf(string name)
         {
             for (int i = 0; i < Count; i++)
             {
@@ -288,13 +287,6 @@ namespace DevComponents.DotNetBar
         protected override void OnRemoveComplete(int index, object value)
         {
             Detach((BaseItem)value);
-            Notify();
-        }
-
-        protected override void OnSetComplete(int index, object oldValue, object newValue)
-        {
-            Detach((BaseItem)oldValue);
-            Attach((BaseItem)newValue);
             Notify();
         }
 

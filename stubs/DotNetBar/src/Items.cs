@@ -4,6 +4,7 @@
 // its sub-items in a row or column, ComboBoxItem and TextBoxItem show a combo box and a text box.
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace DevComponents.DotNetBar
@@ -112,14 +113,14 @@ namespace DevComponents.DotNetBar
         public int Minimum
         {
             get { return _minimum; }
-            set { _minimum = value; if (_maximum < value) _maximum = value; Value = _value; Changed(); }
+            set { _minimum = value; Value = _value; Changed(); }
         }
 
         /// <summary>Largest value.</summary>
         public int Maximum
         {
             get { return _maximum; }
-            set { _maximum = value; if (_minimum > value) _minimum = value; Value = _value; Changed(); }
+            set { _maximum = value; Value = _value; Changed(); }
         }
 
         /// <summary>Current value, kept between Minimum and Maximum.</summary>
@@ -300,7 +301,7 @@ namespace DevComponents.DotNetBar
         {
             get
             {
-                Size s = ItemArranger.Measure(SubItems.AsItems(), _orientation == eOrientation.Vertical, Spacing);
+                Size s = ItemArranger.Measure(SubItems.Cast<BaseItem>(), _orientation == eOrientation.Vertical, Spacing);
                 return new Size(s.Width + 2, s.Height + 2);
             }
         }
@@ -330,15 +331,15 @@ namespace DevComponents.DotNetBar
                 base.OnLayout(e);
                 Rectangle area = ClientRectangle;
                 area.Inflate(-1, -1);
-                _arranger.Arrange(_item.SubItems.AsItems(), area, _item._orientation == eOrientation.Vertical, Spacing, _item._verticalItemAlignment);
+                _arranger.Arrange(_item.SubItems.Cast<BaseItem>(), area, _item._orientation == eOrientation.Vertical, Spacing, _item._verticalItemAlignment);
             }
         }
     }
 
-    /// <summary>A drop-down list.</summary>
+    /// <summary>A combo box.</summary>
     public class ComboBoxItem : BaseItem
     {
-        private readonly ComboBox _combo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 120 };
+        private readonly ComboBox _combo = new ComboBox { Width = 120 };
 
         /// <summary>Creates the item with its combo box.</summary>
         public ComboBoxItem()
@@ -398,13 +399,6 @@ namespace DevComponents.DotNetBar
             _box.TextChanged += (s, e) => base.Text = _box.Text;
         }
 
-        /// <summary>Width of the text box.</summary>
-        public int TextBoxWidth
-        {
-            get { return _box.Width; }
-            set { _box.Width = value; NotifyHost(); }
-        }
-
         protected override Control CreateView()
         {
             return _box;
@@ -419,15 +413,6 @@ namespace DevComponents.DotNetBar
         internal override Size PreferredSize
         {
             get { return _box.Size; }
-        }
-    }
-
-    /// <summary>Typed view of item collections.</summary>
-    internal static class ItemsExtensions
-    {
-        public static System.Collections.Generic.IEnumerable<BaseItem> AsItems(this SubItemsCollection items)
-        {
-            foreach (BaseItem item in items) yield return item;
         }
     }
 }

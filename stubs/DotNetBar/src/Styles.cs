@@ -38,7 +38,6 @@ namespace DevComponents.DotNetBar
     }
 
     /// <summary>Application-wide style settings; stored only.</summary>
-    [ToolboxItem(false)]
     public class StyleManager : Component
     {
         /// <summary>Creates the manager and adds it to the form's component container.</summary>

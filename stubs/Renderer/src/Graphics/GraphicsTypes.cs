@@ -24,7 +24,7 @@ namespace BRARERIX.Graphics
 
     /// <summary>
     /// A compiled pixel shader. The stand-in cannot compile or run shaders, so no instance is
-    /// ever made; Renderer.SetShader only accepts null (no shader).
+    /// ever made.
     /// </summary>
     public class Shader
     {
@@ -42,12 +42,12 @@ namespace BRARERIX.Graphics
         }
 
         /// <summary>
-        /// Widest texture CreateTexture makes.
+        /// Widest texture the device supports.
         /// </summary>
         public int MaxTextureWidth { get; private set; }
 
         /// <summary>
-        /// Highest texture CreateTexture makes.
+        /// Highest texture the device supports.
         /// </summary>
         public int MaxTextureHeight { get; private set; }
     }

@@ -88,13 +88,8 @@ namespace BRARERIX.Graphics
         /// <summary>
         /// Creates a black texture.
         /// </summary>
-        /// <exception cref="ArgumentOutOfRangeException">A side is below 1 or above the device limit</exception>
         public Texture2D CreateTexture(int width, int height, PixelFormat format, TextureFlags flags)
         {
-            if (width < 1 || height < 1 || width > DeviceCaps.MaxTextureWidth || height > DeviceCaps.MaxTextureHeight)
-            {
-                throw new ArgumentOutOfRangeException("width", string.Format("Texture size {0}x{1} is not supported.", width, height));
-            }
             return new Texture2D(width, height, false);
         }
 
@@ -115,23 +110,17 @@ namespace BRARERIX.Graphics
                 _targetGraphics = GdiGraphics.FromImage(_target.Bitmap);
                 _viewport = new Rectangle(Point.Empty, _target.Size);
             }
-            else if (_backBuffer != null)
+            else
             {
                 _viewport = new Rectangle(Point.Empty, _backBuffer.Size);
             }
         }
 
         /// <summary>
-        /// Sets the pixel shader for the following draws. The stand-in runs no shaders; null
-        /// (the fixed drawing) is the only shader it has.
+        /// Sets the pixel shader for the following draws. The stand-in runs no shaders.
         /// </summary>
-        /// <exception cref="NotSupportedException">shader is not null</exception>
         public void SetShader(Shader shader)
         {
-            if (shader != null)
-            {
-                throw new NotSupportedException("The System.Drawing renderer runs no shaders.");
-            }
         }
 
         /// <summary>
@@ -187,7 +176,7 @@ namespace BRARERIX.Graphics
         {
             using (var local = LocalMatrix(x, y, angle, scaleX, scaleY, texture.Handle))
             {
-                DrawTextureCore(texture, local, texture.Size);
+                DrawTextureCore(texture, local);
             }
         }
 
@@ -291,14 +280,6 @@ namespace BRARERIX.Graphics
         }
 
         /// <summary>
-        /// Draws the back buffer straight into a paint context.
-        /// </summary>
-        internal void PresentTo(GdiGraphics g)
-        {
-            g.DrawImageUnscaled(_backBuffer.Bitmap, 0, 0);
-        }
-
-        /// <summary>
         /// The current colour with the current alpha (opaque when blending is Opaque).
         /// </summary>
         internal Color ShapeColor()
@@ -308,11 +289,12 @@ namespace BRARERIX.Graphics
         }
 
         /// <summary>
-        /// Draws the texels (0, 0)-(size) of a texture, mapped by local then the current
-        /// matrix, multiplied by the current colour and alpha.
+        /// Draws a texture, mapped by local then the current matrix, multiplied by the current
+        /// colour and alpha.
         /// </summary>
-        internal void DrawTextureCore(Texture2D texture, Matrix local, Size size)
+        internal void DrawTextureCore(Texture2D texture, Matrix local)
         {
+            var size = texture.Size;
             if (Filter == FilterMode.NearestNeighbor)
             {
                 // libgdiplus (Mono) samples bilinearly whatever InterpolationMode says, so the
@@ -320,7 +302,7 @@ namespace BRARERIX.Graphics
                 using (var m = _matrix.Clone())
                 {
                     m.Multiply(local, MatrixOrder.Prepend);
-                    DrawNearest(texture, m, size);
+                    DrawNearest(texture, m);
                 }
                 return;
             }
@@ -347,12 +329,13 @@ namespace BRARERIX.Graphics
         #endregion
 
         /// <summary>
-        /// Draws the texels (0, 0)-(size) mapped by m into the current target, each target pixel
-        /// inside the viewport taking the texel under its centre, multiplied by the current
-        /// colour and laid over the target by the texel's alpha times the current alpha.
+        /// Draws a texture mapped by m into the current target, each target pixel inside the
+        /// viewport taking the texel under its centre, multiplied by the current colour and laid
+        /// over the target by the texel's alpha times the current alpha.
         /// </summary>
-        private unsafe void DrawNearest(Texture2D texture, Matrix m, Size size)
+        private unsafe void DrawNearest(Texture2D texture, Matrix m)
         {
+            var size = texture.Size;
             var target = _target ?? _backBuffer;
             var corners = new[] { new PointF(0, 0), new PointF(size.Width, 0), new PointF(0, size.Height), new PointF(size.Width, size.Height) };
             m.TransformPoints(corners);

@@ -8,7 +8,6 @@ namespace ScrollZoomWindow
     using System.Drawing;
     using System.Drawing.Drawing2D;
     using System.Drawing.Imaging;
-    using System.IO;
     using System.Windows.Forms;
     using BRARERIX.Graphics;
     using Rendering;
@@ -48,14 +47,9 @@ namespace ScrollZoomWindow
         /// <summary>
         /// Binds the renderer to the control whose window handle is given.
         /// </summary>
-        /// <exception cref="ArgumentException">No control owns the handle</exception>
         public void Init(IntPtr windowHandle)
         {
             _window = Control.FromHandle(windowHandle);
-            if (_window == null)
-            {
-                throw new ArgumentException("No control owns the window handle.", "windowHandle");
-            }
             BrarerixGx = new BRARERIX.Graphics.Renderer(_window);
             _measureBitmap = new Bitmap(1, 1, GdiPixelFormat.Format32bppArgb);
             _measureGraphics = GdiGraphics.FromImage(_measureBitmap);
@@ -70,18 +64,11 @@ namespace ScrollZoomWindow
         }
 
         /// <summary>
-        /// Shows the back buffer: drawn into pe when given, otherwise posted to the window.
+        /// Shows the back buffer: posts drawing it to the window.
         /// </summary>
         public void Flip(PaintEventArgs pe)
         {
-            if (pe != null)
-            {
-                BrarerixGx.PresentTo(pe.Graphics);
-            }
-            else
-            {
-                BrarerixGx.Present();
-            }
+            BrarerixGx.Present();
         }
 
         /// <summary>
@@ -257,7 +244,7 @@ namespace ScrollZoomWindow
             float sy = height / t.Size.Height;
             using (var local = Texture2DMatrix(x, y, Rotation, Scaling.Width * sx, Scaling.Height * sy, t.Handle))
             {
-                BrarerixGx.DrawTextureCore(t, local, t.Size);
+                BrarerixGx.DrawTextureCore(t, local);
             }
         }
 
@@ -266,11 +253,7 @@ namespace ScrollZoomWindow
         /// </summary>
         public void DrawTexture(ITexture texture, float x, float y, float angle, float scaleX, float scaleY)
         {
-            var t = (Texture2D)texture;
-            using (var local = Texture2DMatrix(x, y, angle, scaleX, scaleY, t.Handle))
-            {
-                BrarerixGx.DrawTextureCore(t, local, t.Size);
-            }
+            BrarerixGx.DrawTexture((Texture2D)texture, Origin.X + x, Origin.Y + y, scaleX, scaleY, angle);
         }
 
         /// <summary>
@@ -286,15 +269,10 @@ namespace ScrollZoomWindow
         /// namespace (e.g. "img.circle.png" next to ScrollZoomWindow.LoadingInfo is the resource
         /// "ScrollZoomWindow.img.circle.png").
         /// </summary>
-        /// <exception cref="FileNotFoundException">No such resource</exception>
         public ITexture LoadTexture(Type type, string resource, bool midHandle)
         {
             using (var stream = type.Assembly.GetManifestResourceStream(type, resource))
             {
-                if (stream == null)
-                {
-                    throw new FileNotFoundException("Embedded image not found.", type.Namespace + "." + resource);
-                }
                 using (var image = new Bitmap(stream))
                 {
                     var texture = new Texture2D(image.Width, image.Height, true);
