@@ -8,7 +8,7 @@ passed=0
 failed=0
 for ns in $(grep -rho '^namespace Tests\.[A-Za-z0-9_]*' tests --include=*.cs | cut -d' ' -f2 | sort -u); do
     for try in 1 2; do
-        out=$(timeout 300 xvfb-run -a mono "$runner" tests/bin/Debug/Tests.dll -parallel none -noshadow -namespace "$ns" 2>&1)
+        out=$(xvfb-run -a timeout -k 10 300 mono "$runner" tests/bin/Debug/Tests.dll -parallel none -noshadow -namespace "$ns" 2>&1)
         rc=$?
         [ $rc -eq 0 ] && break
     done
