@@ -451,7 +451,12 @@ namespace RenbeTo.Net
                         InStackProfiler.Enabled = _denbugOverlayEnabled;
                     }
                     if (IsHandleCreated && WindowState != FormWindowState.Minimized)
+                    {
                         scrollZoomWindow1.UpdateImage(image, true);
+                        // The magnifier gets a bitmap of its own: ApplyTransform turns it in place.
+                        Bitmap zoomSource = image.CreateRGB32Bitmap();
+                        BeginInvoke((MethodInvoker)delegate { using (zoomSource) { RenderZoomPanel(zoomSource); } });
+                    }
                 }
                 catch (ObjectDisposedException)
                 {

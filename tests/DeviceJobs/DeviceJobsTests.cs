@@ -149,6 +149,51 @@ namespace Tests.DeviceJobs
         }
 
         [Fact]
+        public void Magnifier_ShowsTheAreaUnderTheMouseAndFollowsTheSlider()
+        {
+            // Red left of x = 200, blue from there on.
+            string file = Path.Combine(_dir, "halves.bmp");
+            using (var bmp = new Bitmap(400, 300))
+            using (var g = Graphics.FromImage(bmp))
+            {
+                g.Clear(Color.Blue);
+                g.FillRectangle(Brushes.Red, 0, 0, 200, 300);
+                bmp.Save(file, ImageFormat.Bmp);
+            }
+            using (var h = MainViewHarness.StartBehindCheck())
+            {
+                ChooseDevice(h, file);
+                Assert.True(WaitForImageSize(h, new Size(400, 300)));
+                h.Invoke(() =>
+                {
+                    var at = h.View.WindowPointFromDataPoint(new PointF(210, 150));
+                    typeof(ZalnevikMainView).GetMethod("scrollZoomWindow1_Move", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(h.View, new object[] { LiveView(h), new MouseEventArgs(MouseButtons.None, 0, (int)at.X, (int)at.Y, 0) });
+                });
+                // Red pixels in the magnifier's middle row: 10 source pixels left of the mouse
+                // are red, so fewer show the more it magnifies. -1 until a frame is drawn.
+                Func<int> redInMiddleRow = () => h.Invoke(() =>
+                {
+                    var img = (Bitmap)h.GetField<PictureBox>("pictureBox1").Image;
+                    if (img == null || img.GetPixel(img.Width / 2, img.Height / 2).ToArgb() != Color.Blue.ToArgb())
+                    {
+                        return -1;
+                    }
+                    return Enumerable.Range(0, img.Width).Count(x => img.GetPixel(x, img.Height / 2).ToArgb() == Color.Red.ToArgb());
+                });
+                Assert.True(MainViewHarness.WaitFor(() => redInMiddleRow() > 0), "the magnifier does not show the area under the mouse");
+                int before = redInMiddleRow();
+
+                h.Invoke(() =>
+                {
+                    h.GetField<TrackBar>("sldZoomPanel").Value = 250;
+                    h.Call("sldZoomPanel_Scroll");
+                });
+                Assert.True(MainViewHarness.WaitFor(() => redInMiddleRow() > 0 && redInMiddleRow() < before), "the magnifier does not follow the slider");
+            }
+        }
+
+        [Fact]
         public void ChoosingACameraAndAnotherVideoFormat_ChangesTheFrameSize()
         {
             using (var h = MainViewHarness.StartBehindCheck())
