@@ -112,6 +112,17 @@ namespace Tests.DeviceJobs
                 .SelectMany(b => b.Items.OfType<BaseItem>()).OfType<MenuListButton>().FirstOrDefault(i => i.Name == name);
         }
 
+        /// <summary>The mouse moves over the live view to a point of the image.</summary>
+        private static void MoveMouseTo(MainViewHarness h, PointF dataPoint)
+        {
+            h.Invoke(() =>
+            {
+                var at = h.View.WindowPointFromDataPoint(dataPoint);
+                typeof(ZalnevikMainView).GetMethod("scrollZoomWindow1_Move", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(h.View, new object[] { LiveView(h), new MouseEventArgs(MouseButtons.None, 0, (int)at.X, (int)at.Y, 0) });
+            });
+        }
+
         private static string StatusText(MainViewHarness h, string label)
         {
             return h.Invoke(() => h.GetField<LabelItem>(label).Text);
@@ -129,12 +140,7 @@ namespace Tests.DeviceJobs
                 Assert.Equal(file, StatusText(h, "lblDevice"));
                 Assert.Equal("200x100", StatusText(h, "lblVideoformat"));
                 // The mouse over the blue quarter: the status bar reads the pixel there.
-                h.Invoke(() =>
-                {
-                    var at = h.View.WindowPointFromDataPoint(new PointF(150, 20));
-                    typeof(ZalnevikMainView).GetMethod("scrollZoomWindow1_Move", BindingFlags.NonPublic | BindingFlags.Instance)
-                        .Invoke(h.View, new object[] { LiveView(h), new MouseEventArgs(MouseButtons.None, 0, (int)at.X, (int)at.Y, 0) });
-                });
+                MoveMouseTo(h, new PointF(150, 20));
                 Assert.Equal("RGB = (0, 0, 255)", StatusText(h, "lblColor"));
 
                 using (var snap = Snapshot(h))
@@ -164,12 +170,7 @@ namespace Tests.DeviceJobs
             {
                 ChooseDevice(h, file);
                 Assert.True(WaitForImageSize(h, new Size(400, 300)));
-                h.Invoke(() =>
-                {
-                    var at = h.View.WindowPointFromDataPoint(new PointF(210, 150));
-                    typeof(ZalnevikMainView).GetMethod("scrollZoomWindow1_Move", BindingFlags.NonPublic | BindingFlags.Instance)
-                        .Invoke(h.View, new object[] { LiveView(h), new MouseEventArgs(MouseButtons.None, 0, (int)at.X, (int)at.Y, 0) });
-                });
+                MoveMouseTo(h, new PointF(210, 150));
                 // Red pixels in the magnifier's middle row: 10 source pixels left of the mouse
                 // are red, so fewer show the more it magnifies. -1 until a frame is drawn.
                 Func<int> redInMiddleRow = () => h.Invoke(() =>
