@@ -581,7 +581,35 @@ namespace RenbeTo.Net
             _mouseX = (int)pLive.X;
             _mouseY = (int)pLive.Y;
             lblPosition.Text = String.Format("X, Y = {0}, {1}", _mouseX, _mouseY);
-            Color pixel = _controller.GetLastPixel(_mouseX, _mouseY);
+            // The device's image is not turned: the point is taken back through the view's
+            // rotation, then its flips (the transform that snap applies), before it is read.
+            Size size = scrollZoomWindow1.ImageSize;
+            int x = _mouseX;
+            int y = _mouseY;
+            switch (Transform.Angle)
+            {
+                case 90:
+                    x = _mouseY;
+                    y = size.Height - 1 - _mouseX;
+                    break;
+                case 180:
+                    x = size.Width - 1 - _mouseX;
+                    y = size.Height - 1 - _mouseY;
+                    break;
+                case 270:
+                    x = size.Width - 1 - _mouseY;
+                    y = _mouseX;
+                    break;
+            }
+            if (Transform.HFlip)
+            {
+                x = size.Width - 1 - x;
+            }
+            if (Transform.VFlip)
+            {
+                y = size.Height - 1 - y;
+            }
+            Color pixel = _controller.GetLastPixel(x, y);
             lblColor.Text = String.Format("RGB = ({0}, {1}, {2})", pixel.R, pixel.G, pixel.B);
             _controller.OnMouseMove(e);
         }
@@ -1599,12 +1627,11 @@ namespace RenbeTo.Net
 
         /// <summary>
         /// Applies the live view's angle and flip flags to a bitmap, so the magnifier shows the
-        /// same orientation as the main view. Only 90 and 270 are special-cased; any other angle
-        /// takes the last branch.
+        /// same orientation as the main view: first the flips, then the clockwise rotation.
         /// </summary>
         private void ApplyTransform(Bitmap image)
         {
-            if (scrollZoomWindow1.Angle == 90)
+            if (scrollZoomWindow1.Angle == 270)
             {
                 if (scrollZoomWindow1.VFlip && scrollZoomWindow1.HFlip)
                 {
@@ -1623,7 +1650,7 @@ namespace RenbeTo.Net
                     image.RotateFlip(RotateFlipType.Rotate270FlipNone);
                 }
             }
-            else if (scrollZoomWindow1.Angle == 270)
+            else if (scrollZoomWindow1.Angle == 90)
             {
                 if (scrollZoomWindow1.VFlip && scrollZoomWindow1.HFlip)
                 {
@@ -1659,6 +1686,10 @@ namespace RenbeTo.Net
                 else
                 {
                     image.RotateFlip(RotateFlipType.RotateNoneFlipNone);
+                }
+                if (scrollZoomWindow1.Angle == 180)
+                {
+                    image.RotateFlip(RotateFlipType.Rotate180FlipNone);
                 }
             }
         }

@@ -195,6 +195,47 @@ namespace Tests.DeviceJobs
         }
 
         [Fact]
+        public void TurnedAndFlippedView_StatusBarAndMagnifierShowTheColourUnderTheMouse()
+        {
+            // Quarters of 200x150: red top left, blue top right, lime bottom left, yellow bottom right.
+            string file = Path.Combine(_dir, "quarters.bmp");
+            using (var bmp = new Bitmap(400, 300))
+            using (var g = Graphics.FromImage(bmp))
+            {
+                g.FillRectangle(Brushes.Red, 0, 0, 200, 150);
+                g.FillRectangle(Brushes.Blue, 200, 0, 200, 150);
+                g.FillRectangle(Brushes.Lime, 0, 150, 200, 150);
+                g.FillRectangle(Brushes.Yellow, 200, 150, 200, 150);
+                bmp.Save(file, ImageFormat.Bmp);
+            }
+            using (var h = MainViewHarness.StartBehindCheck())
+            {
+                ChooseDevice(h, file);
+                Assert.True(WaitForImageSize(h, new Size(400, 300)));
+                Action<PointF, Color> shownUnderMouse = (point, shown) =>
+                {
+                    MoveMouseTo(h, point);
+                    Assert.Equal(string.Format("RGB = ({0}, {1}, {2})", shown.R, shown.G, shown.B), StatusText(h, "lblColor"));
+                    Assert.True(MainViewHarness.WaitFor(() => h.Invoke(() =>
+                    {
+                        var img = (Bitmap)h.GetField<PictureBox>("pictureBox1").Image;
+                        return img != null && img.GetPixel(img.Width / 2, img.Height / 2).ToArgb() == shown.ToArgb();
+                    })), "the magnifier's centre is not " + shown.Name);
+                };
+                // Mirrored left to right, then turned a quarter right: yellow is shown top left.
+                h.Invoke(() =>
+                {
+                    h.Call("cmdHFlip_Click");
+                    h.Call("cmdRotateRight_Click");
+                });
+                shownUnderMouse(new PointF(75, 100), Color.Yellow);
+                // Turned on to 180, still mirrored: lime is shown top left.
+                h.Invoke(() => h.Call("cmdRotateRight_Click"));
+                shownUnderMouse(new PointF(100, 75), Color.Lime);
+            }
+        }
+
+        [Fact]
         public void ChoosingACameraAndAnotherVideoFormat_ChangesTheFrameSize()
         {
             using (var h = MainViewHarness.StartBehindCheck())
