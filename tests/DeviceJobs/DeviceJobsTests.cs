@@ -44,17 +44,17 @@ namespace Tests.DeviceJobs
         }
 
         #region helpers
-        /// <summary>A 200x100 image: red, blue on top, green, yellow below.</summary>
-        private string WriteQuadImage(ImageFormat format, string ext)
+        /// <summary>An image (200x100 unless given): red, blue on top, green, yellow below.</summary>
+        private string WriteQuadImage(ImageFormat format, string ext, int width = 200, int height = 100)
         {
             string file = Path.Combine(_dir, "quad" + ext);
-            using (var bmp = new Bitmap(200, 100))
+            using (var bmp = new Bitmap(width, height))
             {
-                for (int y = 0; y < 100; y++)
+                for (int y = 0; y < height; y++)
                 {
-                    for (int x = 0; x < 200; x++)
+                    for (int x = 0; x < width; x++)
                     {
-                        bmp.SetPixel(x, y, x < 100 ? (y < 50 ? Color.Red : Color.Lime) : (y < 50 ? Color.Blue : Color.Yellow));
+                        bmp.SetPixel(x, y, x < width / 2 ? (y < height / 2 ? Color.Red : Color.Lime) : (y < height / 2 ? Color.Blue : Color.Yellow));
                     }
                 }
                 bmp.Save(file, format);
@@ -197,17 +197,8 @@ namespace Tests.DeviceJobs
         [Fact]
         public void TurnedAndFlippedView_StatusBarAndMagnifierShowTheColourUnderTheMouse()
         {
-            // Quarters of 200x150: red top left, blue top right, lime bottom left, yellow bottom right.
-            string file = Path.Combine(_dir, "quarters.bmp");
-            using (var bmp = new Bitmap(400, 300))
-            using (var g = Graphics.FromImage(bmp))
-            {
-                g.FillRectangle(Brushes.Red, 0, 0, 200, 150);
-                g.FillRectangle(Brushes.Blue, 200, 0, 200, 150);
-                g.FillRectangle(Brushes.Lime, 0, 150, 200, 150);
-                g.FillRectangle(Brushes.Yellow, 200, 150, 200, 150);
-                bmp.Save(file, ImageFormat.Bmp);
-            }
+            // Quarters of 200x150, larger than the magnifier's window.
+            string file = WriteQuadImage(ImageFormat.Bmp, ".bmp", 400, 300);
             using (var h = MainViewHarness.StartBehindCheck())
             {
                 ChooseDevice(h, file);
