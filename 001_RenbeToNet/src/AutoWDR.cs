@@ -153,6 +153,7 @@ namespace RenbeTo.Net
         static float lastGainValue;
         static int lastReferenceValue;
         static bool lastWbSwitch;
+        static int lastBrightnessValue;
 
         /// <summary>
         /// Saves the automatic and manual settings, then fixes them to WDR-neutral values;
@@ -185,6 +186,7 @@ namespace RenbeTo.Net
                 reference.Value = 128;
             }
             
+            lastBrightnessValue = VCDUtil.BrightnessValue;
             VCDUtil.BrightnessValue = 0;
 
             var wbSwitch = (ImageSource.SwitchInterface)_model.Device.FindInterface(
@@ -220,7 +222,7 @@ namespace RenbeTo.Net
             {
                 reference.Value = lastReferenceValue;
             }
-
+            VCDUtil.BrightnessValue = lastBrightnessValue;
 
             var wbSwitch = (ImageSource.SwitchInterface)_model.Device.FindInterface(
                 ImageSource.PropertyID.EXTENSION_XU,

@@ -163,8 +163,7 @@ namespace RenbeTo.Net
 
             Vingetting.Enabled = enabled;           // Enable or disable the filter
             Vingetting.Inner = inner;
-            // Outer is always set to 0; the value read above is not used.
-            Vingetting.Outer = 0;
+            Vingetting.Outer = outer;
             Vingetting.LowerBound = low;
             Vingetting.HigherBound = high;
 			Vingetting.Power = VCDUtil.VingettingPower;

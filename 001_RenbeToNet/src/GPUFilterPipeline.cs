@@ -45,18 +45,22 @@ namespace RenbeTo.Net
 
         public void Disable()
         {
-            // Like the driver pipeline, this needs Enable to have run first.
-            _renderer.Dispose();
-            _renderer = null;
+            // Without a renderer (before Enable or after a Disable) there is nothing to release.
+            if (_renderer != null)
+            {
+                _renderer.Dispose();
+                _renderer = null;
+            }
         }
 
         /// <summary>
-        /// Copies the device's Bayer layout into the shader debayer; needs a created renderer, so
-        /// call it only after Enable has set one.
+        /// Copies the device's Bayer layout into the shader debayer; does nothing until Enable has
+        /// created a renderer, as Enable copies the layout itself.
         /// </summary>
         public void PrepareSensorFormat()
         {
-            if (_model.Device != null  &&
+            if (_renderer != null &&
+                _model.Device != null  &&
                 _model.Device.DeviceValid)
             {
                 var debayer = _renderer.GetFilter<RenbeTo.Net.ShaderPipeline.DebayerFilter>();
@@ -96,7 +100,8 @@ namespace RenbeTo.Net
                 _renderer.Hue = VCDUtil.HueValue;
                 _renderer.Saturation = VCDUtil.SaturationValue;
 
-                _renderer.Gamma = VCDUtil.GammaValue;
+                // The gamma slot carries the tone-mapping contrast while tone mapping is on.
+                _renderer.Gamma = VCDUtil.TonemappingEnabled ? VCDUtil.TonemappingContrast : VCDUtil.GammaValue;
                 _renderer.TonemappingEnabled = VCDUtil.TonemappingEnabled;
                 _renderer.TonemapIntensity = VCDUtil.TonemappingIntensity ;
 
@@ -255,8 +260,7 @@ namespace RenbeTo.Net
             var high = VCDUtil.VingettingHigherBound;
             vingettingFilter.Enabled = enabled;
             vingettingFilter.Inner = inner;
-            // Outer is always sent as 0; the value read above is not passed on.
-            vingettingFilter.Outer = 0;
+            vingettingFilter.Outer = outer;
             vingettingFilter.LowerBound = low;
             vingettingFilter.HigherBound = high;
             vingettingFilter.Power = VCDUtil.VingettingPower;

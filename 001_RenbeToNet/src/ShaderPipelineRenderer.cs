@@ -335,10 +335,12 @@ namespace RenbeTo.Net
                     {
                         _grabFullImage = false;
                         BRARERIX.Helper.InStackProfiler.StartSection("Grab FullImage Data");
+                        // Copied and flushed before GetData reads it, as in the snap path below.
+                        res.CopyResource();
+                        gfx.Flush();
                         _outbmp = CreateBitmap(res.Size.Width, res.Size.Height, ref _outbmp);
                         res.GetData(_outbmp);
                         _outbmpToReturn = _outbmp;
-                        res.CopyResource();
                         BRARERIX.Helper.InStackProfiler.EndSection();
                     }
                 }

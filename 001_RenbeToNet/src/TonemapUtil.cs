@@ -426,10 +426,14 @@ namespace RenbeTo.Net {
     /// <summary>
     /// Gives the exponent F + 0.7 * v^1.4, with v being the position of the average within the log
     /// range [ln min, ln max]. Example: v = 1 gives 1.0, and v = 0 gives F = 0.30. It falls back to
-    /// F when both forms of v are negative. If minLum equals maxLum, v is NaN and so is the result.
+    /// F when both forms of v are negative, or when minLum equals maxLum and the range is empty.
     /// </summary>
     static float calc_pow_factor_(float minLum, float maxLum, float Llav)
         {
+            if (minLum == maxLum)
+            {
+                return F;
+            }
             float result = 0f;
             float v = ((float)Math.Log(maxLum) - Llav) / ((float)Math.Log(maxLum) - (float)Math.Log(minLum));
             if (v < 0)

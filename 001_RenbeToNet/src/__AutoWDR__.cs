@@ -214,11 +214,10 @@ namespace RenbeTo.Net
                     {
                         Videoformat = LastFormat;
                     }
-                    // Without the camera feature, all three software filters are turned off in
-                    // both directions.
-                    _controller.FindFilter<ToneMappingY>().Enabled = false;
-                    _controller.FindFilter<DeBayerFilter>().Enabled = false;
-                    _controller.FindFilter<WdrFilter>().Enabled = false;
+                    // Without the camera feature, the three software filters follow the switch.
+                    _controller.FindFilter<ToneMappingY>().Enabled = value;
+                    _controller.FindFilter<DeBayerFilter>().Enabled = value;
+                    _controller.FindFilter<WdrFilter>().Enabled = value;
                 }
 
                
@@ -273,16 +272,15 @@ namespace RenbeTo.Net
             {
                 toneMappingFilter.Enabled = this.TonemappingEnabled;
                 debayerFilter.Enabled = false;
-                // The WDR filter stays enabled in this branch too.
-                wdrFilter.Enabled = true;
+                wdrFilter.Enabled = false;
                 if (_wdrWasEnabled)
                 {
                     _wdrWasEnabled = false;
                     Videoformat = LastFormat;
+                    updateDeviceProperties = true;
                 }
             }
-            // Only a switch to Double is announced. Restoring LastFormat in the other branch
-            // raises no event.
+            // Both the switch to Double and the restore of LastFormat are announced.
             if (updateDeviceProperties && DeviceSettingsChanged != null)
             {
                 DeviceSettingsChanged(this, EventArgs.Empty);

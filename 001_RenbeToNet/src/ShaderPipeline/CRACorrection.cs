@@ -141,8 +141,8 @@ namespace RenbeTo.Net.ShaderPipeline
                 this.SaveWhiteImage();
                 descriptor.Dispose();
             }
-            // Only the mono path owns _tmpTexture; on the color path it is the source texture and
-            // must not be disposed.
+            // Only the mono path owns _tmpTexture; the color path has already dropped the source
+            // texture it borrowed.
             if (_freeTmpTarget == true)
             {
                 _freeTmpTarget = false;
@@ -246,6 +246,12 @@ namespace RenbeTo.Net.ShaderPipeline
             renderer.SetFilter(FilterMode.Good);
 
             renderer.DrawTexture(_tmpTexture, 0, 0, outScale, outScale, 0);
+            // The color path only borrowed the source texture; dropping it keeps a later mono
+            // calibration from drawing into it or disposing it.
+            if (isColor)
+            {
+                _tmpTexture = null;
+            }
             pipelineDebayer.ColorVingetteTexture = _whiteImageTexture;
 
             InStackProfiler.EndSection();

@@ -43,6 +43,8 @@ namespace RenbeTo.Net.ShaderPipeline
 		{
 			if (Enabled)
 			{
+				// Load sets _shader back to the debayer shader, so the one used last frame is kept.
+				var lastShader = _shader;
 				Load(renderer);
 
 				// GRAY8 input always takes the rgb shader, whatever the Bayer format.
@@ -57,11 +59,12 @@ namespace RenbeTo.Net.ShaderPipeline
 
 				if (ColorVingetteTexture != null) _shader.setTexture("luminanceTexture", ColorVingetteTexture);
 
-				// Scalars are uploaded only when a property changed. They go only to the shader
-				// active now, so switching shaders without a change leaves the new one with its
-				// old values.
-				if (_changed)
+				// Scalars are uploaded when a property changed or another shader became active,
+				// since each shader keeps its own values. The flag is cleared before the upload, so
+				// a change made during it is sent on the next frame.
+				if (_changed || _shader != lastShader)
 				{
+					_changed = false;
 					_shader.setScalar("useDebayer", _DebayerEnabled ? 1.0f : 0.0f);
 					_shader.setScalar("invTexWidth", 1.0f / _Width);
 					_shader.setScalar("invTexHeight", 1.0f / _Height);
@@ -86,7 +89,6 @@ namespace RenbeTo.Net.ShaderPipeline
 					// it without a texture does nothing.
 					_shader.setScalar("crtCorrection", _crtCorrection && (ColorVingetteTexture != null) ? 1.0f : 0.0f);
 					_shader.setScalar("crpBrightness", _CRPCorrectionBrightness);
-					_changed = false;
 				}
 
 				_shader.update();
@@ -181,7 +183,7 @@ namespace RenbeTo.Net.ShaderPipeline
 		public int Saturation { get { return (int)(_saturation * 64); } set { _saturation = Math.Min(255.0f, Math.Max(0.0f, (value / 64.0f))); _changed = true; } }
 
 		[GPUFilterParam]
-		public int Gamma { get { return (int)(_gamma * 100); } set { _gamma = 1.0f / Math.Min(5.0f, Math.Max(0.00001f, (value / 100.0f))); _changed = true; } }
+		public int Gamma { get { return (int)Math.Round(100.0f / _gamma); } set { _gamma = 1.0f / Math.Min(5.0f, Math.Max(0.00001f, (value / 100.0f))); _changed = true; } }
 
 		[GPUFilterParam]
 		public int ToneMapping { get { return (int)_tonemapping; } set { _tonemapping = ((value != 0) ? 1 : 0); _changed = true; } }

@@ -94,8 +94,8 @@ namespace RenbeTo.Net.ShaderPipeline
 		}
 
 		/// <summary>
-		/// Steps down from 5.0 in steps of 0.01 and returns the largest zoom for which both
-		/// right-hand corner tests map inside the image. If none does, it returns 1.
+		/// Steps down from 5.0 in steps of 0.01 and returns the largest zoom for which both the
+		/// top-centre and bottom-centre tests map inside the image. If none does, it returns 1.
 		/// </summary>
 		private static float CalcOptimalZoom(float w2, float h2,
 		 float width, float height,
@@ -104,8 +104,8 @@ namespace RenbeTo.Net.ShaderPipeline
 		{
 			for (float zoom = 5.0f; zoom >= 1.0f; zoom -= 0.01f)
 			{
-				if (CheckPositionZoomFactors(width + w2, 0f, w2, h2, width, height, sRadius2, inv_refDistance, zoom)
-					&& CheckPositionZoomFactors(width + w2, height - 1.0f + h2, w2, h2, width, height, sRadius2, inv_refDistance, zoom))
+				if (CheckPositionZoomFactors(w2, 0f, w2, h2, width, height, sRadius2, inv_refDistance, zoom)
+					&& CheckPositionZoomFactors(w2, height - 1.0f, w2, h2, width, height, sRadius2, inv_refDistance, zoom))
 				{
 					return zoom;
 				}

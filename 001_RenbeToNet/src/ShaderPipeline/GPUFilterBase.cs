@@ -122,12 +122,13 @@ namespace RenbeTo.Net.ShaderPipeline
 
 		public virtual bool Run(Renderer renderer, BRARERIX.Graphics.Texture2D src, BRARERIX.Graphics.Texture2D dst)
 		{
-			if (_disposed)
-				return false;
-
-			// The lock serializes rendering with SetParameter and Dispose on the same filter.
+			// The lock serializes rendering with SetParameter and Dispose on the same filter, so
+			// the disposed check is made inside it.
 			lock (_lock)
 			{
+				if (_disposed)
+					return false;
+
 				if (Enabled)
 				{
 					Load(renderer);

@@ -302,7 +302,9 @@ namespace RenbeTo.Net.ShaderPipeline
             renderer.SetViewport(0, 0, 1, 1);
             renderer.PushMatrix();
             renderer.Scale(1.0f, 1.0f);
-            renderer.Translate(_w2, _h2);
+            // Undoes the centred handle the view renderer gives the display image, whose size is
+            // _width by _height (swapped against the source at 90 and 270 degrees).
+            renderer.Translate(_width / 2, _height / 2);
             renderer.SetColor(255, 255, 255);
             renderer.DrawRectangle(10000, 10000, 1, 1);
             // Moves the display image so the pixel at mx,my falls on the one-pixel target.
@@ -506,6 +508,21 @@ namespace RenbeTo.Net.ShaderPipeline
             {
                 _colorPickTex.Dispose();
                 _colorPickTex = null;
+            }
+
+            for (int i = 0; i < _buffers.Length; ++i)
+            {
+                if (_buffers[i] != null)
+                {
+                    _buffers[i].Dispose();
+                    _buffers[i] = null;
+                }
+            }
+
+            if (_stackingShader != null)
+            {
+                _stackingShader.Dispose();
+                _stackingShader = null;
             }
         }
     }

@@ -25,6 +25,8 @@ namespace RenbeTo.Net.ShaderPipeline
 		{
 			if (_changed)
 			{
+				// Cleared before the push, so a change made during it is sent on the next frame.
+				_changed = false;
 				_shader.setScalar("invTexWidth", 1.0f / _Width);
 				_shader.setScalar("invTexHeight", 1.0f / _Height);
 				_shader.setScalar("contrast", _contrast);
@@ -33,7 +35,6 @@ namespace RenbeTo.Net.ShaderPipeline
 				_shader.setScalar("denoise_m", denoise_m);
 				_shader.setScalar("denoise_b", denoise_b);
 				_shader.setScalar("denoise_t", denoise_t);
-				_changed = false;
 			}
 
 			_shader.update();
