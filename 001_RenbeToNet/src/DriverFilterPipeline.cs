@@ -24,9 +24,12 @@ namespace RenbeTo.Net
         public void Disable()
         {
             CPUFilterPipelineUtil.Disable();
-            // Disable assumes Enable ran first; with no renderer this dereferences null.
-            _renderer.Dispose();
-            _renderer = null;
+            // Without a renderer (before Enable or after a Disable) there is nothing to release.
+            if (_renderer != null)
+            {
+                _renderer.Dispose();
+                _renderer = null;
+            }
         }
 
         public void PrepareSensorFormat()
