@@ -15,8 +15,8 @@ namespace RenbeTo.Net
             base.OnPaint(e);
 
             var p = new Point(Width / 2, Height / 2);
-            var brush = Enabled ? Brushes.Black : new SolidBrush(SystemColors.ControlDark);
-            var pen = Enabled ? Pens.Black : new Pen(SystemColors.ControlDark);
+            var brush = Enabled ? Brushes.Black : SystemBrushes.ControlDark;
+            var pen = Enabled ? Pens.Black : SystemPens.ControlDark;
 
             e.Graphics.FillRectangle(brush, p.X, p.Y - 1, 1, 1);
             e.Graphics.DrawLine(pen, p.X - 1, p.Y, p.X + 1, p.Y);
@@ -34,8 +34,8 @@ namespace RenbeTo.Net
             base.OnPaint(e);
 
             var p = new Point(Width / 2, Height / 2);
-            var brush = Enabled ? Brushes.Black : new SolidBrush(SystemColors.ControlDark);
-            var pen = Enabled ? Pens.Black : new Pen(SystemColors.ControlDark);
+            var brush = Enabled ? Brushes.Black : SystemBrushes.ControlDark;
+            var pen = Enabled ? Pens.Black : SystemPens.ControlDark;
 
             e.Graphics.DrawLine(pen, p.X - 2, p.Y - 1, p.X + 2, p.Y - 1);
             e.Graphics.DrawLine(pen, p.X - 1, p.Y, p.X + 1, p.Y);

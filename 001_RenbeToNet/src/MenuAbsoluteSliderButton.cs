@@ -123,7 +123,6 @@ namespace RenbeTo.Net
                 trackBar1.ValueChanged += new EventHandler(this.trackBar1_ValueChanged);
                 numericUpDown1.Minimum = Convert.ToDecimal(-10000000);
                 numericUpDown1.Maximum = Convert.ToDecimal(10000000);
-                numericUpDown1.ValueChanged += new EventHandler(numericUpDown1_ValueChanged);
                 chkAuto.CheckedChanged += chkAuto_CheckedChanged;
             }
 
@@ -147,10 +146,9 @@ namespace RenbeTo.Net
                         // Scales the field value by factor and clamps it to the scaled range
                         // before moving the slider, so 0.5 becomes 50000 and a value above Maximum
                         // is pinned to the top. The slider's own change handler then runs with
-                        // skip false and writes the value back, which is how a typed value gets
-                        // snapped to the slider's resolution.
+                        // skip false, writes the value back and raises ValueChanged, which is how
+                        // a typed value gets snapped to the slider's resolution.
                         this.trackBar1.Value = Math.Min((int)(Maximum * factor), Math.Max((int)(Minimum * factor), (int)(dval * factor)));
-                        OnValueChanged();
                     }
                     catch
                     {
@@ -182,9 +180,11 @@ namespace RenbeTo.Net
                     // The flag is set again because the slider's handler has already cleared it.
                     // If the slider value did not change, no handler ran and the flag is still set
                     // from before. The field gets the value clamped to its range, like the slider,
-                    // since a value outside it throws.
+                    // since a value outside it throws. A write that changes nothing runs no
+                    // handler, so the flag is cleared at the end for the user's next change.
                     this.skip = true;
                     this.numericUpDown1.Value = Math.Min(numericUpDown1.Maximum, Math.Max(numericUpDown1.Minimum, Convert.ToDecimal(dval)));
+                    this.skip = false;
                 }
             }
 

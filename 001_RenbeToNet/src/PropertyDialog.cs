@@ -55,9 +55,12 @@ namespace RenbeTo.Net
 
 		public void Reset()
 		{
-			// Clearing the tab pages also removes the panels on them, so the dictionary is emptied
-			// in step and no stale panels are kept.
+			// Disposing the tab pages also removes and disposes the panels on them, so the
+			// dictionary is emptied in step and no stale panels are kept.
 			_groups.Clear();
+			foreach(TabPage oldPage in tabControl1.TabPages.OfType<TabPage>().ToList()) {
+				oldPage.Dispose();
+			}
 			tabControl1.TabPages.Clear();
 
 			if(MainViewModel.Instance.Device == null) {
@@ -486,7 +489,7 @@ namespace RenbeTo.Net
 					var absCtrl = (AbsoluteValueControl)ctrl;
 					var value = absItf.Value;
 					absCtrl.SliderValue = value;
-					absCtrl.NumericUpDownValue = value;
+					absCtrl.NumericUpDownValue = Math.Min(absItf.Maximum, Math.Max(absItf.Minimum, value));
 				}
 			} else if(itf is SwitchInterface) {
 				var switchItf = (SwitchInterface)itf;

@@ -208,6 +208,40 @@ namespace Tests.Part007props
         }
 
         [Fact]
+        public void SliderButton_ValueSetFromCode_RaisesNoValueChanged()
+        {
+            using (var ctrl = new MenuAbsoluteSliderButton.SliderCtrl())
+            {
+                ctrl.Minimum = 0;
+                ctrl.Maximum = 100;
+                int raised = 0;
+                ctrl.ValueChanged += delegate { raised++; };
+                ctrl.Value = 50;
+                Assert.Equal(0, raised);
+                Assert.Equal(50m, ctrl.Controls.OfType<NumericUpDown>().Single().Value);
+            }
+        }
+
+        [Fact]
+        public void SliderButton_ValueSetToTheShownValue_NextSliderMoveIsReported()
+        {
+            using (var ctrl = new MenuAbsoluteSliderButton.SliderCtrl())
+            {
+                ctrl.Minimum = 0;
+                ctrl.Maximum = 100;
+                ctrl.Value = 50;
+                int raised = 0;
+                ctrl.ValueChanged += delegate { raised++; };
+                // Neither the slider nor the field changes.
+                ctrl.Value = 50;
+                // The user moves the slider to 20.
+                ctrl.Controls.OfType<TrackBar>().Single().Value = 2000000;
+                Assert.Equal(1, raised);
+                Assert.Equal(20m, ctrl.Controls.OfType<NumericUpDown>().Single().Value);
+            }
+        }
+
+        [Fact]
         public void RibbonPropertyMenu_Slider_WritesItsProperty()
         {
             using (var v = new OpenCamera())
