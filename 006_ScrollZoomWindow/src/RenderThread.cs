@@ -67,7 +67,12 @@ namespace ScrollZoomWindow
                 }
             }
             catch (OperationCanceledException) { }       // It's OK
-            catch { }
+            catch (Exception e)
+            {
+                // A render handler's exception ends the thread, which then no longer runs.
+                _isRunning = false;
+                Util.Log.WriteException(e);
+            }
         }
 
         protected void _OnClose()
@@ -86,9 +91,9 @@ namespace ScrollZoomWindow
             {
                 // Reset running flag, then end rendering thread
                 _isRunning = false;
-                // Setting the event wakes the waiting loop so that it sees the cleared flag and
-                // exits.
-                _waitHandle.Set();
+                // Cancelling ends the wait without a render; a render under way ends the loop
+                // when it returns and the loop sees the cleared flag.
+                _cancel.Cancel();
 
                 // Wait thread ends
                 _thread.Join();

@@ -47,15 +47,16 @@ namespace ScrollZoomWindow
             var candidate = _scale * factor;
             var now = _scale;
 
-            // A zoom step that crosses a level of 0.125, 0.25, 0.5, 1, 2, 3 … 24 stops at that
-            // level. For example, 0.8 × 1.5 = 1.2 becomes 1.0.
+            // A zoom step that crosses a level of 0.125, 0.25, 0.5, 1, 2, 3 … 24 stops at the
+            // crossed level nearest the current scale. For example, 0.8 × 1.5 = 1.2 becomes 1.0,
+            // and 20 × 0.8 = 16 becomes 19. Zooming out, the search goes on to the highest level
+            // crossed.
             float border = 0.125f;
             while (border < 25f)
             {
                 if (candidate < border && now > border)
                 {
                     candidate = border;
-                    break;
                 }
                 if (now < border && candidate > border)
                 {

@@ -287,6 +287,8 @@ namespace ScrollZoomWindow
         // 親コントロールの初期化
         void control_ParentChanged(object sender, EventArgs e)
         {
+            // Removed first, so a parent change more than once leaves one subscription.
+            MouseWheel -= new MouseEventHandler(parent_MouseWheel);
             MouseWheel += new MouseEventHandler(parent_MouseWheel);
         }
 
@@ -295,8 +297,8 @@ namespace ScrollZoomWindow
         {
             // The data point under the cursor is captured before zooming. Afterwards the cursor is
             // moved to where that point now appears, so the zoom stays anchored under the mouse.
+            // The wheel event already gives the cursor in client coordinates.
             Point local = e.Location;
-            local.Offset(-Left, -Top);
             var valueOrigin = _controller.DataPointFromWindowPoint(local.ToPointF());
 
             if (e.Delta < 0)
@@ -697,9 +699,8 @@ namespace ScrollZoomWindow
                 }
                 catch (MaxTextureSizeException)
                 {
-                    // A frame larger than the device texture limit also forces the renderer to be
-                    // recreated on the next pass.
-                    _initRenderer = true;
+                    // A frame larger than the device texture limit is not shown. Recreating the
+                    // renderer would not raise the limit, so none is requested.
                 }
                 catch
                 {
@@ -1178,6 +1179,16 @@ namespace ScrollZoomWindow
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                // The self-arming timer and the progress timer would otherwise keep running after
+                // the control is gone; the Disposed handler stops the render thread.
+                if (_timer != null)
+                {
+                    _timer.Dispose();
+                }
+                IsWaiting = false;
             }
             base.Dispose(disposing);
         }

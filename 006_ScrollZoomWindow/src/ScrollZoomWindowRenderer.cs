@@ -318,7 +318,8 @@ namespace ScrollZoomWindow
 
         /// <summary>
         /// Runs under the render lock, so it cannot interleave with Render or Init. Setting the
-        /// flag first makes every later call return early.
+        /// flag first makes every later call return early. A snap still waiting for a frame ends
+        /// with null.
         /// </summary>
         public void Dispose()
         {
@@ -344,6 +345,19 @@ namespace ScrollZoomWindow
                         _displayImage.Dispose();
                         _displayImage = null;
                     }
+                    if (_outbmp != null)
+                    {
+                        _outbmp.Dispose();
+                        _outbmp = null;
+                    }
+                    if (_snapBitmap != null)
+                    {
+                        _snapBitmap.Dispose();
+                        _snapBitmap = null;
+                    }
+                    _snapImage = false;
+                    _waitHandle.Set();
+                    _waitHandle.Dispose();
                 }
             }
         }

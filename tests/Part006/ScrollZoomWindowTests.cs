@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Reflection;
 using System.Windows.Forms;
 using BRARERIX.Image;
 using ScrollZoomWindow;
@@ -22,7 +23,12 @@ namespace Tests.Part006
         {
             public void Wheel(int delta)
             {
-                OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, Width / 2, Height / 2, delta));
+                Wheel(delta, new Point(Width / 2, Height / 2));
+            }
+
+            public void Wheel(int delta, Point at)
+            {
+                OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, at.X, at.Y, delta));
             }
         }
 
@@ -270,6 +276,55 @@ namespace Tests.Part006
                 host.View.ZoomFactor = start;
                 host.View.Wheel(delta);
                 Assert.Equal(expected, host.View.ZoomFactor, 4);
+            }
+        }
+    
+        [Fact]
+        public void WheelZoom_CentresThePointUnderTheMouse_WhenTheViewIsNotAtItsParentsOrigin()
+        {
+            using (var picture = Corners(2000, 1500))
+            using (var host = new Host(picture))
+            {
+                host.View.Dock = DockStyle.None;
+                host.View.Bounds = new Rectangle(50, 40, 300, 200);
+                host.Pump(100);
+                host.View.ZoomFactor = 1;
+                var under = host.View.DataPointFromWindowPoint(new PointF(100, 60));
+
+                host.View.Wheel(120, new Point(100, 60));
+
+                Assert.Equal(under, host.View.DataPointFromWindowPoint(new PointF(150, 100)));
+            }
+        }
+
+        [Fact]
+        public void Dispose_StopsTheRenderThreadAndTheTimers()
+        {
+            using (var picture = Corners(100, 60))
+            {
+                var host = new Host(picture);
+                var view = host.View;
+                view.IsWaiting = true;
+                host.Dispose();
+
+                var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+                var type = typeof(ScrollZoomWindow.ScrollZoomWindow);
+                var thread = type.GetField("_renderThread", flags).GetValue(view);
+                Assert.False((bool)thread.GetType().GetProperty("IsRunning").GetValue(thread));
+                foreach (var name in new[] { "_timer", "_waittimer" })
+                {
+                    var timer = (System.Threading.Timer)type.GetField(name, flags).GetValue(view);
+                    bool runs;
+                    try
+                    {
+                        runs = timer != null && timer.Change(16, -1);
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        runs = false;
+                    }
+                    Assert.False(runs, name + " still runs");
+                }
             }
         }
     }
