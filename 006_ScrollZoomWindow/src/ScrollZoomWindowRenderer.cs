@@ -357,7 +357,6 @@ namespace ScrollZoomWindow
                     }
                     _snapImage = false;
                     _waitHandle.Set();
-                    _waitHandle.Dispose();
                 }
             }
         }
