@@ -77,8 +77,6 @@ namespace ImageSource
                     if (isLive)
                         _source.StopLive();
 
-                    _value = value;
-
 
                     int vBinning = 1;
                     int hBinning = 1;
@@ -90,7 +88,7 @@ namespace ImageSource
                     // The name match uses Contains, so the first format whose name includes the
                     // value and whose factors equal the current binning/skipping is taken.
                     var newFormat = (from fmt in GetStandardVideoFormats(vBinning, hBinning, vSkipping, hSkipping)
-                                     where fmt.Name.Contains(_value)
+                                     where fmt.Name.Contains(value)
                                      && fmt.SkippingFactorHorizontal == hSkipping
                                      && fmt.SkippingFactorVertical == vSkipping
                                      && fmt.BinningFactorVertical == vBinning
@@ -99,8 +97,11 @@ namespace ImageSource
                     if (newFormat == null)
                     {
                         Util.Log.WriteLine("setVideoformat: Binning/Skipping/Videoformat combination issue!");
+                        if (isLive)
+                            _source.StartLive();
                         throw new Exception("Binning/Skipping/Videoformat combination issue!");
                     }
+                    _value = value;
                     Console.WriteLine("ICImagingControl::VideoFormat");
                     _source.IC.VideoFormat = newFormat;
                     Util.Log.WriteLine("setVideoformat: successful - new videoformat: {0}", newFormat.ToString());

@@ -293,9 +293,8 @@ namespace ImageSource
             Util.Log.WriteLine("DeviceSubClass: " + driverInfo.DeviceSubClass.ToString());
             Util.Log.WriteLine("Driver Version: " + driverInfo.DriverVersion.ToString());
             // Index is propValue + 2, so -2 logs "Not Supported", -1 "MONO" and 1 "GBRG" (index
-            // 3). A value outside -2..3 throws here, and the catch in SetInternalDevice then
-            // applies the UVC/RGGB defaults.
-            Util.Log.WriteLine("Sensor: " + bfstr[propValue + 2] + "(" + camInfo.DeviceType.ToString() + ")");
+            // 3). A value outside -2..3 is logged as its number.
+            Util.Log.WriteLine("Sensor: " + (propValue >= -2 && propValue <= 3 ? bfstr[propValue + 2] : propValue.ToString()) + "(" + camInfo.DeviceType.ToString() + ")");
             Util.Log.WriteLine("-------------------------------------------------------------");
         }
 
@@ -400,9 +399,9 @@ namespace ImageSource
                 if (_autoWDR == value)
                     return; // nothing else todo
 
-                // Writing the MFO properties below raises PropertyChanged, and the remap it
-                // triggers would overwrite the filter settings made here. The flag makes that
-                // remap return early until the setter ends.
+                // Writing the MFO properties below raises PropertyChanged, and the preparation or
+                // reset and the remap it triggers would run again here and overwrite the saved and
+                // the filter settings. The flag makes the handler skip them until the setter ends.
                 _blockMfoRemap = true;
 
                 if (VCDUtil.MfoAvailable)
@@ -560,7 +559,7 @@ namespace ImageSource
             // preparation or reset as the AutoWDR setter.
             if (e.PropertyID == PropertyID.MultiFrameOutputMode)
             {
-                if (e.ElementID == PropertyElementID.Value)
+                if (e.ElementID == PropertyElementID.Value && !_blockMfoRemap)
                 {
                     // The sender is expected to be the switch interface of the MFO Value element.
                     if (((SwitchInterface)sender).Switch)

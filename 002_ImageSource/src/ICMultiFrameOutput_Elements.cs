@@ -12,7 +12,7 @@ namespace ImageSource
     public static class ICMultiFrameOutput_Elements
     {
         private static Guid ICMultiFrameOutputAutoElement = Guid.Parse("{ec1b57e6-2592-4a35-85d8-f6932b4eac6f}");
-        private static Guid ICMultiFrameOutputStackingElement = Guid.Parse("{eaa69b63-1876-4408-80d9-e69407a9df07}");
+        internal static Guid ICMultiFrameOutputStackingElement = Guid.Parse("{eaa69b63-1876-4408-80d9-e69407a9df07}");
 
         private static Guid ICMultiFrameOutputAutoInterface = Guid.Parse("{2bdba8e8-b58a-48d1-b25f-106b2d9b0bf9}");
         private static Guid ICMultiFrameOutputStackingInterface = Guid.Parse("{4416774f-343a-4024-9929-7fb30a5e0ea7}");
@@ -200,9 +200,7 @@ namespace ImageSource
             
             List<PropertyInterface> stackingItf = new List<PropertyInterface>();
 
-            // This element is given the stacking interface guid, not
-            // ICMultiFrameOutputStackingElement, so the element and its interface share one guid.
-            var stackingElement = new ICPropertyElement(multiFrameOutputPtroperty, PropertyElementID.Stacking, stackingItf, ICMultiFrameOutputStackingInterface);
+            var stackingElement = new ICPropertyElement(multiFrameOutputPtroperty, PropertyElementID.Stacking, stackingItf, ICMultiFrameOutputStackingElement);
 
             autoItf.Add(new ICMultiFrameOutputAutoItf(multiFrameOutputPtroperty, autoElement, ICMultiFrameOutputAutoInterface));
             stackingItf.Add(new ICMultiFrameOutputStackingItf(multiFrameOutputPtroperty, stackingElement, ICMultiFrameOutputStackingInterface));

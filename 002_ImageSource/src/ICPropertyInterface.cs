@@ -355,8 +355,8 @@ namespace ImageSource
                 // After that the sibling interfaces are refreshed, because a push such as a
                 // one-shot auto can alter them over time.
                 _updateCount = 0;
-                // A second Push replaces the timer and resets the count while the earlier timer
-                // may still be running.
+                // A second Push stops and releases the earlier timer, then starts a new run.
+                _updateTimer?.Dispose();
                 _updateTimer = new System.Threading.Timer((o) =>
                 {
                     OnPropertyChanged();
@@ -523,7 +523,9 @@ namespace ImageSource
 
                         _updateCount = 0;
                         // Unlike Push, this raises no repeated events. It waits about 5.5 s, then
-                        // refreshes the sibling interfaces once.
+                        // refreshes the sibling interfaces once. A run still pending from an earlier
+                        // change is stopped and released.
+                        _updateTimer?.Dispose();
                         _updateTimer = new System.Threading.Timer((o) =>
                         {
                             _updateCount++;

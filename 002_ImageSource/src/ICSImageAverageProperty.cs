@@ -9,9 +9,9 @@ namespace ImageSource
         {
 
             List<PropertyInterface> item_list = new List<PropertyInterface>();
-            // The Stacking element takes the Value element's guid, not its own, and its switch
-            // starts on.
-            var elem1 = new ICPropertyElement(this, PropertyElementID.Stacking, item_list, ICPropertyFactory.ElementGuid(PropertyElementID.Value));
+            // The Stacking element has the stacking element guid of the multi-frame output, so it
+            // stays apart from the Value element; its switch starts on.
+            var elem1 = new ICPropertyElement(this, PropertyElementID.Stacking, item_list, ICMultiFrameOutput_Elements.ICMultiFrameOutputStackingElement);
             item_list.Add(new CustomSwitchInterface(elem1, true));
             var elements = new List<ICPropertyElement>();
             elements.Add(elem1);

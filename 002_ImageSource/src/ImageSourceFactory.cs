@@ -38,8 +38,9 @@ namespace ImageSource
                     var pt = points[i];
                     var pix = (ushort*)(p + pt.Y * stride);
                     // Averages three neighbouring samples, so every point must leave one column to
-                    // the right and one row below inside the buffer.
-                    brightnessSum += (pix[pt.X] + pix[pt.X + 1] + pix[pt.X + stride + 1]) / 3;
+                    // the right and one row below inside the buffer. The stride is in bytes, so one
+                    // row is stride / 2 samples.
+                    brightnessSum += (pix[pt.X] + pix[pt.X + 1] + pix[pt.X + stride / 2 + 1]) / 3;
                 }
                 // Shifting right by 8 brings the 16-bit average onto the same 0..255 scale as the
                 // 8-bit branch.
@@ -361,7 +362,8 @@ namespace ImageSource
                     factors = GetExposurefactors(exposures);
                 }
 
-                // All sources stay locked for the whole pixel loop and are released afterwards.
+                // All sources stay locked for the whole pixel loop and are released afterwards,
+                // together with the converted copies.
                 var srcDatas = ascDescriptions.Select(src => src.GetImageData(ImageLockMode.ReadOnly)).ToArray();
                 for (int y = 0; y < height; ++y)
                 {
@@ -391,6 +393,7 @@ namespace ImageSource
                 for (int i = 0; i < srcDatas.Length; i++)
                 {
                     srcDatas[i].Dispose();
+                    ascDescriptions[i].Dispose();
                 }
             }
             return desc;
@@ -450,7 +453,9 @@ namespace ImageSource
                     // 128 doubles the exposure.
                     var points = GetPoints(imgData, 32, 128, ref brightness);
                     // With two or fewer usable points the step falls back to a ratio of 1 (also
-                    // when the previous frame has no mid-tones at all, which would divide 0 by 0).
+                    // when the previous frame has no mid-tones at all, which would divide 0 by 0,
+                    // and when the current frame is black there, which would give an exposure of 0
+                    // and an infinite weight).
                     if (points.Length > 2)
                     {
                         using (var imgCur = descs[iImg].GetImageData(ImageLockMode.ReadOnly))
@@ -472,7 +477,7 @@ namespace ImageSource
                     {
                         avg = brightness;
                     }
-                    exposures[iImg] = brightness > 0 ? exposures[iImg - 1]*((float)avg / (float)brightness) : exposures[iImg - 1];
+                    exposures[iImg] = brightness > 0 && avg > 0 ? exposures[iImg - 1]*((float)avg / (float)brightness) : exposures[iImg - 1];
                 }
             }
             return exposures;

@@ -114,6 +114,63 @@ namespace Tests.Part002
         }
 
         [Fact]
+        public unsafe void ImportedSequence_WithABlackFrame_StillBlendsTheOthers()
+        {
+            // A black frame gives no exposure step, before or after a mid-grey one; the grey must
+            // still show.
+            var grey = Color.FromArgb(128, 128, 128);
+            foreach (var order in new[] { new[] { Color.Black, grey }, new[] { grey, Color.Black } })
+            {
+                ImageDescriptor[] frames = order.Select(c =>
+                {
+                    // 96 x 96 gives the exposure estimate, which samples every 32nd pixel, 9 points.
+                    var img = ImageDescriptor.Create(96, 96, ImageType.RGB32);
+                    using (var d = img.GetImageData(ImageLockMode.WriteOnly))
+                    {
+                        for (int i = 0; i < 96 * 96; i++) ((int*)d.BytePtr)[i] = c.ToArgb();
+                    }
+                    return img;
+                }).ToArray();
+                var stack = typeof(C_SequenceImageSourceFactory).GetMethod("StackImages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                var result = (ImageDescriptor)stack.Invoke(new C_SequenceImageSourceFactory(), new object[] { frames, null });
+                using (var d = result.GetImageData(ImageLockMode.ReadOnly))
+                {
+                    Assert.True(((ushort*)d.BytePtr)[2] > 0x1000, "grey is kept");
+                }
+            }
+        }
+
+        [Fact]
+        public unsafe void Brightness_Of16BitImage_ReadsTheNextRow()
+        {
+            // Row r holds r * 0x3000; point (0,0) averages (0,0), (1,0) and (1,1).
+            var img = ImageDescriptor.Create(8, 4, ImageType.Integer16);
+            using (var d = img.GetImageData(ImageLockMode.WriteOnly))
+            {
+                for (int y = 0; y < 4; y++)
+                    for (int x = 0; x < 8; x++)
+                        ((ushort*)(d.BytePtr + y * d.Stride))[x] = (ushort)(y * 0x3000);
+                Assert.Equal(0x1000 >> 8, Exposure.GetBrightness(d, new[] { new Point(0, 0) }));
+            }
+        }
+
+        [Fact]
+        public void StackingElements_HaveTheirOwnGuids()
+        {
+            var average = new ICSImageAverageProperty(null);
+            Assert.NotEqual(average.FindElement(PropertyElementID.Value).Guid, average.FindElement(PropertyElementID.Stacking).Guid);
+
+            var mfo = new ICProperty(null, PropertyID.MultiFrameOutputMode, Guid.NewGuid());
+            var itfs = new List<PropertyInterface>();
+            var value = new ICPropertyElement(mfo, PropertyElementID.Value, itfs, ICPropertyFactory.ElementGuid(PropertyElementID.Value));
+            itfs.Add(new ICFilterProperty.CustomSwitchInterface(value, false));
+            mfo.AddElements(new[] { value });
+            ICMultiFrameOutput_Elements.Init(mfo);
+            var stacking = mfo.FindElement(PropertyElementID.Stacking);
+            Assert.NotEqual(stacking.Interfaces.Single().Guid, stacking.Guid);
+        }
+
+        [Fact]
         public void SixteenBitTiff_KeepsItsDepth()
         {
             // A 3x2 uncompressed 16-bit gray TIFF, little endian, samples 1000 * (index + 1).

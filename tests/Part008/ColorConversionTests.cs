@@ -88,9 +88,9 @@ namespace Tests.Part008
         }
 
         [Fact]
-        public void SameType_Rgb32CopyIsFlipped_OthersNot()
+        public void SameType_CopyKeepsTheLineOrder()
         {
-            Assert.Equal(new byte[] { 200 }, Pixel(Convert(Source(ImageType.RGB32), ImageType.RGB32), 0, 1));
+            Assert.Equal(new byte[] { 10 }, Pixel(Convert(Source(ImageType.RGB32), ImageType.RGB32), 0, 1));
             Assert.Equal(new byte[] { 10 }, Pixel(Convert(Source(ImageType.Y800), ImageType.Y800), 0, 1));
         }
 
@@ -115,6 +115,12 @@ namespace Tests.Part008
             var y32f = ColorInfo.ConvertToFourCC(ImageType.Y32F);
             Assert.NotEqual(ColorInfo.ConvertToFourCC(ImageType.Y32), y32f);
             Assert.NotEqual(ColorInfo.ConvertToFourCC(ImageType.Y16F), y32f);
+        }
+
+        [Fact]
+        public void Y16F_Has16BitsPerPixel()
+        {
+            Assert.Equal(16, ColorInfo.GetBitsPerPixel(ImageType.Y16F));
         }
     }
 }

@@ -48,6 +48,7 @@ namespace MedFoundVideo
 				this._quality = this._dialog.Value;
 				this._hardwareEncoding = this._dialog.HardwareEncodingEnabled;
 			}
+			this._dialog.Dispose();
 			return flag;
 		}
 

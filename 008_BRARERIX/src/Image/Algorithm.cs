@@ -34,7 +34,7 @@ namespace BRARERIX.Image
             CPU_UsesSSSE3 = CPU_UsesSSE3 | CPU_SSSE3,
             CPU_UsesSSE41 = CPU_UsesSSSE3 | CPU_SSE41,
             CPU_UsesAVX1 = CPU_UsesSSE41 | CPU_SSE42 | CPU_AVX1,
-            CPU_UsesAVX2 = CPU_UsesSSE41 | CPU_AVX2,
+            CPU_UsesAVX2 = CPU_UsesAVX1 | CPU_AVX2,
         }
 
         public enum OptimizationLevel

@@ -86,7 +86,7 @@ namespace BRARERIX.Image
         /// <param name="src"></param>
         public static void Transform(ImageData dest, ImageData src)
         {
-            // Same-type requests skip the table and do a row copy, which is flipped for RGB32.
+            // Same-type requests skip the table and do a row copy.
             if(dest.Type == src.Type)
             {
                 // Simple copy if conversion between the same type
@@ -204,18 +204,10 @@ namespace BRARERIX.Image
         /// <param name="src"></param>
         public static unsafe void Copy(ImageData dest, ImageData src, ImageType type)
         {
-            // RGB32 copies are flipped vertically, while other types keep their row order. The
-            // destination's width and height set how much is copied.
-            if (type == ImageType.RGB32)
-            {
-                // The bytes per row come from the width; for example, 640 pixels * 32 / 8 = 2560,
-                // which is less than or equal to the stride.
-                CopyByLinesFlipped(dest.Ptr, dest.Stride, src.Ptr, src.Stride, dest.Height, (dest.Width * ColorInfo.GetBitsPerPixel(type)/8));
-            }
-            else
-            {
-                CopyByLines(dest.Ptr, dest.Stride, src.Ptr, src.Stride, dest.Height, (dest.Width * ColorInfo.GetBitsPerPixel(type)/8));
-            }
+            // Every type keeps its row order. The destination's width and height set how much is
+            // copied; the bytes per row come from the width, for example 640 pixels * 32 / 8 =
+            // 2560, which is less than or equal to the stride.
+            CopyByLines(dest.Ptr, dest.Stride, src.Ptr, src.Stride, dest.Height, (dest.Width * ColorInfo.GetBitsPerPixel(type)/8));
         }
 
         /// <summary>

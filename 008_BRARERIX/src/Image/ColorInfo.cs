@@ -34,7 +34,7 @@ namespace BRARERIX.Image
                 case ImageType.YUV32: return 32;
                 case ImageType.Y16: return 16;
                 case ImageType.Y32: return 32;
-                case ImageType.Y16F: return 32;
+                case ImageType.Y16F: return 16;
                 case ImageType.Y32F: return 32;
                 case ImageType.Y800: return 8;
                 // Planar formats report the total across their three planes (8 or 16 bits each),

@@ -60,7 +60,7 @@ namespace BRARERIX.Image
         /// <summary>Alias of Y32.</summary>
         Fixed32 = Y32,
 
-        /// <summary>32 bits per pixel, float.</summary>
+        /// <summary>16 bits per pixel, float.</summary>
         Y16F = 8,
 
         /// <summary>One float per pixel.</summary>
