@@ -1,10 +1,10 @@
 /*
  * tonemap.c - ToneMappingY: Reinhard 2005 style global tone mapping of RGB64 frames, in place.
  *
- * Ported from ToneMappingY.ToneMappingReinhard05 / LuminanceFromY / Median. The C# routine reads
- * the frame as a 16-bit mosaic; the filter only passes RGB64 (B,G,R,A ushorts), so here the
- * luminance is taken per pixel from its own B, G and R. As in the C# routine the contrast
- * argument is overridden (the key exponent is always derived from the frame), and the global
+ * Ported from ToneMappingY.ToneMappingReinhard05 / LuminanceFromY / Median. The filter only passes
+ * RGB64 (B,G,R,A ushorts), so, as in the C# routine, the luminance is taken per pixel from its own
+ * B, G and R. As in the C# routine the contrast argument is overridden (the key exponent is
+ * always derived from the frame), and the global
  * brightness blend is 0 because the native call does not receive it. The exponent is smoothed
  * across frames (median of the last 21, approached by a fifth of the gap per frame); that state
  * lives here and initReinhard05 resets it.
@@ -83,7 +83,8 @@ NFI_API void toneMappingReinhard2016(img_descriptor src, float intensity, int co
         {
             float value = (luminance(row + 4 * x) + luminance(row + 4 * (x + 1))) * 0.5f;
             maxval = maxval < value ? value : maxval;
-            minval = value > 0 && minval < value ? minval : value;
+            /* Zero samples are left out, so the minimum and its log stay finite. */
+            minval = value > 0 && value < minval ? value : minval;
             sum_l_aver += log_data[(int)(value * 65535)];
         }
     }

@@ -88,11 +88,11 @@ namespace RenbeTo.Net
                         float g = col.G;
                         float b = col.B;
 
-                        // A channel value of 0 gives infinity here, and the Int16 cast below then
-                        // yields an undefined value.
-                        r = 255.0f / r;
-                        b = 255.0f / b;
-                        g = 255.0f / g;
+                        // A channel value of 0 counts as 1, so its gain is the largest finite
+                        // one (255) instead of infinity.
+                        r = 255.0f / Math.Max(r, 1.0f);
+                        b = 255.0f / Math.Max(b, 1.0f);
+                        g = 255.0f / Math.Max(g, 1.0f);
 
                         float cr = Math.Max(r, Math.Max(g, b));
                         if (cr > maxcr) maxcr = cr;

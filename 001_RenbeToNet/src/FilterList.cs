@@ -42,7 +42,8 @@ namespace RenbeTo.Net
                 {
                     Util.Log.WriteException(exl);
                 }
-                
+                // The types that did load are still installed.
+                typesInAssembly = ex.Types.Where(t => t != null).ToArray();
             }
 
             if (typesInAssembly != null)

@@ -73,15 +73,15 @@ namespace RenbeTo.Net
         /// </summary>
         public ImageDescriptor Transform(ImageDescriptor src, ImageTransformParameters param)
         {
+            // Runs before the profiler section starts, so its time is not counted in the
+            // transform, and an exception from it leaves no section to close.
+            OnPreTransform(src, param);
+
+            InStackProfiler.StartSection(this.Name);
+
             // Profiler section is always closed, even if the transform throws.
             try
             {
-                // Runs before the profiler section starts, so its time is not counted in the
-                // transform.
-                OnPreTransform(src, param);
-
-                InStackProfiler.StartSection(this.Name);
-
                 return TransformImage(src, param);
             }
             finally

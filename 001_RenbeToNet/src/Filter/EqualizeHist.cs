@@ -80,12 +80,11 @@ namespace RenbeTo.Net.Filter
             int srcStride = src.Stride;
             int dstStride = dest.Stride;
 
-            // Rows are addressed by width, not by Stride, so this path assumes rows without
-            // padding.
-            int ystride = width;
+            // Rows are addressed by Stride, so rows padded to four bytes are read in place.
+            int ystride = srcStride;
             int[] lut = build_cumulative_histogram_lut8( src );
-            // With factor 1, k1 = 255 and k2 = 0, and the >> 8 divides by 256, so white 255 maps
-            // to 254.
+            // With factor 1, k1 = 255 and k2 = 0, and the sum is divided by 255, so factor 0
+            // leaves the value unchanged and white 255 stays 255.
             int k1 = (int)( factor * 255 );
             int k2 = 255 - k1;
             for( int y = 0; y < height; y++ )
@@ -96,9 +95,9 @@ namespace RenbeTo.Net.Filter
                     int offset = yoffset + x;
                     int v = pIn[ offset ];
 
-                    // The weights sum to 255 and the result is shifted by 8, so the output never
+                    // The weights sum to 255 and the result is divided by 255, so the output never
                     // exceeds 255.
-                    pOut[ offset ] = (byte)( ( ( lut[ v] * k1 ) + ( v * k2 ) ) >> 8 );
+                    pOut[ offset ] = (byte)( ( ( lut[ v] * k1 ) + ( v * k2 ) ) / 255 );
                 }
             }
         }
@@ -141,7 +140,7 @@ namespace RenbeTo.Net.Filter
         {
             int height = src.Height;
             int width = src.Width;
-            int ystride = width;
+            int ystride = src.Stride;
             byte* pSrc = (byte*)src.BytePtr;
 
             int startx = 0;

@@ -138,9 +138,10 @@ namespace RenbeTo.Net.Filter
         int yHeight;
         float[] _yData;
         /// <summary>
-        /// Builds a per-pixel luminance plane from a two-by-two colour mosaic, weighting red, green
-        /// and blue 0.2126, 0.7152 and 0.0722 after scaling each sample to 0..1. The buffer is
-        /// reallocated only when the frame size changes.
+        /// Builds a per-pixel luminance plane from each pixel's own blue, green and red samples
+        /// (four 16-bit samples per pixel, B, G, R, A), weighting red, green and blue 0.2126,
+        /// 0.7152 and 0.0722 after scaling each sample to 0..1. The buffer is reallocated only
+        /// when the frame size changes.
         /// </summary>
         unsafe void RGB2Y(byte* src_scan0, int width, int height, int stride)
         {
@@ -153,41 +154,20 @@ namespace RenbeTo.Net.Filter
             }
 
 
-            // Each pass handles two source rows, because the outer y++ below also advances y. The
-            // last two rows and columns are never written and keep stale or zero values.
-            for (int y = 0; y < height - 2; y++)
+            for (int y = 0; y < height; y++)
             {
                 int index = y * width;
 
                 ushort* line = (ushort*)(src_scan0 + y * stride);
-                ushort* line2 = (ushort*)(src_scan0 + (y + 1) * stride);
 
                 float r;
                 float g;
                 float b;
-                for (int x = 0; x < width - 2; x++)
+                for (int x = 0; x < width; x++)
                 {
-                    b = ((float)line2[x + 1]) / 65535;
-                    r = ((float)line[x]) / 65535;
-                    g = ((float)line[x + 1]) / 65535;
-                    _yData[index + x] = 0.2126f * r + 0.7152f * g + 0.0722f * b;
-                    x++;
-                    g = ((float)line2[x - 1]) / 65535;
-                    r = ((float)line[x + 1]) / 65535;
-                    _yData[index + x] = 0.2126f * r + 0.7152f * g + 0.0722f * b;
-                }
-                y++;
-                index = y * width;
-                line = (ushort*)(src_scan0 + y * stride);
-                line2 = (ushort*)(src_scan0 + (y + 1) * stride);
-                for (int x = 0; x < width - 2; x++)
-                {
-                    r = ((float)line2[x]) / 65535;
-                    g = ((float)line2[x + 1]) / 65535;
-                    b = ((float)line[x + 1]) / 65535;
-                    _yData[index + x] = 0.2126f * r + 0.7152f * g + 0.0722f * b;
-                    x++;
-                    r = ((float)line2[x + 1]) / 65535;
+                    b = ((float)line[4 * x]) / 65535;
+                    g = ((float)line[4 * x + 1]) / 65535;
+                    r = ((float)line[4 * x + 2]) / 65535;
                     _yData[index + x] = 0.2126f * r + 0.7152f * g + 0.0722f * b;
                 }
             }
@@ -232,7 +212,8 @@ namespace RenbeTo.Net.Filter
 
                             maxval = maxval < value ? value : maxval;
 
-                            minval = value > 0 && minval < value ? minval : value;
+                            // Zero samples are left out, so the minimum and its log stay finite.
+                            minval = value > 0 && value < minval ? value : minval;
 
                             lsum += value;
                             sum_l_aver += logData[(int)(value * 65535)];
@@ -334,19 +315,24 @@ namespace RenbeTo.Net.Filter
                 {
                     byte* ptr = (byte*)p_yData;
 
-                    // Tone mapping is applied in place on the source buffer, walking each 16-bit
-                    // sample of a row against a luminance row of width floats.
+                    // Tone mapping is applied in place on the source buffer, walking the four
+                    // 16-bit samples of each pixel against the pixel's luminance; alpha is kept.
                     for (int y = 0; y < height; y++)
                     {
                         var line = (float*)(ptr + width * 4 * y);
                         var l = (ushort*)(src + stride * y);
 
-                        for (int x = 0; x < width; x++)
+                        for (int x = 0; x < width * 4; x++)
                         {
+                            if (x % 4 == 3)
+                            {
+                                l++;
+                                continue;
+                            }
                             // Blends local luminance toward the frame mean by the global
                             // brightness value; 0 keeps the pixel's own luminance and 1 uses Lav
                             // for every pixel.
-                            var ff = line[x] * (1 - _globalBrightness) + _globalBrightness * Lav;
+                            var ff = line[x / 4] * (1 - _globalBrightness) + _globalBrightness * Lav;
                             var v = *l * 1f / 65535;
                             // Reinhard-style compression v/(v+adaptation), then clamped to 0..1
                             // before being scaled back to 16 bits.

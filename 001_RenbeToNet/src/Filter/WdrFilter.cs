@@ -317,9 +317,10 @@ namespace RenbeTo.Net.Filter
         {
             var p = _imgSource.Properties.FirstOrDefault(p_ => p_.ID == ImageSource.PropertyID.Filter);
 
+            // Follows the current source, so a source without the property gets the pass-through.
+            _multiframeOutputEnabled = p != null;
             if (p != null)
             {
-                _multiframeOutputEnabled = true;
                 // BufferCount must be 2 or 4 here: the element id table holds four entries and the
                 // blend code only handles 2 or otherwise 4 images.
                 var BufferCount = this.BufferCount;
@@ -339,6 +340,11 @@ namespace RenbeTo.Net.Filter
                         ImageSource.PropertyElementID.FilterNumberOfExpPar4,
                     };
 
+                    foreach (var info in ImageInfos)
+                    {
+                        if (info.img != null)
+                            info.img.Dispose();
+                    }
                     ImageInfos = new ImageInfo[BufferCount];
                     for (int i = 0; i < BufferCount; i++)
                     {
@@ -678,6 +684,8 @@ namespace RenbeTo.Net.Filter
 
                     for (int i = 0; i < ImageInfos.Length; i++)
                     {
+                        if (ImageInfos[i].img != null)
+                            ImageInfos[i].img.Dispose();
                         ImageInfos[i].img = null;
                     }
                 }

@@ -81,14 +81,15 @@ namespace RenbeTo.Net.Filter
             byte* pdest = (byte*)dest.Ptr;
             byte* pmean = (byte*)mean.Ptr;
             int h = src.Height;
-            int w = src.Width;
+            // Bytes of a row: four channel bytes per pixel.
+            int w = src.Width * 4;
             int stride = dest.Stride;
 
             for (int y = 0; y < h; y++)
             {
                 byte* pm = pmean + y * stride;
-                // x counts bytes of the first row width, not pixels, so only the first w bytes of
-                // each row (channel-interleaved) are processed.
+                // x counts the bytes of a row; the mean takes the same channel of the neighbouring
+                // pixels, four bytes apart.
                 for (int x = 0; x < w; x++)
                 {
                     int m = 0;
@@ -100,7 +101,7 @@ namespace RenbeTo.Net.Filter
                         byte* ps = psrc + (y + yy) * stride;
                         for (int xx = -r; xx <= r; xx++)
                         {
-                            int i = x + xx;
+                            int i = x + xx * 4;
                             if (i >= 0 && i < w)
                             {
                                 m += *(ps + i);
