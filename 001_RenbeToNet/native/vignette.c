@@ -17,7 +17,8 @@ static float transform_value(float x, float m, float b, float power)
 
 /*
  * factor = 255 * hi / curve: inside the inner radius the curve is hi, and it falls to low at
- * inner + (half diagonal - inner - outer) from the centre, so dim corners are raised.
+ * inner + (half diagonal - inner - outer) from the centre, so dim corners are raised. The curve is
+ * taken as at least one grey step, so a bound of 0 gives a large finite gain.
  */
 NFI_API void generate_white_image_yuv8p_c(float low, float power, float hi, float inner, float outer,
                                           int width, int height, int* factor_table)
@@ -40,7 +41,7 @@ NFI_API void generate_white_image_yuv8p_c(float low, float power, float hi, floa
             float dist = (float)(d > 0 ? d : 0);
             float level = 1.0f - dist / radius;
             level = level < 0.0f ? 0.0f : (level > 1.0f ? 1.0f : level);
-            factor_table[y * width + x] = (int)(255 * hi / transform_value(level, slope, y_interception, power));
+            factor_table[y * width + x] = (int)(255 * hi / fmaxf(1.0f / 255.0f, transform_value(level, slope, y_interception, power)));
         }
     }
 }

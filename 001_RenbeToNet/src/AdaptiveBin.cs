@@ -80,7 +80,7 @@ namespace RenbeTo.Net
             var ydiv = Height / pcy; // Block height
             // This is one slot more than the number of whole tiles. For example, 640 pixels with
             // pcx 8 give tiles 80 wide and xmod 9. Only the first xmod-1 by ymod-1 entries are
-            // filled below.
+            // filled below; the pixels past the last whole tile use that tile's threshold.
             var xmod = Width / xdiv + 1;
             var ymod = Height / ydiv + 1;
 
@@ -115,10 +115,10 @@ namespace RenbeTo.Net
             BRARERIX.Helper.InStackProfiler.EndSection();
 
             var SegValue = 128; // Segmentation value
-            // From here to the right and bottom edges, both interpolation corners use the same
-            // tile column or row, so the threshold stops changing along that axis.
-            var mend = Width - xdiv;
-            var nend = Height - ydiv;
+            // From the last whole tile to the right and bottom edges, both interpolation corners
+            // use the same tile column or row, so the threshold stops changing along that axis.
+            var mend = (xmod - 2) * xdiv;
+            var nend = (ymod - 2) * ydiv;
 
             BRARERIX.Helper.InStackProfiler.StartSection("AdaptiveBin::binarization");
             for (var y = 0; y < Height; y++)
@@ -134,8 +134,8 @@ namespace RenbeTo.Net
                     // step toward zero.
                     var xtemp = (float)x / xdiv;
                     var ytemp = (float)y / ydiv;
-                    int xmod1 = (int)xtemp;
-                    int ymod1 = (int)ytemp;
+                    int xmod1 = Math.Min((int)xtemp, xmod - 2);
+                    int ymod1 = Math.Min((int)ytemp, ymod - 2);
                     int xmod2 = xmod1 + 1;
                     int ymod2 = ymod1 + 1;
                     float xfloat = xtemp - xmod1;

@@ -305,9 +305,10 @@ namespace RenbeTo.Net
 
 					// The gain is 255*hi divided by the expected relative brightness. At the
 					// centre this is 255*hi/hi, about 255. At the edge it is 255*hi/low; with low
-					// 0.5 and hi 1 that is 510, about twice the brightness. A zero denominator
-					// occurs if low is 0 at the outermost ring.
-					int brightnessCorrection = (int)(255 * middle / TransformValue(normWidth, slope, y_interception, power));
+					// 0.5 and hi 1 that is 510, about twice the brightness. The expected brightness
+					// is taken as at least one grey step, so low 0 at the outermost ring gives a
+					// large finite gain rather than a division by zero.
+					int brightnessCorrection = (int)(255 * middle / Math.Max(1 / 255f, TransformValue(normWidth, slope, y_interception, power)));
 					factors[offset] = brightnessCorrection;
 				}
 			}

@@ -136,6 +136,25 @@ namespace Tests.Part009filters
                 return ((ushort*)(d.BytePtr + y * d.Stride))[x];
         }
 
+        /// <summary>
+        /// Runs the filter directly, outside FilterList.
+        /// </summary>
+        private ImageDescriptor RunDirect(IImageTransform filter, ImageDescriptor img)
+        {
+            return filter.Transform(img, new ImageTransformParameters(_source));
+        }
+
+        /// <summary>
+        /// Runs the action with the filters' managed (C#) paths chosen, then restores the setting.
+        /// </summary>
+        private static void Managed(Action action)
+        {
+            var saved = Algorithm.OptimizationSetting;
+            Algorithm.OptimizationSetting = Algorithm.OptimizationLevel.CSharp;
+            try { action(); }
+            finally { Algorithm.OptimizationSetting = saved; }
+        }
+
         #endregion
 
         [Fact]
@@ -208,12 +227,36 @@ namespace Tests.Part009filters
             Assert.True(Byte(result, 4, 127) - Byte(result, 4, 0) > 200, Byte(result, 4, 0) + " .. " + Byte(result, 4, 127));
         }
 
+        [Theory]
+        [InlineData("RenbeTo.Net.AdaptiveBin")]
+        [InlineData("RenbeTo.Net.Filter.AdaptiveBin")]
+        public void AdaptiveBin_SizeNotAMultipleOfTheBlockCount_EdgeBandsUseTheLastBlock(string className)
+        {
+            var filter = (IImageTransform)Activator.CreateInstance(typeof(FilterList).Assembly.GetType(className), true);
+            // 8 blocks of 8 and 4 pixels over each way; a uniform image is not above its thresholds.
+            var result = RunDirect(filter, Image8(68, 68, ImageType.YUV8planar, (x, y) => 100));
+            for (int i = 0; i < 68; i++)
+            {
+                Assert.Equal(0, Byte(result, 67, i));
+                Assert.Equal(0, Byte(result, i, 67));
+            }
+        }
+
         [Fact]
         public void BrightnessContrast_ContrastUp_SpreadsTheValues()
         {
             Only("BrightnessContrast", "Contrast", 0.5f, "Brightness", 0.0f);
             var result = Run(Image16(8, 8, (x, y) => (ushort)(x < 4 ? 30000 : 36000)));
             Assert.True(Word(result, 6, 2) - Word(result, 1, 2) > 8000);
+        }
+
+        [Fact]
+        public void BrightnessContrast_SecondInstance_UsesItsOwnSettings()
+        {
+            var first = Only("BrightnessContrast", "Contrast", 0.5f, "Brightness", 0.0f);
+            Run(Image16(8, 8, (x, y) => 30000));
+            var second = (IImageTransform)Activator.CreateInstance(first.GetType(), true);
+            Assert.InRange(Word(RunDirect(second, Image16(8, 8, (x, y) => 30000)), 2, 2), 29999, 30001);
         }
 
         [Fact]
@@ -235,6 +278,15 @@ namespace Tests.Part009filters
         }
 
         [Fact]
+        public void DeBayer_DefaultPattern_IsTheDeclaredBG()
+        {
+            // BG pattern: blue on even rows and even columns.
+            var result = RunDirect(new RenbeTo.Net.Filter.DeBayerFilter(), Image8(16, 16, ImageType.Y800, (x, y) => (byte)(x % 2 == 0 && y % 2 == 0 ? 200 : 0)));
+            Assert.True(Byte(result, 8, 8, 4, 0) > 150, "blue");
+            Assert.True(Byte(result, 8, 8, 4, 2) < 50, "red");
+        }
+
+        [Fact]
         public void Vignetting_Correction_BrightensCornersRelativeToTheCentre()
         {
             Only("Vignetting", "HigherBound", 1.0f, "LowerBound", 0.5f, "Power", 1.0f, "Inner", 0.0f, "Outer", 0.0f);
@@ -243,6 +295,20 @@ namespace Tests.Part009filters
             int corner = Byte(result, 0, 0, 4, 1);
             Assert.InRange(centre, 95, 105);
             Assert.True(corner > centre + 50, "corner " + corner + " centre " + centre);
+        }
+
+        [Fact]
+        public void Vignetting_ManagedPathLowerBoundZero_NeverDarkensAPixel()
+        {
+            Managed(() =>
+            {
+                Only("Vignetting", "HigherBound", 1.0f, "LowerBound", 0.0f, "Power", 1.95f, "Inner", 0.0f, "Outer", 0.0f);
+                var result = Run(Image32(64, 48, (x, y) => 200));
+                // The gain is at least 1 everywhere and grows without bound toward the corners.
+                for (int y = 0; y < 48; y++)
+                    for (int x = 0; x < 64; x++)
+                        Assert.InRange(Byte(result, x, y, 4, 1), 199, 255);
+            });
         }
 
         [Fact]
@@ -271,6 +337,23 @@ namespace Tests.Part009filters
         }
 
         [Fact]
+        public void SoftLight_ManagedPath_MatchesTheNativePath()
+        {
+            Only("SoftLight", "Shadows", 127);
+            // 60 rows: the last 4 lie in a partial mask cell. The managed path runs first, on a new output image.
+            Func<int[]> run = () =>
+            {
+                var result = Run(Image8(64, 60, ImageType.Y800, (x, y) => (byte)(x < 32 ? 30 : 220)));
+                return Enumerable.Range(0, 64 * 60).Select(i => Byte(result, i % 64, i / 64)).ToArray();
+            };
+            int[] managed = null;
+            Managed(() => managed = run());
+            var native = run();
+            for (int i = 0; i < 64 * 60; i++)
+                Assert.InRange(managed[i], native[i] - 1, native[i] + 1);
+        }
+
+        [Fact]
         public void WarpPerspective_ConfigOverlay_DrawsTheCentreMarkOnACopy()
         {
             Only("WarpPerspective", "ShowConfigOverlay", true, "CenterX", 0.5f, "CenterY", 0.5f);
@@ -279,6 +362,36 @@ namespace Tests.Part009filters
             Assert.Equal(255, Byte(result, 32, 32, 4, 2));
             Assert.Equal(0, Byte(result, 32, 32, 4, 0));
             Assert.Equal(100, Byte(result, 2, 60, 4, 0));
+        }
+
+        [Fact]
+        public void WarpPerspective_CenterY_ReadsBackAsSet()
+        {
+            var warp = Only("WarpPerspective", "CenterY", 0.25f);
+            Assert.Equal(0.25f, (float)warp.GetType().GetProperty("CenterY").GetValue(warp, null));
+        }
+
+        [Fact]
+        public void WarpPerspective_NewSizeWithTheSameArea_RebuildsTheTable()
+        {
+            var warp = Only("WarpPerspective", "ShowConfigOverlay", false, "CenterX", 0.5f, "CenterY", 0.5f);
+            var fresh = (IImageTransform)Activator.CreateInstance(warp.GetType(), true);
+            fresh.GetType().GetProperty("ShowConfigOverlay").SetValue(fresh, false, null);
+            Func<int, int, ImageDescriptor> image = (w, h) => Image32(w, h, (x, y) => (byte)(3 * x + y));
+            var expected = RunDirect(fresh, image(32, 64));
+            Run(image(64, 32));
+            var result = Run(image(32, 64));
+            for (int i = 0; i < 32 * 64; i++)
+                Assert.Equal(Byte(expected, i % 32, i / 32, 4, 1), Byte(result, i % 32, i / 32, 4, 1));
+        }
+
+        [Fact]
+        public void WarpPerspective_FrameFourTimesAsWideAsHigh_KeepsTheTableInBounds()
+        {
+            Only("WarpPerspective", "ShowConfigOverlay", false, "CenterX", 0.5f, "CenterY", 0.5f);
+            // The unrolled ring is taller than this frame; writing its rows outside the table broke the heap.
+            Assert.Equal(new System.Drawing.Size(640, 160), Run(Image32(640, 160, (x, y) => (byte)(3 * x + y))).Size);
+            GC.Collect();
         }
 
         [Fact]

@@ -99,8 +99,8 @@ namespace RenbeTo.Net.Filter
             // divides by zero below.
             int px = width / pcx;
             int py = height / pcy;
-            // One extra row and column of thresholds; they are never computed and stay 0, but edge
-            // interpolation may still read them.
+            // One extra row and column of thresholds; they are never computed and stay 0. The
+            // pixels past the last whole block use that block's threshold instead.
             int X = width / px + 1;
             int Y = height / py + 1;
 
@@ -136,8 +136,8 @@ namespace RenbeTo.Net.Filter
             InStackProfiler.EndSection();
 
             int dst = 0;
-            int rw = width - px;
-            int rh = height - py;
+            int rw = (X - 2) * px;
+            int rh = (Y - 2) * py;
 
             InStackProfiler.StartSection("AdaptiveBin::binarization");
 
@@ -153,15 +153,15 @@ namespace RenbeTo.Net.Filter
                     // smooth threshold transitions across block borders.
                     float fj = (float)j / px;
                     float fi = (float)i / py;
-                    int j1 = (int)fj;
-                    int i1 = (int)fi;
+                    int j1 = Math.Min((int)fj, X - 2);
+                    int i1 = Math.Min((int)fi, Y - 2);
                     int j2 = j1 + 1;
                     int i2 = i1 + 1;
 
                     float dx1 = fj - j1;
                     float dy1 = fi - i1;
-                    // Pixels in the last block width stop interpolating horizontally and use the
-                    // threshold of their own column.
+                    // Pixels from the last whole block on stop interpolating horizontally and use
+                    // the threshold of that block's column.
                     if (j >= rw)
                     {
                         j2 = j1;

@@ -21,17 +21,16 @@ namespace RenbeTo.Net.Filter
         private const float DEG_TO_RAD = 0.017453292f;
 
         /// <summary>
-        /// The table and its dirty flag are static, so all instances share one table, built from
-        /// the values of whichever instance rebuilds it.
+        /// Each instance has its own table and dirty flag, built from its own values.
         /// </summary>
-        static ushort[] _yLut;
+        ushort[] _yLut;
 
         private BRARERIX.Image.ImageDescriptor _DestCache = null;
 
         private volatile float _Contrast = 0.0f;
         private volatile float _Brightness = 0.0f;
         private volatile float _Gamma = 0.0f;
-        private static volatile bool _updateLut = true;
+        private volatile bool _updateLut = true;
         private volatile bool _needFree = false;
 
         #region ImageTransformContrast Members
@@ -195,7 +194,7 @@ namespace RenbeTo.Net.Filter
         /// Keeps U and V unchanged and maps only Y through the table. It assumes three packed
         /// planes with no padding between rows.
         /// </summary>
-        static unsafe void BrightnessContrast_CSharp(BRARERIX.Image.ImageData dest, BRARERIX.Image.ImageData src, float brightness, float contrast, float gamma)
+        unsafe void BrightnessContrast_CSharp(BRARERIX.Image.ImageData dest, BRARERIX.Image.ImageData src, float brightness, float contrast, float gamma)
         {
             byte* src_ptr = (byte*)src.BytePtr;
             byte* dst_ptr = (byte*)dest.BytePtr;

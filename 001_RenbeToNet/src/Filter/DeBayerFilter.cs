@@ -45,7 +45,7 @@ namespace RenbeTo.Net.Filter
         private volatile float _contrast = 0.0f;
 
         private Function _FunctionUsed = DeBayerFilter.Function.Default;
-        private BY8Pattern _Pattern = BY8Pattern.GB;
+        private BY8Pattern _Pattern = BY8Pattern.BG;
         private OutputType _OutputType = OutputType.RGB32;
         private bool _UseAvgGreen = false;
 

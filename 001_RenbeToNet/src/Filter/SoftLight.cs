@@ -19,8 +19,8 @@ namespace RenbeTo.Net.Filter
         /// <summary>
         /// Static, so all instances share Contrast and Brightness.
         /// </summary>
-        static float _contrast = 1.0f;
-        static float _brightness = 1.0f;
+        static float _contrast;
+        static float _brightness;
         static byte[] u_lut = new byte[ 256 ];
         static byte[] v_lut = new byte[ 256 ];
 
@@ -30,7 +30,7 @@ namespace RenbeTo.Net.Filter
         private int _max1 = 255;
         private int _min2 = 128;
         private int _max2 = 255;
-        private bool _showMask = true;
+        private bool _showMask;
         private bool _filtering;
 
 
@@ -212,7 +212,6 @@ namespace RenbeTo.Net.Filter
 
         unsafe static void ShowMask_YUV24( byte* blurredPtr1, byte* dstPtr, int width, int height )
         {
-            int imageSize = width * height;
             // One mask cell covers 8x8 image pixels. Positions are interpolated bilinearly with
             // 1/16 fractions. For example, y = 12 gives v = 1 and vy = 8, halfway between mask
             // rows 1 and 2.
@@ -232,26 +231,23 @@ namespace RenbeTo.Net.Filter
                 v = Math.Min( v, h - 1 );
                 int vw = v * w;
                 int vw1 = ( v + 1 ) * w;
-                // The last 8 rows and columns repeat the edge cell, so reads never go past the
-                // final mask row or column.
-                if( y >= height - 8 )
+                // The rows and columns from the last mask cell on repeat the edge cell, so reads
+                // never go past the final mask row or column.
+                if( v >= h - 1 )
                 {
                     vw = v * w;
                     vw1 = v * w;
                 }
 
                 byte* plane = pOut + y * width;
-                // Cb and Cr follow the Y plane at offsets of width*height and are set to neutral
-                // grey 128.
-                byte* cb = plane + imageSize;
-                byte* cr = cb + imageSize;
 
                 for( int x = 0; x < width; x++ )
                 {
                     float fx = x / 8.0f;
                     int u = (int)fx;
                     int ux = (int)( ( fx - u ) * 16 );
-                    if( x >= width - 8 )
+                    u = Math.Min( u, w - 1 );
+                    if( u >= w - 1 )
                     {
                         int temp = u + vw;
 
@@ -278,19 +274,14 @@ namespace RenbeTo.Net.Filter
                     int r = r1 + vy * ( r2 - r1 ) / 16;
 
                     *plane = (byte)r;
-                    *cb = 128;
-                    *cr = 128;
 
                     plane++;
-                    cb++;
-                    cr++;
                 }
             }
         }
 
         unsafe static void BlendSoftLight_YUV24_CSHarp( byte* blurredPtr1, byte* srcPtr, byte* dstPtr, int width, int height, float gamma, float saturation )
         {
-            int imageSize = width * height;
             int w = ( width / 8 );
             int h = ( height / 8 );
 
@@ -343,29 +334,26 @@ namespace RenbeTo.Net.Filter
                     int v = (int)fy;
                     int vy = (int)( ( fy - v ) * 16 );
 
+                    v = Math.Min( v, h - 1 );
                     int vw = v * w;
                     int vw1 = ( v + 1 ) * w;
-                    if( y >= height - 8 )
+                    if( v >= h - 1 )
                     {
                         vw = v * w;
                         vw1 = v * w;
                     }
 
                     byte* plane = pIn + y * width;
-                    byte* cb = plane + imageSize;
-                    byte* cr = cb + imageSize;
 
                     byte* pOut1 = pOut + y * width;
-                    byte* pOutCb = pOut1 + imageSize;
-                    byte* pOutCr = pOutCb + imageSize;
 
-                    // The loop stops at width - 1, so the last pixel of each row is not written.
-                    for( int x = 0; x < width - 1; x++ )
+                    for( int x = 0; x < width; x++ )
                     {
                         float fx = x / 8.0f;
                         int u = (int)fx;
                         int ux = (int)( ( fx - u ) * 16 );
-                        if( x >= width - 8 )
+                        u = Math.Min( u, w - 1 );
+                        if( u >= w - 1 )
                         {
                             int temp = u + vw;
 
@@ -396,16 +384,9 @@ namespace RenbeTo.Net.Filter
                         byte Y = (byte)contrastLUT[hdr_lut[r * 256 + *plane]];
 
                         *pOut1 = (byte)Y;
-                        *pOutCb = u_lut[ *cb ];
-                        *pOutCr = v_lut[ *cr ];
 
                         plane++;
                         pOut1++;
-
-                        cb++;
-                        cr++;
-                        pOutCb++;
-                        pOutCr++;
                     }
                 }
             }
@@ -430,9 +411,8 @@ namespace RenbeTo.Net.Filter
             int k = 255;
 
             int n = size;
-            // Samples every 1024th byte. Because the test is n >= 0, the final step can read one
-            // sample at or just past size.
-            while( n >= 0 )
+            // Samples every 1024th byte of the size bytes.
+            while( n > 0 )
             {
                 hist[ *plane ]++;
                 plane += 1024;

@@ -382,8 +382,10 @@ namespace RenbeTo.Net.Filter
 					// exceeds the remaining radius; clamped so the curve input stays within 0..1.
 					var applicationLevel = Math.Min(1, Math.Max(0f, 1f - (dist / radius)));
 					// Factor is a gain in 1/256 units: middle over the curve value, times 255.
-					// Example: middle 1, curve value 0.5 gives 510, roughly doubling the pixel.
-					factors[o] = (int)(255 * middle / TransformValue(applicationLevel, slope, y_interception, power));
+					// Example: middle 1, curve value 0.5 gives 510, roughly doubling the pixel. The
+					// curve value is taken as at least one grey step, so a bound of 0 gives a large
+					// finite gain rather than a division by zero.
+					factors[o] = (int)(255 * middle / Math.Max(1 / 255f, TransformValue(applicationLevel, slope, y_interception, power)));
 				}
 			}
 		}

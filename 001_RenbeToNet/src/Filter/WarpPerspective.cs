@@ -92,12 +92,12 @@ namespace RenbeTo.Net.Filter
         {
             get
             {
-                return this._centerY;
+                return 1 - this._centerY;
             }
             set
             {
-                // The stored value is inverted, so the getter returns 1 - value rather than the
-                // value that was set.
+                // The stored value is inverted (measured from the bottom edge), and the getter
+                // inverts it back, so it returns the value that was set.
                 this._centerY = 1 - value;
                 _updateTransformPoints = true;
             }
@@ -192,9 +192,9 @@ namespace RenbeTo.Net.Filter
         {
             // Marks cache and table as allocated so FreeMemory has something to release.
             _needFree = true;
-            // The table holds one entry per destination pixel. A change in pixel count reallocates
-            // it and forces a rebuild; a new size with the same area reuses it as is.
-            if (_transformData == null || src.Size.Width * src.Size.Height != _transformData.Length)
+            // The table holds one entry per destination pixel and was built for the size of the
+            // last output image. A change in size reallocates it and forces a rebuild.
+            if (_transformData == null || _DestCache == null || src.Size != _DestCache.Size)
             {
                 _transformData = new TransformPoint[src.Size.Width * src.Size.Height];
                 _updateTransformPoints = true;
@@ -249,9 +249,10 @@ namespace RenbeTo.Net.Filter
 
             // The Bitmap wraps the destination buffer via Scan0, so drawing goes straight into the
             // output image.
-            using (var c = Graphics.FromImage(new Bitmap(dest.Width, dest.Height, dest.Stride, ColorInfo.ConvertToPixelFormat(dest.Type), dest.Scan0)))
+            using (var bmp = new Bitmap(dest.Width, dest.Height, dest.Stride, ColorInfo.ConvertToPixelFormat(dest.Type), dest.Scan0))
+            using (var c = Graphics.FromImage(bmp))
+            using (var p = new Pen(Color.Red))
             {
-                var p = new Pen(Color.Red);
                 p.Width = 4;
                 float cx = width * _centerX;
                 float cy = height * _centerY;
@@ -330,9 +331,13 @@ namespace RenbeTo.Net.Filter
                     for (int lR = 0; lR < (int)lRMinMax ; lR++)
                     {
                         // The ring's radial span is centred vertically in the destination: row =
-                        // height/2 - lExtendR + lR - 1. With lR=0 and lExtendR=0 this row is -1,
-                        // so the write lands one row before the table start.
+                        // height/2 - lExtendR + lR - 1. On a frame much wider than high the span is
+                        // taller than the frame, and its rows outside the table are skipped.
                         int lAt = (lRmidX - lExtendR + lR - 1) * (width) ;
+                        if (lAt < 0 || lAt >= _points.Length)
+                        {
+                            continue;
+                        }
                         TransformPoint* transformPoint = pTransformData + lAt + x - nScroll1;
                         float lMappingR = lR * lMulu + lc1r;
                         float lMappingX = cx + lMappingR * lSinA;
