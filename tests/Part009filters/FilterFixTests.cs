@@ -7,7 +7,6 @@ using ImageSource;
 using RenbeTo.Net;
 using RenbeTo.Net.Filter;
 using Xunit;
-using static Tests.Part009filters.FilterListTests;
 
 namespace Tests.Part009filters
 {
@@ -24,33 +23,9 @@ namespace Tests.Part009filters
     /// Filters on plain frames: the calibration, tone mapping, threshold and WDR filters, the
     /// managed paths forced through Algorithm.OptimizationSetting where a filter has two.
     /// </summary>
-    [Collection("RenbeTo.Net static state")]
-    public class FilterFixTests : IDisposable
+    public partial class FilterListTests
     {
-        private readonly BitmapImageSource _source;
-
-        public FilterFixTests()
-        {
-            _source = new BitmapImageSource(ImageDescriptor.Create(32, 32, ImageType.Y800), new IgnoringEventContext());
-            FilterList.SetNewImageSource(_source);
-        }
-
-        public void Dispose()
-        {
-            foreach (var f in FilterList.SupportedFilters)
-                f.Enabled = false;
-            _source.Dispose();
-        }
-
         #region Helpers
-
-        private ImageDescriptor Run(ImageDescriptor img)
-        {
-            var param = new ImageTransformParameters(_source);
-            var result = FilterList.NotifyNewImage(img, param);
-            Assert.False(param.ErrorOccured, string.Join("", param.OverlayStrings));
-            return result;
-        }
 
         /// <summary>
         /// Runs one filter directly on the given optimization level (CSharp is the managed path).

@@ -33,7 +33,7 @@ namespace Tests.Part009filters
     /// tests share one collection with the other tests that open a device.
     /// </summary>
     [Collection("RenbeTo.Net static state")]
-    public class FilterListTests : IDisposable
+    public partial class FilterListTests : IDisposable
     {
         private readonly BitmapImageSource _source;
 
@@ -102,7 +102,7 @@ namespace Tests.Part009filters
             return img;
         }
 
-        internal static unsafe ImageDescriptor Image32(int w, int h, Func<int, int, byte> gray)
+        private static unsafe ImageDescriptor Image32(int w, int h, Func<int, int, byte> gray)
         {
             var img = ImageDescriptor.Create(w, h, ImageType.RGB32);
             using (var d = img.GetImageData(ImageLockMode.WriteOnly))
@@ -121,7 +121,7 @@ namespace Tests.Part009filters
         /// <summary>
         /// Byte c of pixel (x, y) with the given bytes per pixel, read in the image's own type.
         /// </summary>
-        internal static unsafe int Byte(ImageDescriptor img, int x, int y, int bpp = 1, int c = 0)
+        private static unsafe int Byte(ImageDescriptor img, int x, int y, int bpp = 1, int c = 0)
         {
             using (var d = img.GetImageData(ImageLockMode.ReadOnly))
                 return d.BytePtr[y * d.Stride + x * bpp + c];
