@@ -148,8 +148,15 @@ namespace RenbeTo.Net
                 {
                     _snapEvent.Set();
                     // The timer is re-armed only after each tick, so a changed interval takes
-                    // effect from the next shot. Ticks never overlap.
-                    _timer.Change(SnapMillisecs, -1);
+                    // effect from the next shot. Ticks never overlap. The timer is the state o, as
+                    // Stop may null the field meanwhile; a timer Stop has disposed stays unarmed.
+                    try
+                    {
+                        ((Timer)o).Change(SnapMillisecs, -1);
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                    }
                 });
 
                 // With a zero interval the timer is never armed. SnapThread then skips waiting and
@@ -159,15 +166,16 @@ namespace RenbeTo.Net
                     // setup the initial tick of the timer.
                     _timer.Change(SnapMillisecs, -1);
                 }
-                
-                // And the snap thread, itself.
-                new Thread(SnapThread) { Name = "SnapThread" }.Start();
 
                 StartTime = Millisecs;
 
                 // The first image is taken at once on the calling thread. It also resets the time
                 // to the next image.
                 Snap();
+
+                // And the snap thread, itself, started only now so that it never snaps together
+                // with the first image.
+                new Thread(SnapThread) { Name = "SnapThread" }.Start();
             }
         }
 
@@ -197,9 +205,10 @@ namespace RenbeTo.Net
                         break;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Yeah, whatever. We just fall out and dispose the acquisition stuff.
+                // The error is logged; we fall out and dispose the acquisition stuff.
+                Log.WriteException(ex);
             }
             finally
             {
@@ -217,8 +226,11 @@ namespace RenbeTo.Net
             try
             {
                 // This is cleared first so that the loops and the TimeToNextImage getter see the
-                // stopped state before the timers go away.
+                // stopped state before the timers go away. A snap thread waiting for the next tick
+                // is woken, as by the end timer, and leaves its loop without another image.
                 _isRunning = false;
+                timeoutCancel = true;
+                _snapEvent.Set();
                 if (_timer != null)
                 {
                     _timer.Dispose();

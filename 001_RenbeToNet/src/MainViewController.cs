@@ -1320,7 +1320,9 @@ namespace RenbeTo.Net
                         {
                             this.Model.StopLive();
                             string newFps = string.Empty;
-                            var selectedFps = float.Parse(ctrl.SelectedItem.ToString(), CultureInfo.InvariantCulture.NumberFormat);
+                            // The entries were written with the current culture, so a comma is
+                            // turned back into the point before invariant parsing.
+                            var selectedFps = float.Parse(ctrl.SelectedItem.ToString().Replace(',', '.'), CultureInfo.InvariantCulture.NumberFormat);
                             Log.WriteLine("Framerate::SelectedIndexChanged - selectedFps: {0}", selectedFps);
 
                             // Menu entries are rounded strings, so the device string nearest to

@@ -335,8 +335,8 @@ namespace RenbeTo.Net
         /// <param name="image">The image.</param>
         public void UpdateImage(BRARERIX.Image.ImageDescriptor image)
         {
-            // Returns only when both flags are set.
-            if (Disposing && IsDisposed)
+            // Returns when either flag is set.
+            if (Disposing || IsDisposed)
             {
                 return;
             }
@@ -958,20 +958,19 @@ namespace RenbeTo.Net
 
         private void cmdFilterDlgShow_Click_1(object sender, EventArgs e)
         {
-            // Always opens the dialog on the first installed filter. This requires that
-            // SetInstalledFilters has run with at least one filter.
-            ShowFilterDialog(_filters[0]);
+            // Always opens the dialog on the first installed filter; without one, no dialog opens.
+            ShowFilterDialog(_filters?.FirstOrDefault());
         }
 
         private void ribbonTabFilter_DropDownItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
-            // Every item in the Filter drop-down comes through here, including separators. Casting
-            // a ToolStripSeparator to ToolStripMenuItem throws InvalidCastException.
-            ToolStripMenuItem item = (ToolStripMenuItem)e.ClickedItem;
+            // Every item in the Filter drop-down comes through here, including separators, which
+            // are no ToolStripMenuItem.
+            ToolStripMenuItem item = e.ClickedItem as ToolStripMenuItem;
 
             // Only filter items carry an IImageTransform tag. The dialog and debug-overlay items
-            // have a null tag and are ignored below.
-            var tag = (IImageTransform)(item.Tag);
+            // and the separators have a null tag and are ignored below.
+            var tag = (IImageTransform)(item?.Tag);
 
             if (_filters != null)
             {
@@ -1206,7 +1205,7 @@ namespace RenbeTo.Net
 
         private void cmdFilterDlgShow_Click(object sender, EventArgs e)
         {
-            ShowFilterDialog(_filters[0]);
+            ShowFilterDialog(_filters?.FirstOrDefault());
         }
 
         private void chkFilterShowDebug_Click(object sender, EventArgs e)

@@ -275,6 +275,8 @@ namespace RenbeTo.Net
                     ZalnevikBeforeLoad();
                     _controller.OnFormLoad();
                     ZalnevikLoad();
+                    // Without the measurement plugin ZalnevikLoad has closed the form.
+                    if (_measurement == null) return;
                     // This runs after loading so the controller's device list is filled; with no
                     // matching serial the form closes.
                     CheckIfvalidDeviceIsConnected();

@@ -364,6 +364,33 @@ namespace Tests.DeviceJobs
         }
 
         [Fact]
+        public void FrameRateMenu_InACommaCulture_SetsTheChosenRate()
+        {
+            // The culture flows into the calls run on the view's thread.
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                using (var h = MainViewHarness.StartBehindCheck())
+                {
+                    ChooseDevice(h, ColorCam);
+                    Assert.True(WaitForImageSize(h, new Size(640, 480)));
+                    h.Invoke(() =>
+                    {
+                        var rates = MenuList(h, "Frame Rate");
+                        rates.SelectedItem = rates.Items.OfType<object>().First(o => o.ToString() == "7,5");
+                    });
+                    var rate = h.Invoke(() => MainViewModel.Instance.Device.Framerate);
+                    Assert.Equal(7.5f, float.Parse(rate.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture));
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void VideoNormOfTheMonoCamera_ChangesTheFrameSize()
         {
             using (var h = MainViewHarness.StartBehindCheck())

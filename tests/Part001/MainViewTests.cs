@@ -38,6 +38,28 @@ namespace Tests.Part001
         }
 
         [Fact]
+        public void WithoutMeasurementPlugin_SaysSoAndCloses()
+        {
+            var plugin = Path.Combine(Path.GetDirectoryName(typeof(ZalnevikMainView).Assembly.Location), "PluginMeasurement.dll");
+            File.Move(plugin, plugin + ".off");
+            try
+            {
+                using (var h = MainViewHarness.Start())
+                {
+                    Assert.True(h.WaitClosed(), "the window stays open");
+                    Assert.Contains("Measurement Plugin not available.", h.Messages);
+                    // The closed window runs no licence check after it.
+                    string serialText = RenbeTo.Net.Localization.String_SerialError.Split('{')[0];
+                    Assert.DoesNotContain(h.Messages, m => m.StartsWith(serialText));
+                }
+            }
+            finally
+            {
+                File.Move(plugin + ".off", plugin);
+            }
+        }
+
+        [Fact]
         public void MainWindow_ShowsRibbonAndLiveView()
         {
             using (var h = MainViewHarness.StartBehindCheck())

@@ -188,6 +188,67 @@ namespace Tests.SnapSequence
             }
         }
 
+        /// <summary>
+        /// Sets up a sequence of PNG files without limits, with the interval in seconds.
+        /// </summary>
+        private SequenceSettings SequenceOf(string prefix, int seconds)
+        {
+            var settings = Model.SequenceSettings;
+            settings.TargetDir = _dir;
+            settings.FilenamePrefix = prefix;
+            settings.IntervallMinutes = 0;
+            settings.IntervallSeconds = seconds;
+            settings.EndAfterFramesEnabled = false;
+            settings.EndAfterIntervallEnabled = false;
+            settings.ImageFormatName = "Png";
+            return settings;
+        }
+
+        private string[] Files(string prefix)
+        {
+            return Directory.GetFiles(_dir, prefix + "*").Select(Path.GetFileName).OrderBy(n => n).ToArray();
+        }
+
+        /// <summary>
+        /// The sequence's snap threads now running, by the names Mono gives the system's threads.
+        /// </summary>
+        private static int SnapThreads()
+        {
+            return Directory.GetDirectories("/proc/self/task").Count(d =>
+            {
+                try
+                {
+                    return File.ReadAllText(Path.Combine(d, "comm")).Trim() == "SnapThread";
+                }
+                catch (IOException)
+                {
+                    return false;
+                }
+            });
+        }
+
+        [Fact]
+        public void Sequence_StopEndsTheSnapThread_NoIntervalSnapsEachNumberOnce()
+        {
+            SequenceOf("wait", 1);
+            int before = SnapThreads();
+            Model.ImageSequenceProces.Start();
+            Assert.True(MainViewHarness.WaitFor(() => SnapThreads() == before + 1, 3000), "no snap thread");
+            Model.ImageSequenceProces.Stop();
+            Assert.True(MainViewHarness.WaitFor(() => SnapThreads() == before, 3000), "the snap thread waits on");
+            Assert.Equal(new[] { "wait_0.png" }, Files("wait"));
+
+            // Without an interval the snap thread snaps one image after the other.
+            var settings = SequenceOf("fast", 0);
+            settings.EndAfterFramesEnabled = true;
+            settings.EndAfterFrames = 3;
+            Model.ImageSequenceProces.Start();
+            Assert.True(MainViewHarness.WaitFor(() => !Model.ImageSequenceProces.IsRunning, 10000), "not ended");
+            System.Threading.Thread.Sleep(500);
+            Assert.Equal(new[] { "fast_0.png", "fast_1.png", "fast_2.png" }, Files("fast"));
+            Assert.Equal(3, Model.ImageSequenceProces.FrameCount);
+        }
+
         [Fact]
         public void SequenceHotKey_SavesOneNumberedImage()
         {

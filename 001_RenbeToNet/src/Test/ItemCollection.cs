@@ -44,8 +44,8 @@ namespace RenbeTo.Net.Test
         {
             _items.Add(item);
             _owner.UpdateCollection();
-            // Returns the new count, which is the added item's index plus one.
-            return _items.Count;
+            // Returns the added item's index.
+            return _items.Count - 1;
         }
 
         public void AddRange(object[] value)
@@ -66,8 +66,8 @@ namespace RenbeTo.Net.Test
 
         public int IndexOf(object value)
         {
-            // Compares references, whereas Contains and Remove use Equals.
-            return _items.FindIndex(obj => obj == value);
+            // Uses Equals, as Contains and Remove do.
+            return _items.IndexOf(value);
         }
 
         public void Remove(object value)

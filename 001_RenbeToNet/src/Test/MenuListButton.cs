@@ -175,21 +175,22 @@ namespace RenbeTo.Net.Test
                 {
                     if (!MultiSelectEnabled)
                     {
+                        bool wasChecked = subItem.Checked;
                         foreach (var i in DropDownItems)
                         {
                             ((ToolStripMenuItem)i).Checked = false;
                         }
-                        if (!subItem.Checked)
+                        subItem.Checked = true;
+                        if (!wasChecked)
                         {
-                            subItem.Checked = true;
                             OnItemCheck();
                         }
-                        OnItemClick(new MenuListItem { Object = subItem, Checked = subItem.Checked});
+                        OnItemClick(new MenuListItem { Object = subItem.Tag, Checked = subItem.Checked});
                     }
                     else
                     {
                         subItem.Checked = !subItem.Checked;
-                        OnItemClick(new MenuListItem { Object = subItem, Checked = subItem.Checked });
+                        OnItemClick(new MenuListItem { Object = subItem.Tag, Checked = subItem.Checked });
                         if (subItem.Checked)
                         {
                             OnItemCheck();
