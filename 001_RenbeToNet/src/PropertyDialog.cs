@@ -58,7 +58,7 @@ namespace RenbeTo.Net
 			// Disposing the tab pages also removes and disposes the panels on them, so the
 			// dictionary is emptied in step and no stale panels are kept.
 			_groups.Clear();
-			foreach(TabPage oldPage in tabControl1.TabPages.OfType<TabPage>().ToList()) {
+			foreach(var oldPage in tabControl1.TabPages.OfType<TabPage>().ToList()) {
 				oldPage.Dispose();
 			}
 			tabControl1.TabPages.Clear();

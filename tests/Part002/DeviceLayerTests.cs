@@ -85,6 +85,15 @@ namespace Tests.Part002
             }
         }
 
+        /// <summary>
+        /// The stacking the "Import Sequence..." entry runs on the files chosen in its dialog.
+        /// </summary>
+        private static ImageDescriptor Stack(params ImageDescriptor[] frames)
+        {
+            var stack = typeof(C_SequenceImageSourceFactory).GetMethod("StackImages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            return (ImageDescriptor)stack.Invoke(new C_SequenceImageSourceFactory(), new object[] { frames, null });
+        }
+
         [Fact]
         public unsafe void ImportedSequence_IsStackedInItsOwnColours()
         {
@@ -96,9 +105,7 @@ namespace Tests.Part002
             }
             try
             {
-                // The stacking the "Import Sequence..." entry runs on the files chosen in its dialog.
-                var stack = typeof(C_SequenceImageSourceFactory).GetMethod("StackImages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                var img = (ImageDescriptor)stack.Invoke(new C_SequenceImageSourceFactory(), new object[] { new[] { ImageImport.CreateImageDescriptor(file) }, null });
+                var img = Stack(ImageImport.CreateImageDescriptor(file));
                 using (var d = img.GetImageData(ImageLockMode.ReadOnly))
                 {
                     // B G R A in memory, as the program reads RGB64.
@@ -131,8 +138,7 @@ namespace Tests.Part002
                     }
                     return img;
                 }).ToArray();
-                var stack = typeof(C_SequenceImageSourceFactory).GetMethod("StackImages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                var result = (ImageDescriptor)stack.Invoke(new C_SequenceImageSourceFactory(), new object[] { frames, null });
+                var result = Stack(frames);
                 using (var d = result.GetImageData(ImageLockMode.ReadOnly))
                 {
                     Assert.True(((ushort*)d.BytePtr)[2] > 0x1000, "grey is kept");

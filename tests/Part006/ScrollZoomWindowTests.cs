@@ -278,7 +278,7 @@ namespace Tests.Part006
                 Assert.Equal(expected, host.View.ZoomFactor, 4);
             }
         }
-    
+
         [Fact]
         public void WheelZoom_CentresThePointUnderTheMouse_WhenTheViewIsNotAtItsParentsOrigin()
         {

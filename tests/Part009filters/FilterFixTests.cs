@@ -36,7 +36,7 @@ namespace Tests.Part009filters
             Algorithm.OptimizationSetting = level;
             try
             {
-                return filter.Transform(img, new ImageTransformParameters(_source));
+                return RunDirect(filter, img);
             }
             finally
             {

@@ -232,7 +232,7 @@ namespace Tests.Part009filters
         [InlineData("RenbeTo.Net.Filter.AdaptiveBin")]
         public void AdaptiveBin_SizeNotAMultipleOfTheBlockCount_EdgeBandsUseTheLastBlock(string className)
         {
-            var filter = (IImageTransform)Activator.CreateInstance(typeof(FilterList).Assembly.GetType(className), true);
+            var filter = Create(className);
             // 8 blocks of 8 and 4 pixels over each way; a uniform image is not above its thresholds.
             var result = RunDirect(filter, Image8(68, 68, ImageType.YUV8planar, (x, y) => 100));
             for (int i = 0; i < 68; i++)

@@ -159,35 +159,6 @@ namespace Tests.SnapSequence
             }
         }
 
-        [Fact]
-        public void Sequence_OneSecondEndAfterThree_WritesThreeNumberedFiles()
-        {
-            var settings = Model.SequenceSettings;
-            settings.TargetDir = _dir;
-            settings.FilenamePrefix = "seq";
-            settings.IntervallMinutes = 0;
-            settings.IntervallSeconds = 1;
-            settings.EndAfterFramesEnabled = true;
-            settings.EndAfterFrames = 3;
-            settings.EndAfterIntervallEnabled = false;
-            settings.ImageFormatName = "Png";
-
-            // The timer dialog's Start button starts the timed snapping.
-            _h.Invoke(() => Controller("ShowSequenceTimerDialog"));
-            var dialog = _h.Invoke(() => Application.OpenForms.OfType<SequenceTimerDialog>().Single());
-            _h.Invoke(() => Tests.Part007props.OpenCamera.All(dialog).OfType<Button>().Single(b => b.Text == "Start").PerformClick());
-            Assert.True(MainViewHarness.WaitFor(() => Model.ImageSequenceProces.IsRunning, 5000), "not started");
-            Assert.True(MainViewHarness.WaitFor(() => !Model.ImageSequenceProces.IsRunning, 10000), "not ended");
-            System.Threading.Thread.Sleep(1500);
-
-            var files = Directory.GetFiles(_dir, "seq*").Select(Path.GetFileName).OrderBy(n => n).ToArray();
-            Assert.Equal(new[] { "seq_0.png", "seq_1.png", "seq_2.png" }, files);
-            using (var original = new Bitmap(_source))
-            {
-                AssertSamePixels(original, Path.Combine(_dir, "seq_2.png"));
-            }
-        }
-
         /// <summary>
         /// Sets up a sequence of PNG files without limits, with the interval in seconds.
         /// </summary>
@@ -225,6 +196,28 @@ namespace Tests.SnapSequence
                     return false;
                 }
             });
+        }
+
+        [Fact]
+        public void Sequence_OneSecondEndAfterThree_WritesThreeNumberedFiles()
+        {
+            var settings = SequenceOf("seq", 1);
+            settings.EndAfterFramesEnabled = true;
+            settings.EndAfterFrames = 3;
+
+            // The timer dialog's Start button starts the timed snapping.
+            _h.Invoke(() => Controller("ShowSequenceTimerDialog"));
+            var dialog = _h.Invoke(() => Application.OpenForms.OfType<SequenceTimerDialog>().Single());
+            _h.Invoke(() => Tests.Part007props.OpenCamera.All(dialog).OfType<Button>().Single(b => b.Text == "Start").PerformClick());
+            Assert.True(MainViewHarness.WaitFor(() => Model.ImageSequenceProces.IsRunning, 5000), "not started");
+            Assert.True(MainViewHarness.WaitFor(() => !Model.ImageSequenceProces.IsRunning, 10000), "not ended");
+            System.Threading.Thread.Sleep(1500);
+
+            Assert.Equal(new[] { "seq_0.png", "seq_1.png", "seq_2.png" }, Files("seq"));
+            using (var original = new Bitmap(_source))
+            {
+                AssertSamePixels(original, Path.Combine(_dir, "seq_2.png"));
+            }
         }
 
         [Fact]
